@@ -1,0 +1,6 @@
+internal enum BusType
+{
+    Unknown,
+    USB,
+    Bluetooth
+}

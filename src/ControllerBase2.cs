@@ -1,0 +1,189 @@
+using Rewired;
+using Rewired.Data;
+using Rewired.Data.Mapping;
+using Rewired.HID.Drivers;
+using Rewired.Utils;
+using System;
+using System.Text;
+using UnityEngine;
+
+internal abstract class ControllerBase2 : IDeviceSource, IDisposable
+{
+    // Fields
+
+    protected Rewired.HID.Drivers.HIDDeviceDriver hidDriver;
+    protected Rewired.Controller.Extension extension;
+    private Guid identityGuid;
+    private Guid fallbackGuid;
+    private bool disposed;
+    private readonly DeviceInfo deviceInfo;
+    protected const int DefaultPollInterval = 50;
+
+    // Properties
+
+    public abstract InputDeviceType DeviceType { get; }
+    public abstract bool IsConnected { get; }
+    public abstract int DeviceIndex { get; }
+
+    // Methods
+
+    public ControllerBase2(DeviceInfo deviceInfo)
+    {
+        if (deviceInfo == null) {
+            throw new ArgumentNullException("deviceInfo");
+        }
+        this.deviceInfo = deviceInfo;
+        this.ComputeIdentifiers();
+    }
+
+    public DeviceInfo GetDeviceInfo()
+    {
+        return this.deviceInfo;
+    }
+
+    public abstract void InitializeDevice();
+    public abstract bool IsDeviceActive();
+    public string GetProductName()
+    {
+        return this.deviceInfo.ProductName;
+    }
+
+    public string GetProduct()
+    {
+        return this.deviceInfo.Product;
+    }
+
+    public string GetManufacturer()
+    {
+        return this.deviceInfo.Manufacturer;
+    }
+
+    public int GetProductId()
+    {
+        return this.deviceInfo.ProductId;
+    }
+
+    public int GetVendorId()
+    {
+        return this.deviceInfo.VendorId;
+    }
+
+    public PidVid GetPidVid()
+    {
+        return this.deviceInfo.ProductVendorIds;
+    }
+
+    public Guid GetIdentityGuid()
+    {
+        return this.identityGuid;
+    }
+
+    public Guid GetFallbackGuid()
+    {
+        return this.fallbackGuid;
+    }
+
+    public bool GetIsEnabled()
+    {
+        return this.deviceInfo.IsEnabled;
+    }
+
+    public IControllerDriver GetHidDriver()
+    {
+        return this.hidDriver;
+    }
+
+    public Rewired.Controller.Extension GetExtension()
+    {
+        return this.extension;
+    }
+
+    public virtual void UpdateDevice(UpdateLoopType updateLoopType)
+    {
+        if (this.hidDriver != null) {
+            this.hidDriver.Update(updateLoopType);
+        }
+    }
+
+    public abstract void SetElementValue(int index, float value, bool state);
+    public abstract void PollDevice();
+    public void AssignSource(IDeviceSource source)
+    {
+    }
+
+    public void ResetDevice()
+    {
+    }
+
+    public void ReleaseDevice()
+    {
+    }
+
+    public bool HasCapability(DeviceInfo other)
+    {
+        if (other == null) {
+            return false;
+        }
+        if (((this.hidDriver != null) && other.Connection.HasValue) && (this.deviceInfo.Connection.HasValue && string.Equals(other.Connection.Value.SystemPath, this.deviceInfo.Connection.Value.SystemPath))) {
+            return true;
+        }
+        return this.deviceInfo.IsEquivalentTo(other);
+    }
+
+    protected void ComputeIdentifiers()
+    {
+        StringBuilder identity = new StringBuilder().Append(this.deviceInfo.ProductVendorIds.productId).Append("_").Append(this.deviceInfo.ProductVendorIds.vendorId);
+        StringBuilder fallback = new StringBuilder(identity.ToString());
+        if ((this.hidDriver != null) && this.deviceInfo.Connection.HasValue) {
+            StringBuilder suffix;
+            DeviceInfo2 connection = this.deviceInfo.Connection.Value;
+            suffix = new StringBuilder();
+            suffix.Append("_").Append(connection.SystemPath);
+            if (!string.IsNullOrEmpty(connection.SystemName)) {
+                suffix.Append("_").Append(connection.SystemName);
+            }
+            if (!string.IsNullOrEmpty(connection.ProductName)) {
+                suffix.Append("_").Append(connection.ProductName);
+            }
+            suffix.Append("_").Append(connection.IsBluetooth ? "BT" : "USB");
+            fallback.Append(suffix.ToString());
+            identity.Append(suffix.ToString());
+
+            identity.Append("_").Append(connection.Index);
+        } else {
+            identity.Append("_").Append(this.deviceInfo.HardwareId);
+            if (!string.IsNullOrEmpty(this.deviceInfo.Serial)) {
+                identity.Append("_").Append(this.deviceInfo.Serial);
+            }
+            if (!string.IsNullOrEmpty(this.deviceInfo.Revision)) {
+                identity.Append("_").Append(this.deviceInfo.Revision);
+            }
+            if (!string.IsNullOrEmpty(this.deviceInfo.Location)) {
+                identity.Append("_").Append(this.deviceInfo.Location);
+            }
+            fallback = new StringBuilder(identity.ToString());
+        }
+        this.identityGuid = MiscTools.CreateGuidHashSHA256(identity.ToString());
+        this.fallbackGuid = MiscTools.CreateGuidHashSHA256(fallback.ToString());
+    }
+    public void Dispose()
+    {
+        this.DisposeCore(true);
+        GC.SuppressFinalize(this);
+    }
+
+    ~ControllerBase2()
+    {
+        this.DisposeCore(false);
+    }
+
+    protected virtual void DisposeCore(bool disposing)
+    {
+        if (!this.disposed) {
+            if (disposing && (this.hidDriver != null)) {
+                ((IDisposable)this.hidDriver).Dispose();
+            }
+            this.disposed = true;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+internal enum ControllerKind
+{
+	Joystick,
+	Gamepad,
+	Mouse,
+	Keyboard
+}

@@ -1,0 +1,33 @@
+using System;
+
+internal struct DeviceInfo2
+{
+    public string SystemPath;
+    public string SystemName;
+
+    /// <summary>
+    /// Vendor ID of the device
+    /// </summary>
+    public ushort VendorId;
+
+    /// <summary>
+    /// Product ID of the device
+    /// </summary>
+    public ushort ProductId;
+
+    public string ProductName;
+    public ushort Version;
+    public string Manufacturer;
+    public string SerialNumber;
+
+    public ushort UsagePage;
+    public ushort Usage;
+
+    public bool IsBluetooth;
+
+    public int Index;
+
+    public uint CapabilityFlags;
+    public uint SupportedFlags;
+    public uint StateFlags;
+}

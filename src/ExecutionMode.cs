@@ -1,0 +1,5 @@
+internal enum ExecutionMode
+{
+	Synchronous,
+	Asynchronous
+}

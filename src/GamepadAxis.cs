@@ -1,0 +1,11 @@
+internal enum GamepadAxis
+{
+    INVALID = -1,
+    LEFTX,
+    LEFTY,
+    RIGHTX,
+    RIGHTY,
+    TRIGGERLEFT,
+    TRIGGERRIGHT,
+    MAX
+}

@@ -1,0 +1,25 @@
+internal enum GamepadInputCode
+{
+    None,
+    LeftStickX,
+    LeftStickY,
+    RightStickX,
+    RightStickY,
+    A,
+    B,
+    X,
+    Y,
+    Back,
+    Start,
+    Guide,
+    LeftShoulder,
+    RightShoulder,
+    LeftTrigger,
+    RightTrigger,
+    LeftStickButton,
+    RightStickButton,
+    DPadUp,
+    DPadRight,
+    DPadDown,
+    DPadLeft
+};

@@ -1,0 +1,48 @@
+/// <summary>
+/// Tracks one on/off input. Any positive raw value counts as pressed and is passed to a one-button
+/// ButtonLoopSet, which IsPressed reads.
+/// </summary>
+internal class HidAxisElement : InputStateBase {
+
+	#region Private Member Fields
+
+	private Rewired.ButtonLoopSet buttonLoopSet;
+	#endregion
+
+	#region Constructors
+	public HidAxisElement(int elementIdentifierId, int newValue)
+		: base(elementIdentifierId) {
+
+		// The set uses the configured update loop and has a single slot, so only index 0 is used.
+		this.buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);
+		SetButtonState(newValue, Rewired.ReInput.realTime);
+	}
+	#endregion
+
+	#region Public Methods
+
+	public bool IsPressed {
+
+		get {
+			return this.buttonLoopSet.Current.effectiveValue[0];
+		}
+	}
+
+	public void SetUpdateLoop2(Rewired.UpdateLoopType newUpdateLoopType) {
+		this.buttonLoopSet.SetUpdateLoop(newUpdateLoopType);
+	}
+
+	public void ClearFrameFlag() {
+		this.buttonLoopSet.Current.ClearWasTrueThisFrame();
+	}
+
+	public void SetButtonState(int newValue, double newValueRealTime){
+		currentValue = newValue;
+		// Negative values neither press the button nor set wasChanged.
+		if(!this.wasChanged && newValue > 0) {
+			this.wasChanged = true;
+		}
+		this.buttonLoopSet.SetValue(0, (newValue > 0.0f), newValueRealTime);
+	}
+	#endregion
+}

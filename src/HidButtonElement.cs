@@ -1,0 +1,110 @@
+/*
+ * Holds one raw integer input and reports it as a float through Value2. How it scales depends on
+ * the factory used: FromCalibration rescales by the AxisData range, FromConfig rescales by the
+ * HidValueCaps logical range, and FromValue returns the raw number. SetState and AddValue stamp
+ * the time that ResetTimeout is measured from.
+ */
+using r = Rewired.Utils.MathTools;
+
+internal class HidButtonElement : InputStateBase {
+
+	#region Private Member Fields
+	public readonly AxisCalibration Calibration;
+	private readonly HidValueCaps valueCaps;
+	private bool usesConfig;
+	private double lastValueTime;
+	#endregion
+
+	#region Constructors
+	/// <summary>
+	/// This constructor leaves Calibration non-absolute, so Value2 never takes the calibrated
+	/// branch for elements built here.
+	/// </summary>
+	private HidButtonElement(int elementIdentifierId, HidValueCaps elementSource = null)
+		: base(elementIdentifierId)
+	{
+		this.Calibration = AxisCalibration.CreateEmpty();
+		this.valueCaps = elementSource;
+		SetState(0, Rewired.ReInput.realTime);
+	}
+
+	private HidButtonElement(int elementIdentifierId, AxisData axisCalibration) 
+		: base(elementIdentifierId)
+	{
+		this.Calibration = AxisCalibration.FromRaw(axisCalibration);
+		SetState(axisCalibration.RawValue, Rewired.ReInput.realTime);
+	}
+	#endregion
+
+	#region Public Members
+	public bool UsesConfig { 
+		get { return this.usesConfig; }
+		set { usesConfig = value; }
+	}
+
+	public float Value2 {
+
+		get {
+			// Uses the specified calibration
+			if(this.Calibration.IsAbsolute) {
+				// Reading the center value returns exactly 0. For example, with Min 0, Max 255 and
+				// Zero 128, a value of 128 gives 0, while 255 and 0 are rescaled to the ends of
+				// -1..1.
+				return (currentValue == Calibration.Zero) ? 0.0f : r.ValueInNewRange((float)currentValue, Calibration.Min, Calibration.Max, -1.0f, 1.0f);
+			}
+
+			// Calibrate using controller source
+			if(this.usesConfig){
+				int src = valueCaps?.DefaultValue ?? 0;
+				// If no value has arrived within ResetTimeout seconds of the last SetState, the
+				// stored value reverts to DefaultValue, so reading this property can change Value.
+				if(this.valueCaps != null && this.valueCaps.ResetTimeout > 0.0f && Rewired.ReInput.realTime > this.lastValueTime + this.valueCaps.ResetTimeout) {
+					currentValue = src;
+				}
+				if(this.valueCaps != null) { 
+					return r.ValueInNewRange((float)currentValue, this.valueCaps.LogicalMin, this.valueCaps.LogicalMax, -1.0f, 1.0f);
+				} else {
+					return (float)currentValue;
+				}
+			}
+
+			// This should not happen, but here as a fail-safe
+			return (float)currentValue;
+		}
+	}
+	#endregion
+
+	#region Public Methods
+	public void SetState(int newValue, double newValueRealTime) {
+		currentValue = newValue;
+		this.lastValueTime = newValueRealTime;
+		// wasChanged is set on the first non-zero value, and nothing here clears it.
+		if(!this.wasChanged && newValue != 0) {
+			this.wasChanged = true;
+		}
+	}
+
+	public void AddValue(int deltaValue, double newValueRealTime) {
+		this.SetState(currentValue + deltaValue, newValueRealTime);
+	}
+	#endregion
+
+	#region Static
+
+	public static HidButtonElement FromValue(int elementIdentifierId) {
+		// The cast selects the HidValueCaps constructor, because a bare null would match both
+		// constructors.
+		return new HidButtonElement(elementIdentifierId, (HidValueCaps)null);
+	}
+		
+	public static HidButtonElement FromConfig(int elementIdentifierId, HidValueCaps elementSource) {
+		return new HidButtonElement(elementIdentifierId, elementSource) {
+			usesConfig = true
+		};
+	}
+		
+	public static HidButtonElement FromCalibration(int elementIdentifierId, AxisData axisCalibration) { 
+		return new HidButtonElement(elementIdentifierId, axisCalibration); 
+	}
+	#endregion
+}

@@ -1,0 +1,481 @@
+internal sealed partial class HidJoystick : ControllerBase {
+
+    private const int MaxReportItems = 32;
+    private const int MinElementCount = 0;
+    private const int LastAbsoluteAxisCode = 46;
+
+    private readonly DeviceFile _deviceFile;
+
+    private System.Collections.Generic.Dictionary<int, HidButtonElement> _buttonsByCode;
+    private System.Collections.Generic.Dictionary<int, HidAxisElement> _axesByCode;
+    private System.Collections.Generic.Dictionary<int, HidHatElement> _hatsByCode;
+    private bool _hasMotionCached;
+    private bool _rumbleDirty;
+    private HidReportReader _reportReader;
+    private MirroredBuffer _keyStateBuffer;
+    private HidNativeInterop.HidReportItem[] _reportItems;
+    private int _reportItemsSize;
+    private int _reportItemSize;
+    private MirroredBuffer _outputBuffer;
+    private HidRumbleState _rumbleState;
+
+    public bool IsReady {
+        get {
+            return _isParsed && (HasRumble);
+        }
+    }
+    private bool _isParsed;
+
+    public override int AxisCount {
+        get { return _axisCount; }
+    }
+    private int _axisCount;
+
+    public override int ButtonCount {
+        get { return _buttonCount; }
+    }
+    private int _buttonCount;
+
+    public override int HatCount {
+        get { return _hatCount; }
+    }
+    private int _hatCount;
+
+    public int TouchpadState {
+        get { return _touchpadCount; }
+    }
+    private int _touchpadCount;
+
+    public HidButtonElement[] Buttons {
+        get { return _buttons; }
+    }
+    private HidButtonElement[] _buttons;
+
+    public HidAxisElement[] Axes {
+        get { return _axes; }
+    }
+    private HidAxisElement[] _axes;
+
+    public HidHatElement[] Hats {
+        get { return _hats; }
+    }
+    private HidHatElement[] _hats;
+
+    public HidTouchpadState Touchpad {
+        get { return _touchpad; }
+    }
+    private HidTouchpadState _touchpad;
+
+    public override InputDeviceType DeviceType {
+        get { return InputDeviceType.Joystick; }
+    }
+
+    // Constructor
+
+    public static HidJoystick Create(DeviceInfo deviceInfo) {
+        try {
+            return new HidJoystick(deviceInfo);
+        } catch(System.Exception ex) {
+            Rewired.Logger.LogWarning(ex.Message, true);
+            return null;
+        }
+    }
+
+    private HidJoystick(DeviceInfo deviceInfo) : base(deviceInfo) {
+        try {
+            // Open the HID device.
+            _deviceFile = new DeviceFile();
+            if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.ProductName);
+            }
+            if(QueryForceFeedback(deviceInfo.Extras)) {
+                // Supports Force Feedback
+                if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.ReadWrite, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                    // Failed to open HID device with Force Feedback capability. Try Read-only
+                    if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                        throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.ProductName);
+                    }
+                }
+            }
+
+            _reportReader = new HidReportReader();
+            _keyStateBuffer = new MirroredBuffer(768);
+            _reportItems = new HidNativeInterop.HidReportItem[MaxReportItems];
+            _reportItemsSize = _reportItems.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem));
+            _reportItemSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem));
+
+            // Read the device capabilities
+            ParseCapabilities();
+
+            if(!IsReady) return;
+
+            // Create lookup dictionaries
+            if(_axisCount > MinElementCount) {
+                _axesByCode = new System.Collections.Generic.Dictionary<int, HidAxisElement>();
+                for(int i = 0; i < _axisCount; i++) _axesByCode.Add(_axes[i].Code, _axes[i]);
+            }
+            if(_buttonCount > MinElementCount) {
+                _buttonsByCode = new System.Collections.Generic.Dictionary<int, HidButtonElement>();
+                for(int i = 0; i < _buttonCount; i++) _buttonsByCode.Add(_buttons[i].Code, _buttons[i]);
+            }
+            if(_hatCount > MinElementCount) {
+                _hatsByCode = new System.Collections.Generic.Dictionary<int, HidHatElement>();
+                for(int i = 0; i < _hatCount; i++) _hatsByCode.Add(_hats[i].Code, _hats[i]);
+            }
+
+            if(IsConnected) {
+                _rumbleState = new HidRumbleState();
+                _outputBuffer = new MirroredBuffer(System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem)));
+            }
+
+            extension = new Rewired.Platforms.Linux.Udev.UdevControllerExtension(this);
+
+        } catch {
+            // Clean up resources that may have been created in the event of an exception
+            Dispose();
+            throw;
+        }
+    }
+   
+    public override void UpdateDevice(Rewired.UpdateLoopType updateLoop) {
+        base.UpdateDevice(updateLoop);
+        for(int i = 0; i < _axisCount; i++) {
+            _axes[i].Update(updateLoop);
+        }
+        ReadEvents();
+
+        // Set the effects if they have been updated
+        if(_rumbleDirty) {
+            ApplyRumble(); // Output force feedback effects
+            _rumbleDirty = false;
+        }
+    }
+
+    public override void InitializeDevice() {
+        for(int i = 0; i < _axisCount; i++) {
+            _axes[i].Reset(); // zero raw values
+        }
+    }
+
+    public override bool IsDeviceActive() {
+        return _deviceFile.IsOpen; // device is still attached
+    }
+    
+    public override void SetElementValue(int index, float value, bool stopOthers) {
+        if(index < 0 || index >= DeviceIndex) return;
+        if(!IsConnected) return;
+
+        if(stopOthers) {
+            _rumbleState.WeakMagnitude = 0;
+            _rumbleState.StrongMagnitude = 0;
+        }
+
+        // Scale 0 - 1 to 0 - 65535 and clamp
+        ushort magnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(value) * 65535.0f);
+        switch(index) {
+            case 0: _rumbleState.StrongMagnitude = magnitude; break; // low freq motor
+            case 1: _rumbleState.WeakMagnitude = magnitude; break; // high freq motor
+        }
+
+        _rumbleDirty = true;
+    }
+    
+    public void SetVibration(float weakMotor, float strongMotor) {
+        if(!IsConnected) return;
+        _rumbleState.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotor) * 65535.0f);
+        _rumbleState.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotor) * 65535.0f);
+        _rumbleDirty = true;
+    }
+    
+    public override void PollDevice() {
+        SetVibration(0.0f, 0.0f);
+    }
+
+    // Private methods
+
+    private void ApplyRumble() {
+        if(!_deviceFile.CanWrite) return; // can't write to device
+        UploadEffect(_rumbleState);
+        WriteRumbleReport(_rumbleState);
+    }
+
+    private void UploadEffect(HidOutputReport report) {
+        if(report == null) return;
+        _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetUploadEffectRequest(), (nint)(Rewired.Utils.Classes.Data.NativeBuffer)report);
+    }
+
+    private void WriteRumbleReport(HidOutputReport report) {
+        // Build the report
+        int offset = HidReportSizes.EventLayout.TypeOffset; // start at the event type
+        _outputBuffer.WriteUInt16(21, offset); offset += 2; // event type (force feedback)
+        _outputBuffer.WriteUInt16((ushort)report.EffectId, offset); offset += 2; // effect id
+        _outputBuffer.WriteInt32(1, offset); // times to repeat
+
+        // Send the report
+        _deviceFile.WriteBytes(MirroredBuffer.GetPointer(_outputBuffer), _outputBuffer.Length);
+    }
+
+    // Construction methods
+
+    private bool QueryForceFeedback(DeviceExtras extras) {
+        if(!_deviceFile.IsOpen) return false; // device is not open
+
+        // Get FF features
+        int blockCount = 1 + 50 / NativeBitSet.PointerSize;
+        int size = blockCount * NativeBitSet.PointerSize;
+        MirroredBuffer buffer = new MirroredBuffer(blockCount * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4)); // allocate pointer size for each block
+        if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(21, size), buffer.Pointer) < 0) return false; // io error
+
+        // Supported effects
+        extras.SupportsSine = NativeBitSet.IsBitSet(90, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsConstant = NativeBitSet.IsBitSet(82, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsSquare = NativeBitSet.IsBitSet(88, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsTriangle = NativeBitSet.IsBitSet(89, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsSawUp = NativeBitSet.IsBitSet(91, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsSawDown = NativeBitSet.IsBitSet(92, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsRamp = NativeBitSet.IsBitSet(87, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsSpring = NativeBitSet.IsBitSet(83, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsFriction = NativeBitSet.IsBitSet(84, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsDamper = NativeBitSet.IsBitSet(85, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsInertia = NativeBitSet.IsBitSet(86, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsCustom = NativeBitSet.IsBitSet(93, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsGain = NativeBitSet.IsBitSet(96, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsAutocenter = NativeBitSet.IsBitSet(97, MirroredBuffer.GetPointer(buffer));
+        extras.SupportsRumble = NativeBitSet.IsBitSet(80, MirroredBuffer.GetPointer(buffer));
+
+        // Number of simultaneous effects
+        long effectCount;
+        _deviceFile.IoctlOut((ulong)HidNativeInterop.GetEffectCountRequest(), out effectCount);
+        extras.MaxEffects = (int)effectCount;
+        
+        return true;
+    }
+
+    public override bool HasRumble {
+        get {
+            return _axisCount > 0 || _buttonCount > 0 || _hatCount > 0;
+        }
+    }
+
+    public override Rewired.InputSource SourceKind { // Rewired InputSource type
+        get { return (Rewired.InputSource)7; }
+    }
+
+    public override bool HasMotion {
+        get {
+            if(_hasMotionCached) return true;
+            for(int i = 0; i < _buttonCount; i++) {
+                if(_buttons[i].IsMotion) {
+                    _hasMotionCached = true;
+                    return true;
+                }
+            }
+            for(int i = 0; i < _axisCount; i++) {
+                if(_axes[i].IsMotion) {
+                    _hasMotionCached = true;
+                    return true;
+                }
+            }
+            for(int i = 0; i < _hatCount; i++) {
+                if(_hats[i].IsMotion) {
+                    _hasMotionCached = true;
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+
+    public override float GetAxisState(int index) {
+        if(index < 0 || index >= _buttonCount) return 0.0f;
+        return _buttons[index].Value;
+    }
+
+    public override int GetButtonState(int index) {
+        if(index < 0 || index >= _buttonCount) return 0;
+        return _buttons[index].RawValue;
+    }
+
+    public override bool IsButtonDown(int index) {
+        if(index < 0 || index >= _axisCount) return false;
+        return _axes[index].IsPressed;
+    }
+
+    public override int GetHatValue(int index) {
+        if(index < 0 || index >= _hatCount) return -1;
+        return _hats[index].Direction;
+    }
+
+    public override bool IsConnected {
+        get { return HidSettings.Extras.SupportsRumble; }
+    }
+    
+    public override int DeviceIndex {
+        get { return !IsConnected ? 0 : 2; }
+    }
+
+    // Control Methods
+
+    private void ParseCapabilities() {
+        int maxKeyCode = 767;
+        int keyBlocks = NativeBitSet.GetBlockCount(maxKeyCode);
+        int absBlocks = NativeBitSet.GetBlockCount(63);
+        int relBlocks = NativeBitSet.GetBlockCount(15);
+
+        int keySize = keyBlocks * NativeBitSet.PointerSize;
+        int absSize = absBlocks * NativeBitSet.PointerSize;
+        int relSize = relBlocks * NativeBitSet.PointerSize;
+
+        nint keyBits = System.Runtime.InteropServices.Marshal.AllocHGlobal(keySize);
+        nint absBits = System.Runtime.InteropServices.Marshal.AllocHGlobal(absSize);
+        nint relBits = System.Runtime.InteropServices.Marshal.AllocHGlobal(relSize);
+
+        System.Collections.Generic.List<HidButtonElement> buttons = new System.Collections.Generic.List<HidButtonElement>();
+        System.Collections.Generic.List<HidAxisElement> axes = new System.Collections.Generic.List<HidAxisElement>();
+        System.Collections.Generic.List<HidHatElement> hats = new System.Collections.Generic.List<HidHatElement>();
+        
+        // Read the current key states
+        ReadKeyStates(_keyStateBuffer);
+
+        try {
+            // Get the supported key, absolute axis and relative axis bits
+            if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(1, keySize), keyBits) >= 0 &&
+               _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(3, absSize), absBits) >= 0 &&
+               _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(2, relSize), relBits) >= 0) {
+
+                for(int code = 288; code <= maxKeyCode; code++) {
+                    if(NativeBitSet.IsBitSet(code, keyBits)) {
+                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                    }
+                }
+                for(int code = 256; code < 288; code++) {
+                    if(NativeBitSet.IsBitSet(code, keyBits)) {
+                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                    }
+                }
+                for(int code = 0; code < 256; code++) {
+                    if(NativeBitSet.IsBitSet(code, keyBits)) {
+                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                    }
+                }
+                for(int code = 0; code <= LastAbsoluteAxisCode; code++) {
+                    if(code == 16) {
+                        code = 23; // skip the hat axes, they are handled below
+                    } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _reportReader)) {
+                        buttons.Add(HidButtonElement.FromAbsInfo(code, HidReportReader.GetPointer(_reportReader)));
+                    }
+                }
+                for(int code = 0; code <= 15; code++) {
+                    if(NativeBitSet.IsBitSet(code, relBits)) {
+                        buttons.Add(CreateButtonElement(code));
+                    }
+                }
+                for(int code = 16; code <= 23; code += 2) {
+                    if(NativeBitSet.IsBitSet(code, absBits) || NativeBitSet.IsBitSet(code + 1, absBits)) {
+                        if(ReadAbsInfo(code, _reportReader)) {
+                            HidAbsInfoSnapshot firstInfo = new HidAbsInfoSnapshot(HidReportReader.GetPointer(_reportReader));
+                            if(ReadAbsInfo(code + 1, _reportReader)) {
+                                hats.Add(new HidHatElement(code, code + 1, firstInfo, HidReportReader.GetPointer(_reportReader)));
+                            }
+                        }
+                    }
+                }
+                if(NativeBitSet.IsBitSet(0, relBits) || NativeBitSet.IsBitSet(1, relBits)) {
+                    _touchpad = new HidTouchpadState();
+                }
+                
+                _isParsed = true;
+            }
+        } finally {
+            // Free the buffers
+            if(keyBits != System.IntPtr.Zero) System.Runtime.InteropServices.Marshal.FreeHGlobal(keyBits);
+            if(absBits != System.IntPtr.Zero) System.Runtime.InteropServices.Marshal.FreeHGlobal(absBits);
+            if(relBits != System.IntPtr.Zero) System.Runtime.InteropServices.Marshal.FreeHGlobal(relBits);
+        }
+
+        // Convert lists to arrays
+        _axes = axes.ToArray();
+        _buttons = buttons.ToArray();
+        _hats = hats.ToArray();
+
+        _axisCount = _axes.Length;
+        _buttonCount = _buttons.Length;
+        _hatCount = _hats.Length;
+        _touchpadCount = _touchpad != null ? 1 : 0;
+    }
+
+    private void PollAllStates() {
+        double time = Rewired.ReInput.realTime;
+        for(int i = 0; i < _buttonCount; i++) {
+            if(_buttons[i].Descriptor.IsPolled) {
+                if(ReadAbsInfo(_buttons[i].Code, _reportReader)) {
+                    _reportReader.Refresh();
+                    _buttons[i].SetValue(_reportReader.Value, time);
+                }
+            }
+        }
+        for(int i = 0; i < _hatCount; i++) {
+            if(ReadAbsInfo(_hats[i].Code, _reportReader)) {
+                _reportReader.Refresh();
+                _hats[i].SetAxisValue(_reportReader.Value, 0, time);
+            }
+            if(ReadAbsInfo(_hats[i].SecondCode, _reportReader)) {
+                _hats[i].SetAxisValue(_reportReader.Value, 1, time);
+            }
+        }
+        ReadKeyStates(_keyStateBuffer);
+        for(int i = 0; i < _axisCount; i++) {
+            _axes[i].SetValue(GetBit(_axes[i].Code, _keyStateBuffer), time);
+        }
+    }
+
+    private bool ReadAbsInfo(int code, HidReportReader reader) {
+        int result = _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetAbsInfoRequest(code), HidReportReader.GetPointer(reader));
+        reader.Refresh();
+        return result >= 0;
+    }
+
+    private bool ReadKeyStates(MirroredBuffer buffer) {
+        if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetKeyStateRequest(buffer.Length), buffer.Pointer) < 0) return false; // io error
+        return true;
+    }
+
+    private int GetBit(int code, MirroredBuffer buffer) {
+        int byteIndex = code / 8;
+        int bitIndex = code % 8;
+        return ((buffer[byteIndex] & (1 << bitIndex)) > 0) ? 1 : 0;
+    }
+
+    private HidButtonElement CreateButtonElement(int code) {
+        if(HidDeviceLookup.HasRelativeAxisInfo((ushort)VendorId, (ushort)ProductId, null) && code >= 0 && code <= 15) {
+            float scale = HidDeviceLookup.GetRelativeAxisScale((ushort)VendorId, (ushort)ProductId, null);
+            int min, max, flat;
+            HidDeviceLookup.GetRelativeAxisRange((ushort)VendorId, (ushort)ProductId, out min, out max, out flat);
+            return HidButtonElement.FromValueCaps(code, new HidValueCaps(min, max, flat, scale));
+        }
+        return HidButtonElement.FromCode(code);
+    }
+
+    // Dispose
+
+    protected override void DisposeCore(bool disposing) {
+        if(_disposed) return;
+        if(disposing) {
+            if(_deviceFile != null) _deviceFile.Dispose();
+        }
+        this._disposed = true;
+        base.DisposeCore(disposing);
+    }
+    private bool _disposed;
+
+    public override void GetElementNames(int index, out string firstName, out string secondName) {
+        firstName = null;
+        secondName = null;
+        if(index < 0 || index >= _hatCount) return;
+        _hats[index].GetNames(out firstName, out secondName);
+    }
+
+    public static bool IsSupportedDevice(ushort vendorId, ushort productId) {
+        return HidDeviceLookup.IsSupported(vendorId, productId, null);
+    }
+}

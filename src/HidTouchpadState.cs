@@ -1,0 +1,11 @@
+/// <summary>
+/// Input state fixed to Id 0 that carries only the shared value and change flag.
+/// </summary>
+internal class HidTouchpadState : InputStateBase {
+
+	#region Constructors
+	public HidTouchpadState()
+		: base(0) {
+	}
+	#endregion
+}

@@ -1,0 +1,18 @@
+internal interface IJoystickBase : System.IDisposable
+{
+	void ProcessUpdate(Rewired.UpdateLoopType updateLoop);
+
+	void ResetState();
+
+	void InitializeState();
+
+	void DeactivateState();
+
+	bool IsStateActive();
+
+	bool AssignBase(IJoystickBase other);
+
+	void SetStateValue(int index, float value, bool force);
+
+	void PollState();
+}

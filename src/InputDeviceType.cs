@@ -1,0 +1,8 @@
+internal enum InputDeviceType
+{
+    Joystick,
+    Gamepad,
+    Keyboard,
+    Mouse,
+    Unknown
+}

@@ -1,0 +1,483 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Rewired;
+using Rewired.Config;
+using Rewired.Data;
+using Rewired.HID;
+using Rewired.HID.Drivers;
+using Rewired.Utils;
+using Rewired.Utils.Classes.Data;
+
+internal class JoystickDeviceMonitor : IDisposable {
+    public event Action DevicesChanged;
+
+    private const int PollIntervalMs = 250;
+    private const string JoystickProperty = "ID_INPUT_JOYSTICK";
+    private const uint BusBluetooth = 5;
+    private readonly uint driverPollRate = 16 * 15;
+
+    private Thread monitorThread; // Monitor thread
+    private volatile bool stopRequested;
+    private volatile IntPtr udevContext;
+
+    private volatile int monitorFd;
+    private volatile IntPtr udevMonitor;
+
+    private volatile Queue<DeviceEvent> incomingEvents;
+    private volatile Queue<DeviceEvent> pendingEvents;
+    private volatile List<IDeviceSource> joysticks;
+
+    private readonly UpdateLoopSetting updateLoop;
+    private readonly bool useCustomDrivers;
+    private readonly List<EnhancedDeviceSupportDeviceType> excludedDeviceTypes;
+    private NativeBuffer readFdSet;
+    private NativeBuffer selectTimeout;
+    private bool disposed;
+
+    public JoystickDeviceMonitor(ConfigVars config, bool enableCustomDrivers) {
+        updateLoop = config.updateLoop;
+        useCustomDrivers = enableCustomDrivers;
+        incomingEvents = new Queue<DeviceEvent>();
+        pendingEvents = new Queue<DeviceEvent>();
+        joysticks = new List<IDeviceSource>();
+        excludedDeviceTypes = new List<EnhancedDeviceSupportDeviceType>(config.GetPlatformVar_enhancedDeviceSupportExcludedDeviceTypes());
+
+        try {
+            udevContext = LibudevLoader.OpenContext();
+            if (udevContext == IntPtr.Zero) return;
+        } catch (Exception) {
+            throw;
+        }
+
+        StartMonitor(udevContext);
+        ScanDevices(udevContext);
+
+        monitorThread = new Thread(MonitorThreadRun);
+        monitorThread.Start();
+        while (!monitorThread.IsAlive) {
+        }
+    }
+
+    public void ApplyPendingEvents() {
+        lock (incomingEvents) {
+            while (incomingEvents.Count > 0) {
+                pendingEvents.Enqueue(incomingEvents.Dequeue());
+            }
+        }
+
+        var changed = false;
+        while (pendingEvents.Count > 0) {
+            pendingEvents.Dequeue();
+            changed = true;
+        }
+
+        if (changed) RefreshDevices();
+    }
+
+    public IDeviceSource[] GetJoysticks() {
+        IDeviceSource[] result;
+        lock (joysticks) {
+            result = joysticks.ToArray();
+        }
+        return result;
+    }
+
+    public List<IGamepadSource> GetCustomJoysticks() {
+        var result = new List<IGamepadSource>();
+        lock (joysticks) {
+            for (int i = 0; i < joysticks.Count; i++) {
+                if (joysticks[i] is IGamepadSource) {
+                    result.Add(joysticks[i] as IGamepadSource);
+                }
+            }
+        }
+        return result;
+    }
+
+    // Starts the monitor
+    private void StartMonitor(IntPtr context) {
+        readFdSet = LinuxInputNative.CreateFdSet();
+        selectTimeout = new NativeBuffer(HidReportSizes.Timeval.Size);
+
+        udevMonitor = LibudevLoader.GetDeviceByPath(context, "udev");
+        LibudevLoader.AddMatchTag(udevMonitor, "input", null);
+        LibudevLoader.GetUsecSinceInit(udevMonitor);
+        monitorFd = LibudevLoader.GetNumValue(udevMonitor);
+    }
+
+    // Check for devices
+    private unsafe void ScanDevices(IntPtr context) {
+        SteamControllerFilter.Refresh();
+
+        IntPtr enumerator = IntPtr.Zero;
+        var devices = new List<DeviceInfo>();
+
+        try {
+            enumerator = LibudevLoader.GetMonitor(context);
+            LibudevLoader.GetAttributeValue(enumerator, "input");
+            LibudevLoader.CheckSysattr(enumerator, "event*");
+            LibudevLoader.GetMonitorFd(enumerator);
+
+            for (var entry = LibudevLoader.GetNextListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+                var syspath = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+                var device = LibudevLoader.FindDevice(context, syspath);
+                if (device == IntPtr.Zero) continue;
+
+                var parent = LibudevLoader.GetNextAncestor(device);
+                if (parent == IntPtr.Zero) {
+                    LibudevLoader.FreeList(device);
+                    continue;
+                }
+
+                if (LibudevLoader.GetDevtypeEntry(parent).ToString().StartsWith("input") && IsJoystick(parent)) {
+                    var info = new DeviceInfo();
+                    info.Label = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(parent));
+                    info.ProductName = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "name")));
+
+                    try {
+                        info.ManufacturerId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/vendor")), 16);
+                    } catch {
+                        // ignored
+                    }
+
+                    try {
+                        info.VendorId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/product")), 16);
+                    } catch {
+                        // ignored
+                    }
+
+                    if (SteamControllerFilter.IsFiltered((ushort)info.ManufacturerId, (ushort)info.VendorId)) {
+                        LibudevLoader.FreeList(device);
+                        continue;
+                    }
+
+                    devices.Add(info);
+
+                    info.Revision = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/bustype"));
+                    info.Model = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/version"));
+
+                    var bluetoothLink = LibudevLoader.FindAncestor(device, "bluetooth", "link");
+                    info.IsEnabled = bluetoothLink != IntPtr.Zero;
+                    if (!info.IsEnabled && !string.IsNullOrEmpty(info.Revision)) {
+                        uint busType;
+                        if (uint.TryParse(info.Revision, out busType) && busType == BusBluetooth) {
+                            info.IsEnabled = true;
+                        }
+                    }
+
+                    if (info.IsEnabled) {
+                        info.Vendor = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(bluetoothLink, "address"));
+                        info.Product = info.ProductName;
+                    } else {
+                        var usbDevice = LibudevLoader.FindAncestor(device, "usb", "usb_device");
+                        if (usbDevice != IntPtr.Zero) {
+                            info.Manufacturer = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "manufacturer")));
+                            info.Product = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "product")));
+                            info.Location = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "serial")));
+                        } else {
+                            info.Product = info.ProductName;
+                        }
+                    }
+
+                    HidDeviceEntry hidEntry = null;
+                    var hidEntries = new List<HidDeviceEntry>();
+                    FindHidDevices(context, device, hidEntries);
+                    for (int i = 0; i < hidEntries.Count; i++) {
+                        if (hidEntries[i].Device.ProductId == info.VendorId && hidEntries[i].Device.VendorId == info.ManufacturerId) {
+                            hidEntry = hidEntries[i];
+                            break;
+                        }
+                    }
+                    if (hidEntry != null) {
+                        var file = new DeviceFile();
+                        try {
+                            // Open HID device
+                            if (!file.Open(hidEntry.Device.Path, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.Blocking)) {
+                                throw new Exception("Could not open HID device");
+                            }
+
+                            OperandEncoding.EncodedSlot descriptor;
+                            var result = HidApiNative.GetReportDescriptor(file.Handle, out descriptor);
+                            if (result < 0) {
+                                throw new Exception();
+                            }
+
+                            HidApiNative.DescriptorInfo parsed;
+                            var parseResult = HidApiNative.ParseDescriptor(&(descriptor.Payload.Data), descriptor.Tag, out parsed);
+                            if (parseResult < 0) {
+                                throw new Exception();
+                            }
+
+                            info.Connection = new DeviceInfo2 {SystemPath = hidEntry.Device.Path, SystemName = hidEntry.DevicePath, VendorId = hidEntry.Device.VendorId, ProductId = hidEntry.Device.ProductId, ProductName = hidEntry.Device.ProductName, Version = hidEntry.Device.Version, Manufacturer = hidEntry.Device.Manufacturer, SerialNumber = hidEntry.Device.SerialNumber, UsagePage = hidEntry.Device.UsagePage, Usage = hidEntry.Device.Usage, Index = hidEntry.Device.InterfaceNumber, IsBluetooth = hidEntry.Device.Bus == HidApiNative.HidBusType.HID_API_BUS_BLUETOOTH, CapabilityFlags = parsed.Capabilities, SupportedFlags = parsed.Supported, StateFlags = parsed.State};
+                        } catch {
+                            // ignored
+                        } finally {
+                            if (file.IsOpen) file.Close();
+                        }
+                    }
+
+                    info.Names.Abs = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/abs"));
+                    info.Names.Ev = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ev"));
+                    info.Names.Ff = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ff"));
+                    info.Names.Key = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/key"));
+                    info.Names.Led = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/led"));
+                    info.Names.Msc = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/msc"));
+                    info.Names.Rel = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/rel"));
+                    info.Names.Snd = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/snd"));
+                    info.Names.Sw = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/sw"));
+
+                    info.Serial = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(device));
+                    info.Path = NativeStringReader.ReadString(LibudevLoader.GetDevtypeEntry(device));
+                    info.Description = NativeStringReader.ReadString(LibudevLoader.GetDevnodeEntry(device));
+                    info.HardwareId = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device));
+                    info.Tag = NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device));
+
+                    info.IsPrimaryDevice = LibudevLoader.GetMajor(device) == 1;
+                }
+
+                if (device != IntPtr.Zero) LibudevLoader.FreeList(device);
+            }
+        } catch {
+            // ignored
+        } finally {
+            if (enumerator != IntPtr.Zero) LibudevLoader.Unref(enumerator);
+        }
+
+        UpdateJoysticks(devices);
+    }
+
+    private static void FindHidDevices(IntPtr context, IntPtr device, List<HidDeviceEntry> results) {
+        if (results == null) throw new ArgumentNullException("results");
+
+        var enumerator = IntPtr.Zero;
+
+        try {
+            var hidParent = LibudevLoader.FindAncestor(device, "hid", null);
+            if (hidParent == IntPtr.Zero)
+                return;
+
+            enumerator = LibudevLoader.GetMonitor(context);
+            if (enumerator == IntPtr.Zero)
+                return;
+
+            LibudevLoader.GetAttributeValue(enumerator, "hidraw");
+            LibudevLoader.CompareDevices(enumerator, hidParent);
+
+            LibudevLoader.GetMonitorFd(enumerator);
+
+            for (var entry = LibudevLoader.GetNextListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+                var hidDevice = IntPtr.Zero;
+                HidApiNative.HidDeviceInfo hidInfo = null;
+
+                var path = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+                if (!string.IsNullOrEmpty(path)) {
+                    hidDevice = LibudevLoader.FindDevice(context, path);
+                    if (hidDevice == IntPtr.Zero) continue;
+
+                    hidInfo = HidApiNative.GetDeviceInfo(hidDevice);
+                    if (hidInfo != null) {
+                        results.Add(new HidDeviceEntry {Device = hidInfo, DevicePath = path});
+                    }
+                }
+
+                if (hidDevice != IntPtr.Zero) LibudevLoader.FreeList(hidDevice);
+            }
+        } catch {
+            // ignored
+        } finally {
+            if (enumerator != IntPtr.Zero) LibudevLoader.Unref(enumerator);
+        }
+    }
+
+    private void UpdateJoysticks(List<DeviceInfo> devices) {
+        var updated = new List<IDeviceSource>();
+        lock (joysticks) {
+            for (int i = 0; i < devices.Count; i++) {
+                var info = devices[i];
+                if (info == null) continue;
+                if (FindExisting(updated, info) != null) continue;
+                ControllerBase2 existing = FindExisting(joysticks, info);
+                if (existing != null) {
+                    updated.Add((IDeviceSource) existing);
+                } else {
+                    var created = CreateJoystick(info);
+                    if (created != null) updated.Add(created);
+                }
+            }
+
+            for (int i = 0; i < joysticks.Count; i++) {
+                if (updated.Contains(joysticks[i])) continue;
+                joysticks[i].Dispose();
+            }
+
+            joysticks.Clear();
+            for (int i = 0; i < updated.Count; i++) joysticks.Add(updated[i]);
+        }
+    }
+
+    private IDeviceSource CreateJoystick(DeviceInfo info) {
+        HidJoystick joystick;
+        try {
+            if (useCustomDrivers && info.Connection.HasValue) {
+                var skipDefault = info.Connection.Value.UsagePage != 1 || !UsageNameResolver.Default.IsKnownUsage(info.Connection.Value.Usage);
+                var driverType = HIDDeviceDriver.FindDriverId(info.ManufacturerId, info.VendorId, excludedDeviceTypes);
+                if (driverType != HIDDeviceDriver.DriverType.None) {
+                    var driver = HidControllerDriver.Create(info, driverType, updateLoop, driverPollRate);
+                    if (driver != null) return driver;
+                }
+                if (skipDefault) return null;
+            }
+        } catch {
+            Logger.LogWarning("Exception creating custom driver joystick. Will fall back to default joystick handling. Device special features will not be supported.");
+        }
+
+        joystick = HidJoystick.Create(info);
+        if (joystick == null) return null;
+        if (!joystick.IsReady) {
+            joystick.Dispose();
+            return null;
+        }
+
+        return joystick;
+    }
+
+    private void RefreshDevices() {
+        ScanDevices(udevContext);
+
+        if (DevicesChanged != null) DevicesChanged();
+    }
+
+    private ControllerBase2 FindExisting(List<IDeviceSource> list, DeviceInfo info) {
+        if (list == null || info == null) return null;
+        for (int i = 0; i < list.Count; i++) {
+            var candidate = list[i] as ControllerBase2;
+            if (candidate != null && candidate.HasCapability(info)) return candidate;
+        }
+        return null;
+    }
+
+    private static bool IsJoystick(IntPtr device) {
+        if (HasJoystickProperty(device)) return true;
+        for (int i = 0; i < 32; i++) {
+            if (!string.IsNullOrEmpty(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(device, "js" + i.ToString() + "/dev")))) return true;
+        }
+        try {
+            var vendorId = (ushort) Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(device, "id/vendor")), 16);
+            var productId = (ushort) Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(device, "id/product")), 16);
+            if (HidJoystick.IsKnownDevice(vendorId, productId)) return true;
+        } catch {
+            return false;
+        }
+        return false;
+    }
+
+    private static bool HasJoystickProperty(IntPtr device) {
+        var value = NativeStringReader.ReadString(LibudevLoader.GetPropertyEntry(device, JoystickProperty));
+        if (string.IsNullOrEmpty(value)) return false;
+        int number;
+        if (!int.TryParse(value, out number)) return false;
+        return number > 0;
+    }
+
+    private static void LogProperties(IntPtr device) {
+        for (var entry = LibudevLoader.GetSiblingNode(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+            var value = NativeStringReader.ReadString(LibudevLoader.GetActionEntry(entry));
+            Logger.Log("Property Name = " + name + " Value = " + value);
+        }
+    }
+
+    private static void LogTags(IntPtr device) {
+        for (var entry = LibudevLoader.GetLinkHandle(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+            Logger.Log("Tag Name = " + name);
+        }
+    }
+
+    private static void LogSysattrs(IntPtr device) {
+        for (var entry = LibudevLoader.GetFirstEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+            Logger.Log("Sysattr = " + name);
+        }
+    }
+
+    private static void LogDevlinks(IntPtr device) {
+        for (var entry = LibudevLoader.GetParentNode(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+            Logger.Log("Devlink = " + name);
+        }
+    }
+
+    private void HandleDeviceEvent(DeviceEvent deviceEvent) {
+    }
+
+    // Internal monitor thread start
+    private void MonitorThreadRun() {
+        while (!stopRequested) {
+            PollMonitor(monitorFd, udevMonitor);
+            Thread.Sleep(PollIntervalMs);
+        }
+    }
+
+    private void PollMonitor(int fd, IntPtr monitorHandle) {
+        lock (incomingEvents) {
+            // Receive all data available
+            LinuxInputNative.FdZero(readFdSet);
+            LinuxInputNative.FdSet(fd, readFdSet);
+            while (LinuxInputNative.Select(fd + 1, (IntPtr)readFdSet, IntPtr.Zero, IntPtr.Zero, (IntPtr)selectTimeout) >= 0 && LinuxInputNative.FdIsSet(fd, readFdSet)) {
+                // A device was added or removed
+                var device = LibudevLoader.GetEnumerator(monitorHandle);
+                if (device == IntPtr.Zero) return;
+                var model = NativeStringReader.ReadString(LibudevLoader.GetModelEntry(device));
+                var deviceEvent = new DeviceEvent(NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device)), NativeStringReader.ReadString(LibudevLoader.GetNameEntry(device)), NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device)), model);
+                incomingEvents.Enqueue(deviceEvent);
+                LibudevLoader.FreeList(device);
+            }
+        }
+    }
+
+    // Clean up monitor
+    private void StopMonitor(bool wait) {
+        if (monitorThread == null) return;
+        stopRequested = true;
+        if (wait) {
+            do {
+            } while (monitorThread.IsAlive);
+        }
+    }
+
+    #region Dispose
+
+    public void Dispose() {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    ~JoystickDeviceMonitor() {
+        Dispose(false);
+    }
+
+    protected virtual void Dispose(bool disposing) {
+        if (disposed) return;
+        if (disposing) {
+            for (int i = 0; i < joysticks.Count; i++) {
+                if (joysticks[i] != null) joysticks[i].Dispose();
+            }
+            joysticks.Clear();
+        }
+
+        StopMonitor(true);
+
+        if (udevContext != IntPtr.Zero) LibudevLoader.Release(udevContext);
+
+        disposed = true;
+    }
+
+    #endregion
+
+    private class HidDeviceEntry {
+        public HidApiNative.HidDeviceInfo Device;
+        public string DevicePath;
+    }
+}

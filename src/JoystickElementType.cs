@@ -1,0 +1,7 @@
+internal enum JoystickElementType : byte
+{
+    Button,
+    Axis,
+    Hat,
+    Ball
+}

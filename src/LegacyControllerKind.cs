@@ -1,0 +1,5 @@
+internal enum LegacyControllerKind
+{
+	Joystick,
+	Gamepad
+}
