@@ -70,7 +70,7 @@ internal class AxisCalibration {
 	public static AxisCalibration FromRaw(AxisData axisCalibration) {
 		// A null AxisData yields null, not an empty calibration.
 		if(axisCalibration == null) return null;
-		return AxisCalibration.Create(axisCalibration.Min, axisCalibration.Max, axisCalibration.Fuzz, axisCalibration.Flat, axisCalibration.Resolution);
+		return AxisCalibration.Create(axisCalibration.FirstValue, axisCalibration.SecondValue, axisCalibration.ThirdValue, axisCalibration.FourthValue, axisCalibration.FifthValue);
 	}
 	#endregion
 }

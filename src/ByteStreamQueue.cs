@@ -134,13 +134,13 @@ internal class ByteStreamQueue : IDisposable
         // later validate the block. Any short write leaves the block unrecorded, so a reader never
         // sees a partial block. For example, a 40-byte write that reports 32 written returns false
         // and leaves the metadata queue unchanged.
-        if (_ringBuffer.Enqueue(dataBuffer, dataLength, dataLength, out writtenBufferIndex, out enqueueCounter) < dataLength)
+        if (_ringBuffer.Write(dataBuffer, dataLength, dataLength, out writtenBufferIndex, out enqueueCounter) < dataLength)
             return false;
 
         // Create a new metadata object from the pool and setup the basic metadata for this entry.
 
         var m = _streamMetadataPool.Get();
-        // Offset and Token are the pair later handed to MetadataIsValid, and Length tells readers
+        // Offset and Token are the pair later handed to IsVersionValid, and Length tells readers
         // how many bytes to copy back. The record is then queued behind all earlier ones, which is
         // the order PeekMetadata and DequeueMetadata walk.
         m.Assign(writtenBufferIndex, dataLength, enqueueCounter, metadata);
@@ -677,7 +677,7 @@ internal class ByteStreamQueue : IDisposable
     /// </returns>
     QueuedChunk PeekMetadata()
     {
-        // Walks the front of the queue. A record whose offset and token fail MetadataIsValid
+        // Walks the front of the queue. A record whose offset and token fail IsVersionValid
         // points at overwritten bytes, so it is dequeued and discarded with the callback, and the
         // loop tries the next one. Because records are in enqueue order, the first valid one is
         // the oldest readable block still queued.
@@ -685,7 +685,7 @@ internal class ByteStreamQueue : IDisposable
         {
             var m = _streamMetadataOrder.Peek();
             // The valid record is only peeked, not dequeued, so it stays at the front.
-            if (_ringBuffer.MetadataIsValid(m.Offset, m.Token))
+            if (_ringBuffer.IsVersionValid(m.Offset, m.Token))
                 return m;
             // Dequeue removes the same record that Peek just returned.
             var nm = _streamMetadataOrder.Dequeue();
@@ -709,7 +709,7 @@ internal class ByteStreamQueue : IDisposable
         while (_streamMetadataOrder.Count > 0)
         {
             var m = _streamMetadataOrder.Dequeue();
-            if (_ringBuffer.MetadataIsValid(m.Offset, m.Token))
+            if (_ringBuffer.IsVersionValid(m.Offset, m.Token))
                 return m;
             // Stale records are discarded with the callback, just as in PeekMetadata.
             PopMetadata(m);

@@ -24,6 +24,12 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
     public abstract InputDeviceType DeviceType { get; }
     public abstract bool IsConnected { get; }
     public abstract int DeviceIndex { get; }
+    public DeviceInfo Info { get { return this.GetDeviceInfo(); } }
+    public string ProductName { get { return this.GetProduct(); } }
+    public string Manufacturer { get { return this.GetManufacturer(); } }
+    public int VendorId { get { return this.GetProductId(); } } // DeviceInfo.ProductId holds the vendor id
+    public int ProductId { get { return this.GetVendorId(); } } // DeviceInfo.VendorId holds the product id
+    public bool IsBluetooth { get { return this.GetIsEnabled(); } }
 
     // Methods
 

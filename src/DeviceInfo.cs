@@ -6,15 +6,15 @@ internal class DeviceInfo
 
     public class ProductStrings
     {
-        public string PrimaryName;
-        public string SecondaryName;
-        public string SerialText;
-        public string ManufacturerText;
-        public string ProductText;
-        public string VendorText;
-        public string LocationText;
-        public string RevisionText;
-        public string ModelText;
+        public string Abs;
+        public string Ev;
+        public string Ff;
+        public string Key;
+        public string Led;
+        public string Msc;
+        public string Rel;
+        public string Snd;
+        public string Sw;
     }
 
     // Fields

@@ -12,7 +12,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
     ///////////////////////////
 
     private readonly DeviceFile hidraw;
-    private readonly AsyncWriteQueue asyncWriteThread;
+    private readonly HidOutputSender asyncWriteThread;
     private readonly InputReportReader asyncReadThread;
     private readonly DeviceInfo2 deviceStreamInfo;
 
@@ -25,7 +25,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
     public RawHidDevice(DeviceInfo2 deviceStreamInfo, uint platformDeviceIndex) {
         hidraw = new DeviceFile();
         this.deviceStreamInfo = deviceStreamInfo;
-        asyncWriteThread = new AsyncWriteQueue(WriteSync);
+        asyncWriteThread = new HidOutputSender(WriteSync);
         asyncReadThread = new InputReportReader(
             deviceStreamInfo.SystemPath,
             (int)deviceStreamInfo.CapabilityFlags,
@@ -74,7 +74,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
 
     public void WriteAsync(OutputReport outputReport, int timeoutMs) {
         if (!hidraw.CanWrite) return;
-        asyncWriteThread.Enqueue(outputReport, timeoutMs);
+        asyncWriteThread.Write(outputReport, timeoutMs);
     }
 
     public bool ReadSync(IntPtr buffer, int bytesToRead, int timeoutMs) {
@@ -213,14 +213,14 @@ internal sealed class HidControllerDriver : ControllerBase {
             driver.InputReceived += OnDataReceived;
 
             // Open the native device for communication
-            if (!driver.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + controllerName + ".");
+            if (!driver.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + GetProductName() + ".");
 
             // Create driver
             HIDDeviceDriver hidDeviceDriver = HIDDeviceDriver.GetDriver(
                 driverType,
                 new HIDDeviceDriver.InitArgs(
                     updateLoop: updateLoopSetting,
-                    initialAxisCalibrationMode: joystickId.IsEnabled ? BusType.Manual : BusType.Automatic,
+                    initialAxisCalibrationMode: joystickId.IsEnabled ? BusType.Bluetooth : BusType.USB,
                     axisCenter: 65535,
                     axisZero: -65535,
                     axisDeadZone: -1,
@@ -266,7 +266,7 @@ internal sealed class HidControllerDriver : ControllerBase {
     // Callback for device's InputReceived event
     private void OnDataReceived(IntPtr buffer, int bytesRead, double time) {
         if (bytesRead <= 0) return; // not a valid report
-        HIDDeviceDriver driver = _Driver as HIDDeviceDriver;
+        HIDDeviceDriver driver = hidDriver as HIDDeviceDriver;
         if (driver.ParseInputReport(buffer, bytesRead, time)) {
             // Update the data sets
             UpdateButtonData(driver);
@@ -331,9 +331,9 @@ internal sealed class HidControllerDriver : ControllerBase {
         return hatCalibrators[index].HatAngle;
     }
 
-    public override bool IsConnected { get { return _Driver.VibrationMotorCount > 0; } }
+    public override bool IsConnected { get { return hidDriver.VibrationMotorCount > 0; } }
 
-    public override int DeviceIndex { get { return _Driver.VibrationMotorCount; } }
+    public override int DeviceIndex { get { return hidDriver.VibrationMotorCount; } }
 
     public override void GetElementNames(int index, out string name, out string description) {
         name = null;
@@ -346,7 +346,7 @@ internal sealed class HidControllerDriver : ControllerBase {
 
     // Configures the controller for this platform
     private void ConfigureController() {
-        HIDDeviceDriver driver = _Driver as HIDDeviceDriver;
+        HIDDeviceDriver driver = hidDriver as HIDDeviceDriver;
 
         // Counts
         buttonCount = driver.ButtonCount;
@@ -395,7 +395,7 @@ internal sealed class HidControllerDriver : ControllerBase {
     private void UpdateAxes(HIDDeviceDriver driver) {
         if (axisCount == 0) return;
         for (int i = 0; i < axisCount; i++) {
-            axisCalibrators[i].rawValue = unchecked((uint)driver.axes[i].rawValue);
+            axisCalibrators[i].RawValue = unchecked((uint)driver.axes[i].rawValue);
         }
     }
 

@@ -74,4 +74,17 @@ internal static partial class EncryptedConfigLoader {
                 return null;
         }
     }
+
+    // The encrypted mapping data is not part of this project: there is none for any platform, so SDL's own mappings apply.
+    private static byte[] GetWindowsData() {
+        return null;
+    }
+
+    private static byte[] GetOSXData() {
+        return null;
+    }
+
+    private static byte[] GetLinuxData() {
+        return null;
+    }
 }

@@ -15,7 +15,7 @@ internal class HidAxisElement : InputStateBase {
 
 		// The set uses the configured update loop and has a single slot, so only index 0 is used.
 		this.buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);
-		SetButtonState(newValue, Rewired.ReInput.realTime);
+		SetValue(newValue, Rewired.ReInput.realTime);
 	}
 	#endregion
 
@@ -28,15 +28,15 @@ internal class HidAxisElement : InputStateBase {
 		}
 	}
 
-	public void SetUpdateLoop2(Rewired.UpdateLoopType newUpdateLoopType) {
+	public void Update(Rewired.UpdateLoopType newUpdateLoopType) {
 		this.buttonLoopSet.SetUpdateLoop(newUpdateLoopType);
 	}
 
-	public void ClearFrameFlag() {
+	public void Reset() {
 		this.buttonLoopSet.Current.ClearWasTrueThisFrame();
 	}
 
-	public void SetButtonState(int newValue, double newValueRealTime){
+	public void SetValue(int newValue, double newValueRealTime){
 		currentValue = newValue;
 		// Negative values neither press the button nor set wasChanged.
 		if(!this.wasChanged && newValue > 0) {

@@ -1,7 +1,7 @@
 /*
- * Holds one raw integer input and reports it as a float through Value2. How it scales depends on
- * the factory used: FromCalibration rescales by the AxisData range, FromConfig rescales by the
- * HidValueCaps logical range, and FromValue returns the raw number. SetState and AddValue stamp
+ * Holds one raw integer input and reports it as a float through Value. How it scales depends on
+ * the factory used: FromAbsInfo rescales by the AxisData range, FromValueCaps rescales by the
+ * HidValueCaps logical range, and FromCode returns the raw number. SetState and AddValue stamp
  * the time that ResetTimeout is measured from.
  */
 using r = Rewired.Utils.MathTools;
@@ -17,7 +17,7 @@ internal class HidButtonElement : InputStateBase {
 
 	#region Constructors
 	/// <summary>
-	/// This constructor leaves Calibration non-absolute, so Value2 never takes the calibrated
+	/// This constructor leaves Calibration non-absolute, so Value never takes the calibrated
 	/// branch for elements built here.
 	/// </summary>
 	private HidButtonElement(int elementIdentifierId, HidValueCaps elementSource = null)
@@ -32,7 +32,7 @@ internal class HidButtonElement : InputStateBase {
 		: base(elementIdentifierId)
 	{
 		this.Calibration = AxisCalibration.FromRaw(axisCalibration);
-		SetState(axisCalibration.RawValue, Rewired.ReInput.realTime);
+		SetState(axisCalibration.Version, Rewired.ReInput.realTime);
 	}
 	#endregion
 
@@ -42,7 +42,7 @@ internal class HidButtonElement : InputStateBase {
 		set { usesConfig = value; }
 	}
 
-	public float Value2 {
+	public float Value {
 
 		get {
 			// Uses the specified calibration
@@ -55,14 +55,14 @@ internal class HidButtonElement : InputStateBase {
 
 			// Calibrate using controller source
 			if(this.usesConfig){
-				int src = valueCaps?.DefaultValue ?? 0;
-				// If no value has arrived within ResetTimeout seconds of the last SetState, the
-				// stored value reverts to DefaultValue, so reading this property can change Value.
-				if(this.valueCaps != null && this.valueCaps.ResetTimeout > 0.0f && Rewired.ReInput.realTime > this.lastValueTime + this.valueCaps.ResetTimeout) {
+				int src = valueCaps?.ZeroPoint ?? 0;
+				// If no value has arrived within Timeout seconds of the last SetState, the
+				// stored value reverts to ZeroPoint, so reading this property can change RawValue.
+				if(this.valueCaps != null && this.valueCaps.Timeout > 0.0f && Rewired.ReInput.realTime > this.lastValueTime + this.valueCaps.Timeout) {
 					currentValue = src;
 				}
 				if(this.valueCaps != null) { 
-					return r.ValueInNewRange((float)currentValue, this.valueCaps.LogicalMin, this.valueCaps.LogicalMax, -1.0f, 1.0f);
+					return r.ValueInNewRange((float)currentValue, this.valueCaps.Minimum, this.valueCaps.Maximum, -1.0f, 1.0f);
 				} else {
 					return (float)currentValue;
 				}
@@ -91,19 +91,19 @@ internal class HidButtonElement : InputStateBase {
 
 	#region Static
 
-	public static HidButtonElement FromValue(int elementIdentifierId) {
+	public static HidButtonElement FromCode(int elementIdentifierId) {
 		// The cast selects the HidValueCaps constructor, because a bare null would match both
 		// constructors.
 		return new HidButtonElement(elementIdentifierId, (HidValueCaps)null);
 	}
 		
-	public static HidButtonElement FromConfig(int elementIdentifierId, HidValueCaps elementSource) {
+	public static HidButtonElement FromValueCaps(int elementIdentifierId, HidValueCaps elementSource) {
 		return new HidButtonElement(elementIdentifierId, elementSource) {
 			usesConfig = true
 		};
 	}
 		
-	public static HidButtonElement FromCalibration(int elementIdentifierId, AxisData axisCalibration) { 
+	public static HidButtonElement FromAbsInfo(int elementIdentifierId, AxisData axisCalibration) { 
 		return new HidButtonElement(elementIdentifierId, axisCalibration); 
 	}
 	#endregion

@@ -9,7 +9,7 @@ using r = Rewired.Utils.MathTools;
 internal class HidHatElement : InputStateBase {
 
 	#region Public Members
-	public readonly int Index;
+	public readonly int SecondCode;
 	#endregion
 
 	#region Private Member Fields
@@ -31,12 +31,12 @@ internal class HidHatElement : InputStateBase {
 		get { return verticalValue; }
 	}
 
-	public void FormatValues(out string str0, out string str1) {
+	public void GetNames(out string str0, out string str1) {
 		str0 = " Value: " + currentValue + " " + horizontalCalibration;
 		str1 = " Value: " + verticalValue + " " + verticalCalibration;
 	}
 
-	public int Angle {
+	public int Direction {
 
 		/// <summary> Get angle: Returns value in 1/100 degrees from 0 to 35999</summary>
 		get {
@@ -57,7 +57,7 @@ internal class HidHatElement : InputStateBase {
 	public HidHatElement(int elementIdentifierId, int elementIdentifierId2, AxisData calibrationX, AxisData calibrationY)
 		: base(elementIdentifierId) {
 
-		this.Index = elementIdentifierId2;
+		this.SecondCode = elementIdentifierId2;
 		this.horizontalCalibration = AxisCalibration.FromRaw(calibrationX);
 		this.verticalCalibration = AxisCalibration.FromRaw(calibrationY);
 		double now = Rewired.ReInput.realTime;

@@ -307,7 +307,7 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
 
     public override bool IsConnected {
-        get { return HidSettings.Extras.SupportsRumble; }
+        get { return GetDeviceInfo().Extras.SupportsRumble; }
     }
     
     public override int DeviceIndex {
@@ -373,7 +373,7 @@ internal sealed partial class HidJoystick : ControllerBase {
                 for(int code = 16; code <= 23; code += 2) {
                     if(NativeBitSet.IsBitSet(code, absBits) || NativeBitSet.IsBitSet(code + 1, absBits)) {
                         if(ReadAbsInfo(code, _reportReader)) {
-                            HidAbsInfoSnapshot firstInfo = new HidAbsInfoSnapshot(HidReportReader.GetPointer(_reportReader));
+                            AxisData firstInfo = new AxisData(HidReportReader.GetPointer(_reportReader));
                             if(ReadAbsInfo(code + 1, _reportReader)) {
                                 hats.Add(new HidHatElement(code, code + 1, firstInfo, HidReportReader.GetPointer(_reportReader)));
                             }
@@ -407,10 +407,10 @@ internal sealed partial class HidJoystick : ControllerBase {
     private void PollAllStates() {
         double time = Rewired.ReInput.realTime;
         for(int i = 0; i < _buttonCount; i++) {
-            if(_buttons[i].Descriptor.IsPolled) {
+            if(_buttons[i].Calibration.IsAbsolute) {
                 if(ReadAbsInfo(_buttons[i].Code, _reportReader)) {
                     _reportReader.Refresh();
-                    _buttons[i].SetValue(_reportReader.Value, time);
+                    _buttons[i].SetState(_reportReader.Value, time);
                 }
             }
         }
@@ -426,6 +426,42 @@ internal sealed partial class HidJoystick : ControllerBase {
         ReadKeyStates(_keyStateBuffer);
         for(int i = 0; i < _axisCount; i++) {
             _axes[i].SetValue(GetBit(_axes[i].Code, _keyStateBuffer), time);
+        }
+    }
+
+    private unsafe void ReadEvents() {
+        double time = Rewired.ReInput.realTime;
+        fixed(HidNativeInterop.HidReportItem* items = _reportItems) {
+            int bytesRead;
+            do {
+                bytesRead = _deviceFile.ReadBytes((System.IntPtr)items, _reportItemsSize);
+                if(bytesRead < 0 && System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 19) _deviceFile.Close(); // ENODEV: the device was removed
+                for(int i = 0; i < bytesRead / _reportItemSize; i++) {
+                    int code = items[i].Code;
+                    int value = items[i].Value;
+                    switch(items[i].Type) {
+                        case 0: // EV_SYN
+                            if(code == 3) PollAllStates(); // SYN_DROPPED: events were lost, read the whole state again
+                            break;
+                        case 1: // EV_KEY
+                            if(_axesByCode != null && _axesByCode.ContainsKey(code)) _axesByCode[code].SetValue(value, time);
+                            break;
+                        case 2: // EV_REL
+                            if(_buttonsByCode != null && _buttonsByCode.ContainsKey(code)) {
+                                if(_buttonsByCode[code].UsesConfig) _buttonsByCode[code].SetState(value, time);
+                                else _buttonsByCode[code].AddValue(value, time);
+                            }
+                            break;
+                        case 3: // EV_ABS
+                            if(code >= 16 && code <= 23) { // hat axes: the hat is keyed by its X code
+                                if(_hatsByCode != null && _hatsByCode.ContainsKey(code - ((code - 16) & 1))) _hatsByCode[code - ((code - 16) & 1)].SetAxisValue(value, (code - 16) & 1, time);
+                            } else if(_buttonsByCode != null && _buttonsByCode.ContainsKey(code)) {
+                                _buttonsByCode[code].SetState(value, time);
+                            }
+                            break;
+                    }
+                }
+            } while(bytesRead >= _reportItemSize);
         }
     }
 
@@ -447,10 +483,10 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
 
     private HidButtonElement CreateButtonElement(int code) {
-        if(HidDeviceLookup.HasRelativeAxisInfo((ushort)VendorId, (ushort)ProductId, null) && code >= 0 && code <= 15) {
-            float scale = HidDeviceLookup.GetRelativeAxisScale((ushort)VendorId, (ushort)ProductId, null);
+        if(SpaceMouseDevices.IsSupported((ushort)VendorId, (ushort)ProductId, null) && code >= 0 && code <= 15) {
+            float scale = SpaceMouseDevices.GetDeadZone((ushort)VendorId, (ushort)ProductId, null);
             int min, max, flat;
-            HidDeviceLookup.GetRelativeAxisRange((ushort)VendorId, (ushort)ProductId, out min, out max, out flat);
+            SpaceMouseDevices.TryGetAxisRanges((ushort)VendorId, (ushort)ProductId, out min, out max, out flat);
             return HidButtonElement.FromValueCaps(code, new HidValueCaps(min, max, flat, scale));
         }
         return HidButtonElement.FromCode(code);
@@ -476,6 +512,6 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
 
     public static bool IsSupportedDevice(ushort vendorId, ushort productId) {
-        return HidDeviceLookup.IsSupported(vendorId, productId, null);
+        return SpaceMouseDevices.IsKnownDevice(vendorId, productId, null);
     }
 }

@@ -38,10 +38,10 @@ internal sealed class HidOutputSender : IDisposable {
         _syncRoot = new object();
     }
 
-    public void Write(WULwCYTmNchyKOLsrTioqolbQIXX reportData, int timeoutMs) {
+    public void Write(OutputReport reportData, int timeoutMs) {
         lock (_syncRoot) {
             if (disposed) return;
-            if (!reportData.uzwklgjdALpGyopeAjGQACYcLNDi) return;
+            if (!reportData.isValid) return;
             if (!EnsureInitialized()) return;
             lock (_inputBuffer) {
                 _inputBuffer.Store(ref reportData, timeoutMs);
@@ -194,22 +194,22 @@ internal sealed class HidOutputSender : IDisposable {
         /// Copies the caller's bytes into this entry's own buffer
         /// so the buffer can be safely swapped without sharing.
         /// </summary>
-        public void Store(ref WULwCYTmNchyKOLsrTioqolbQIXX report, int timeoutMs) {
+        public void Store(ref OutputReport report, int timeoutMs) {
             _full = false;
-            if (!report.uzwklgjdALpGyopeAjGQACYcLNDi) return;
+            if (!report.isValid) return;
             _entry = new PendingReport();
             _entry.Report = report;
             _entry.TimeoutMs = timeoutMs;
-            if (_reportBuffer.Length < report.AxAMrPiQEoScrWmNpdNIZBbPyfCc) {
-                if (!_reportBuffer.Resize(report.AxAMrPiQEoScrWmNpdNIZBbPyfCc, false)) return;
+            if (_reportBuffer.Length < report.length) {
+                if (!_reportBuffer.Resize(report.length, false)) return;
             }
             try {
-                _reportBuffer.Write(report.nIHYcFpgFeaHRVbOoCbDpmiZCLFt, report.AxAMrPiQEoScrWmNpdNIZBbPyfCc, report.AxAMrPiQEoScrWmNpdNIZBbPyfCc, 0, 0);
+                _reportBuffer.Write(report.data, report.length, report.length, 0, 0);
             } catch {
                 return;
             }
-            _entry.Report.nIHYcFpgFeaHRVbOoCbDpmiZCLFt = _reportBuffer.Pointer;
-            _entry.Report.AxAMrPiQEoScrWmNpdNIZBbPyfCc = _reportBuffer.Length;
+            _entry.Report.data = _reportBuffer.Pointer;
+            _entry.Report.length = _reportBuffer.Length;
             _buffSize = timeoutMs;
             _full = true;
         }
@@ -248,11 +248,11 @@ internal sealed class HidOutputSender : IDisposable {
         }
 
         public struct PendingReport {
-            public WULwCYTmNchyKOLsrTioqolbQIXX Report;
+            public OutputReport Report;
             public int TimeoutMs;
         }
     }
 
     /// <summary>delegate signature for the send path</summary>
-    public delegate bool WriteReportHandler(WULwCYTmNchyKOLsrTioqolbQIXX report, int timeoutMs);
+    public delegate bool WriteReportHandler(OutputReport report, int timeoutMs);
 }

@@ -6,6 +6,21 @@ internal interface IGamepadSource : IDeviceSource, System.IDisposable
 	bool HasRumble { get; }
 	Rewired.InputSource SourceKind { get; }
 	bool HasMotion { get; }
+	System.Guid DeviceInstanceGuid { get; }
+	System.Guid DevicePersistentGuid { get; }
+	string DeviceName { get; }
+	string SystemName { get; }
+	Rewired.PidVid DevicePidVid { get; }
+	int HardwareVersion { get; }
+	int SortOrder { get; }
+	bool IsBluetoothDevice { get; }
+	Rewired.Controller.Extension ControllerExtension { get; }
+	System.Guid instanceGuid { get; }
+	string name { get; }
+	bool isWiredBT { get; }
+	string productName { get; }
+	string manufacturerName { get; }
+	object identifier { get; }
 
 	void SetRumble(int value);
 	float GetAxisState(int axisIndex);
@@ -13,4 +28,6 @@ internal interface IGamepadSource : IDeviceSource, System.IDisposable
 	bool IsButtonDown(int buttonIndex);
 	int GetHatValue(int hatIndex);
 	void GetElementNames(int index, out string name, out string identifier);
+	void StartPolling();
+	void StopPolling();
 }

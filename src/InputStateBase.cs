@@ -5,21 +5,21 @@
 internal abstract class InputStateBase {
 	#region Public Members
 
-	public readonly int Id;
+	public readonly int Code;
 	#endregion
 
 	#region Constructors
 	public InputStateBase(int elementIdentifierId) {
-		this.Id = elementIdentifierId;
+		this.Code = elementIdentifierId;
 	}
 	#endregion
 
 	#region Public Properties
-	public int Value {
+	public int RawValue {
 		get { return currentValue;  }
 	}
 	
-	public bool HasChanged {
+	public bool IsMotion {
 		get { return this.wasChanged; }
 	}
 	#endregion

@@ -232,42 +232,6 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
             return new Rewired.ControllerDisconnectedEventArgs(rewiredIdValue);
         }
 
-        private void UpdateAxes() {
-            if (axisCount <= 0) return;
-
-            Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base platformMap;
-            if (hardwareMap.map.platform == Rewired.InputPlatform.Linux) {
-                platformMap = (Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base)hardwareMap.map;
-            } else {
-                return;
-            }
-
-            Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base.Axis[] axes = platformMap.Axes_orig;
-            if (axes == null) return;
-
-            for (int i = 0; i < axes.Length; i++) {
-                UpdateAxis(axes[i], i);
-            }
-        }
-
-        private void UpdateButtons() {
-            if (buttonCount <= 0) return;
-
-            Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base platformMap;
-            if (hardwareMap.map.platform == Rewired.InputPlatform.Linux) {
-                platformMap = (Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base)hardwareMap.map;
-            } else {
-                return;
-            }
-
-            Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base.Button[] buttons = platformMap.Buttons_orig;
-            if (buttons == null) return;
-
-            for (int i = 0; i < buttons.Length; i++) {
-                UpdateButton(buttons[i], i);
-            }
-        }
-
         private void UpdateAxis(Rewired.Data.Mapping.HardwareJoystickMap.Platform_Linux_Base.Axis element, int index) {
             if (index >= axisCount) throw new System.Exception("Number of axes in hardware map does not match number of axes found in controller!");
 

@@ -108,7 +108,7 @@ internal class JoystickDeviceMonitor : IDisposable {
 
     // Check for devices
     private unsafe void ScanDevices(IntPtr context) {
-        SteamControllerFilter.Refresh();
+        SteamControllerFilter.Initialize();
 
         IntPtr enumerator = IntPtr.Zero;
         var devices = new List<DeviceInfo>();
@@ -136,7 +136,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                     info.ProductName = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "name")));
 
                     try {
-                        info.ManufacturerId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/vendor")), 16);
+                        info.ProductId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/vendor")), 16);
                     } catch {
                         // ignored
                     }
@@ -147,7 +147,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                         // ignored
                     }
 
-                    if (SteamControllerFilter.IsFiltered((ushort)info.ManufacturerId, (ushort)info.VendorId)) {
+                    if (SteamControllerFilter.ShouldIgnoreDevice((ushort)info.ProductId, (ushort)info.VendorId)) {
                         LibudevLoader.FreeList(device);
                         continue;
                     }
@@ -184,7 +184,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                     var hidEntries = new List<HidDeviceEntry>();
                     FindHidDevices(context, device, hidEntries);
                     for (int i = 0; i < hidEntries.Count; i++) {
-                        if (hidEntries[i].Device.ProductId == info.VendorId && hidEntries[i].Device.VendorId == info.ManufacturerId) {
+                        if (hidEntries[i].Device.ProductId == info.VendorId && hidEntries[i].Device.VendorId == info.ProductId) {
                             hidEntry = hidEntries[i];
                             break;
                         }
@@ -204,7 +204,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                             }
 
                             HidApiNative.DescriptorInfo parsed;
-                            var parseResult = HidApiNative.ParseDescriptor(&(descriptor.Payload.Data), descriptor.Tag, out parsed);
+                            var parseResult = HidApiNative.ParseDescriptor(&(descriptor.Payload.Value), descriptor.Tag, out parsed);
                             if (parseResult < 0) {
                                 throw new Exception();
                             }
@@ -233,7 +233,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                     info.HardwareId = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device));
                     info.Tag = NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device));
 
-                    info.IsPrimaryDevice = LibudevLoader.GetMajor(device) == 1;
+                    info.Flag = LibudevLoader.GetMajor(device) == 1;
                 }
 
                 if (device != IntPtr.Zero) LibudevLoader.FreeList(device);
@@ -321,7 +321,7 @@ internal class JoystickDeviceMonitor : IDisposable {
         try {
             if (useCustomDrivers && info.Connection.HasValue) {
                 var skipDefault = info.Connection.Value.UsagePage != 1 || !UsageNameResolver.Default.IsKnownUsage(info.Connection.Value.Usage);
-                var driverType = HIDDeviceDriver.FindDriverId(info.ManufacturerId, info.VendorId, excludedDeviceTypes);
+                var driverType = HIDDeviceDriver.FindDriverId(info.ProductId, info.VendorId, excludedDeviceTypes);
                 if (driverType != HIDDeviceDriver.DriverType.None) {
                     var driver = HidControllerDriver.Create(info, driverType, updateLoop, driverPollRate);
                     if (driver != null) return driver;
@@ -365,7 +365,7 @@ internal class JoystickDeviceMonitor : IDisposable {
         try {
             var vendorId = (ushort) Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(device, "id/vendor")), 16);
             var productId = (ushort) Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(device, "id/product")), 16);
-            if (HidJoystick.IsKnownDevice(vendorId, productId)) return true;
+            if (HidJoystick.IsSupportedDevice(vendorId, productId)) return true;
         } catch {
             return false;
         }

@@ -514,8 +514,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
 			[CustomObfuscation(rename = false)]
 			public void Update() {
-				ArlTCkoRBPqnuEsgSDvMVdELQtyh();
-				AEAHjIcXtSEfEPPlgzGmCNWjMOXnA();
+				UpdateAxes();
+				UpdateButtons();
 				if (!_hasReceivedInput) {
 					if (SourceJoystick.HasMotion) {
 						_hasReceivedInput = true;
@@ -567,6 +567,52 @@ internal partial class JoystickInputManager : PlatformInputManager {
 			[CustomObfuscation(rename = false)]
 			public ControllerDisconnectedEventArgs ToControllerDisconnectedEventArgs() {
 				return new ControllerDisconnectedEventArgs(_rewiredId);
+			}
+
+			private void UpdateAxes() {
+				if (AxisCount <= 0) return;
+
+				HardwareJoystickMap.Platform_InternalDriver_Base driverMap = _hardwareMap.map as HardwareJoystickMap.Platform_InternalDriver_Base;
+				if (driverMap != null) {
+					if (driverMap.Axes_orig == null) return;
+					for (int i = 0; i < driverMap.Axes_orig.Length; i++) {
+						UpdateInternalDriverAxis(driverMap.Axes_orig[i], i);
+					}
+					return;
+				}
+
+				HardwareJoystickMap.Platform_Linux_Base platformMap = _hardwareMap.map as HardwareJoystickMap.Platform_Linux_Base;
+				if (platformMap == null) return;
+
+				HardwareJoystickMap.Platform_Linux_Base.Axis[] axes = platformMap.Axes_orig;
+				if (axes == null) return;
+
+				for (int i = 0; i < axes.Length; i++) {
+					UpdateAxis(axes[i], i);
+				}
+			}
+
+			private void UpdateButtons() {
+				if (ButtonCount <= 0) return;
+
+				HardwareJoystickMap.Platform_InternalDriver_Base driverMap = _hardwareMap.map as HardwareJoystickMap.Platform_InternalDriver_Base;
+				if (driverMap != null) {
+					if (driverMap.Buttons_orig == null) return;
+					for (int i = 0; i < driverMap.Buttons_orig.Length; i++) {
+						UpdateInternalDriverButton(driverMap.Buttons_orig[i], i);
+					}
+					return;
+				}
+
+				HardwareJoystickMap.Platform_Linux_Base platformMap = _hardwareMap.map as HardwareJoystickMap.Platform_Linux_Base;
+				if (platformMap == null) return;
+
+				HardwareJoystickMap.Platform_Linux_Base.Button[] buttons = platformMap.Buttons_orig;
+				if (buttons == null) return;
+
+				for (int i = 0; i < buttons.Length; i++) {
+					UpdateButton(buttons[i], i);
+				}
 			}
 
 			private void UpdateAxis(HardwareJoystickMap.Platform_Linux_Base.Axis axis, int index) {
@@ -689,10 +735,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				if (hatValue < 0) return false;
 				if (_hardwareMap.isUnknownController && !InputTools.HandleForced4WayHatsOnUnknownControllers(directionIndex, ref hatType)) return false;
 				int targetAngle = 4500 * directionIndex;
-				if (hatType == HatType._4Way && hatValue != targetAngle) return false;
+				if (hatType == HatType.EightWay && hatValue != targetAngle) return false;
 				int wrapThreshold;
 				int tolerance;
-				if (hatType == HatType._4Way) {
+				if (hatType == HatType.EightWay) {
 					wrapThreshold = 31500;
 					tolerance = 4500;
 				} else {
@@ -858,10 +904,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
 			private bool IsHatDirectionActiveRaw(int hatValue, int directionIndex, HatType hatType) {
 				if (hatValue < 0) return false;
 				int targetAngle = 4500 * directionIndex;
-				if (hatType == HatType._4Way && hatValue != targetAngle) return false;
+				if (hatType == HatType.EightWay && hatValue != targetAngle) return false;
 				int wrapThreshold;
 				int tolerance;
-				if (hatType == HatType._4Way) {
+				if (hatType == HatType.EightWay) {
 					wrapThreshold = 31500;
 					tolerance = 4500;
 				} else {

@@ -422,9 +422,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetModelEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetModelEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetModelEntry(list_entry) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetListEntryByName(IntPtr list, string key)
+	public static NativeStringReader GetSysattrValue(IntPtr device, string sysattr)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetListEntryByName(list, key) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetListEntryByName(list, key) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetListEntryByName(list, key) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysattrValue(device, sysattr) : default(NativeStringReader)));
 	}
 
 	public static IntPtr GetFirstEntry(IntPtr hwdb)

@@ -36,6 +36,24 @@ internal abstract class ControllerBase : ControllerBase2, IGamepadSource, IDevic
 
 	public abstract void GetElementNames(int index, out string name, out string longName);
 
+	public Guid DeviceInstanceGuid { get { return GetIdentityGuid(); } }
+	public Guid DevicePersistentGuid { get { return GetFallbackGuid(); } }
+	public string DeviceName { get { return GetProduct(); } }
+	public string SystemName { get { return GetProductName(); } }
+	public PidVid DevicePidVid { get { return GetPidVid(); } }
+	public int HardwareVersion { get { int version; return int.TryParse(GetDeviceInfo().Model, System.Globalization.NumberStyles.HexNumber, null, out version) ? version : 0; } } // udev "id/version", hex
+	public int SortOrder { get { return GetInstanceId(); } }
+	public bool IsBluetoothDevice { get { return GetIsEnabled(); } }
+	public Controller.Extension ControllerExtension { get { return GetExtension(); } }
+	public Guid instanceGuid { get { return GetIdentityGuid(); } }
+	public string name { get { return GetProductName(); } }
+	public bool isWiredBT { get { return GetIsEnabled(); } }
+	public string productName { get { return GetProduct(); } }
+	public string manufacturerName { get { return GetManufacturer(); } }
+	public object identifier { get { return GetPidVid(); } }
+	public void StartPolling() { ResetDevice(); }
+	public void StopPolling() { ReleaseDevice(); }
+
 	protected ControllerBase(DeviceInfo deviceInfo)
 		: base(deviceInfo)
 	{

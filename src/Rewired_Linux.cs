@@ -1,44 +1,44 @@
-internal class RangeLimits {
+internal class HidValueCaps {
     public int ZeroPoint;
     public float Timeout;
     public int Minimum = -2147483648;
     public int Maximum = -2147483648;
-    public RangeLimits(int minimum, int maximum, int zero, float timeout) {
+    public HidValueCaps(int minimum, int maximum, int zero, float timeout) {
         Minimum = minimum;
         Maximum = maximum;
         ZeroPoint = zero;
         Timeout = timeout;
     }
 }
-internal class InputFlags {
-    public int Mode;
-    public bool Flag1;
-    public bool Flag2;
-    public bool Flag3;
-    public bool Flag4;
-    public bool Flag5;
-    public bool Flag6;
-    public bool Flag7;
-    public bool Flag8;
-    public bool Flag9;
-    public bool Flag10;
-    public bool Flag11;
-    public bool Flag12;
-    public bool Flag13;
-    public bool Flag14;
-    public bool Flag15;
-    public InputFlags() {
+internal class DeviceExtras {
+    public int MaxEffects;
+    public bool SupportsSine;
+    public bool SupportsConstant;
+    public bool SupportsSquare;
+    public bool SupportsTriangle;
+    public bool SupportsSawUp;
+    public bool SupportsSawDown;
+    public bool SupportsRamp;
+    public bool SupportsSpring;
+    public bool SupportsFriction;
+    public bool SupportsDamper;
+    public bool SupportsInertia;
+    public bool SupportsCustom;
+    public bool SupportsGain;
+    public bool SupportsAutocenter;
+    public bool SupportsRumble;
+    public DeviceExtras() {
     }
 }
-internal class NativeRecordHandle {
-    private NativeRecord record;
+internal class HidReportReader {
+    private AxisData record;
     private System.IntPtr pointer;
     public System.IntPtr Pointer {
         get {
             return pointer;
         }
     }
-    public int Version {
+    public int Value {
         get {
             return record.Version;
         }
@@ -58,11 +58,11 @@ internal class NativeRecordHandle {
             return record.FourthValue;
         }
     }
-    public NativeRecordHandle() {
+    public HidReportReader() {
         pointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(24);
-        record = new NativeRecord();
+        record = new AxisData();
     }
-    ~NativeRecordHandle() {
+    ~HidReportReader() {
         if (pointer != System.IntPtr.Zero) {
             System.Runtime.InteropServices.Marshal.FreeHGlobal(pointer);
         }
@@ -70,30 +70,36 @@ internal class NativeRecordHandle {
     public void Refresh() {
         record.ReadFrom(pointer);
     }
-    public static implicit operator System.IntPtr(NativeRecordHandle obj) {
+    public static System.IntPtr GetPointer(HidReportReader obj) {
+        return obj;
+    }
+    public static implicit operator System.IntPtr(HidReportReader obj) {
         if (obj == null) {
             return System.IntPtr.Zero;
         }
         return obj.Pointer;
     }
-    public static implicit operator NativeRecord(NativeRecordHandle obj) {
+    public static implicit operator AxisData(HidReportReader obj) {
         if (obj == null) {
             return null;
         }
         return obj.record;
     }
 }
-internal class NativeRecord {
+internal class AxisData {
     public int Version;
     public int FirstValue;
     public int SecondValue;
     public int ThirdValue;
     public int FourthValue;
     public int FifthValue;
-    public NativeRecord() {
+    public AxisData() {
     }
-    public NativeRecord(System.IntPtr ptr) {
+    public AxisData(System.IntPtr ptr) {
         ReadFrom(ptr);
+    }
+    public static implicit operator AxisData(System.IntPtr ptr) {
+        return new AxisData(ptr);
     }
     public void ReadFrom(System.IntPtr c) {
         Version = System.Runtime.InteropServices.Marshal.ReadInt32(c);
@@ -104,41 +110,41 @@ internal class NativeRecord {
         FifthValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 20);
     }
 }
-internal class InputReportBuffer : HeaderBuffer {
-    public ushort PrimaryCode {
+internal class HidRumbleState : HidOutputReport {
+    public ushort StrongMagnitude {
         set {
             base.Write(value, 16);
         }
     }
-    public ushort SecondaryCode {
+    public ushort WeakMagnitude {
         set {
             base.Write(value, 18);
         }
     }
-    public InputReportBuffer() {
+    public HidRumbleState() {
         Tag = 80;
-        Value = -1;
+        EffectId = -1;
     }
 }
-internal struct DeviceActionKey {
+internal struct DeviceEvent {
     public string Node;
     public string SubSystem;
     public string DeviceType;
     public string Action;
-    public DeviceActionKey(string node, string subSystem, string devType, string action) {
+    public DeviceEvent(string node, string subSystem, string devType, string action) {
         Node = node;
         SubSystem = subSystem;
         DeviceType = devType;
         Action = action;
     }
 }
-internal class HeaderBuffer : Rewired.Utils.Classes.Data.NativeBuffer {
+internal class HidOutputReport : Rewired.Utils.Classes.Data.NativeBuffer {
     public ushort Tag {
         set {
             base.Write(value, 0);
         }
     }
-    public short Value {
+    public short EffectId {
         get {
             return base.ReadShort(2);
         }
@@ -146,24 +152,27 @@ internal class HeaderBuffer : Rewired.Utils.Classes.Data.NativeBuffer {
             base.Write(value, 2);
         }
     }
-    public HeaderBuffer() : base(NativeStructLayouts.NativeHeader.PlatformHeaderSize) {
+    public HidOutputReport() : base(Rewired.Utils.SystemInfo.is64Bit ? 48 : 44) { // sizeof(struct ff_effect)
     }
 }
-internal struct NativeUtf8String {
+internal struct NativeStringReader {
     private unsafe void* pointer;
     private static byte[] buffer;
     private static object bufferLock;
-    static NativeUtf8String() {
+    static NativeStringReader() {
         bufferLock = new object();
         buffer = new byte[255];
     }
-    public unsafe NativeUtf8String(void* ptr) {
+    public unsafe NativeStringReader(void* ptr) {
         pointer = ptr;
     }
-    public static unsafe implicit operator NativeUtf8String(void* ptr) {
-        return new NativeUtf8String(ptr);
+    public static unsafe implicit operator NativeStringReader(void* ptr) {
+        return new NativeStringReader(ptr);
     }
-    public static implicit operator string(NativeUtf8String value) {
+    public static implicit operator string(NativeStringReader value) {
+        return value.ToString();
+    }
+    public static string ReadString(NativeStringReader value) {
         return value.ToString();
     }
     public override unsafe string ToString() {

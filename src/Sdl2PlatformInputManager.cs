@@ -514,6 +514,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
 
         [CustomObfuscation(rename = false)]
         public void StopVibration() {
+            sdlJoystick.PollState();
         }
 
         // This class is created when we initialize the inputs

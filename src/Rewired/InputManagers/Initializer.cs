@@ -57,6 +57,7 @@ namespace Rewired.InputManagers
                     {
                         throw new Exception();
                     }
+                    return sdl2Input;
                 }
                 catch
                 {
