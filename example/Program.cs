@@ -54,6 +54,7 @@ static class Program {
         if (standIns != null) Console.WriteLine("Stand-in devices: " + standIns + "/control");
         manager.DeviceConnectedEvent += OnConnected;
         manager.DeviceDisconnectedEvent += OnDisconnected;
+        manager.UpdateControllerInfoEvent += OnUpdateControllerInfo;
         manager.Initialize();
         Console.WriteLine("Devices: " + manager.deviceCount);
 
@@ -110,6 +111,12 @@ static class Program {
     static void OnDisconnected(ControllerDisconnectedEventArgs args) {
         controllers.RemoveAll(c => IdOf(c) == args.controllerId);
         Console.WriteLine("Disconnected: id " + args.controllerId);
+    }
+
+    static void OnUpdateControllerInfo(UpdateControllerInfoEventArgs args) {
+        foreach (BridgedController controller in controllers) {
+            if (IdOf(controller) == args.joystick.rewiredId) controller.sourceJoystick = (IInputManagerJoystick)args.joystick;
+        }
     }
 
     static void Print(BridgedController controller, Action<int, ControllerDataUpdater> updateData) {

@@ -51,8 +51,8 @@ internal class CalibratedHidAxis : HidAxisBase
                 if (this.IsSigned)
                 {
                     this.Center = 0;
-                    this.Minimum = range * -1;
-                    this.Maximum = range - 1;
+                    this.Minimum = -(range >> 1);
+                    this.Maximum = (range >> 1) - 1;
                 }
                 else
                 {

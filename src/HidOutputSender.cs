@@ -209,7 +209,7 @@ internal sealed class HidOutputSender : IDisposable {
                 return;
             }
             _entry.Report.data = _reportBuffer.Pointer;
-            _entry.Report.length = _reportBuffer.Length;
+            _entry.Report.length = report.length;
             _buffSize = timeoutMs;
             _full = true;
         }

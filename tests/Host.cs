@@ -39,6 +39,9 @@ sealed class Host : IDisposable {
         ReInput.primaryInputManager = Manager;
         Manager.DeviceConnectedEvent += c => Connected.Add(c);
         Manager.DeviceDisconnectedEvent += e => Disconnected.Add(e.controllerId);
+        Manager.UpdateControllerInfoEvent += e => Connected.ForEach(c => {
+            if (IdOf(c) == e.joystick.rewiredId) c.sourceJoystick = (IInputManagerJoystick)e.joystick;
+        });
         Manager.Initialize();
     }
 

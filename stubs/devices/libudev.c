@@ -11,12 +11,13 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/types.h>
 #include <unistd.h>
 
 struct udev { int refs; };
 struct udev_list_entry { struct udev_list_entry *next; char *name, *value; };
 struct udev_device { int refs, n; struct udev_device *parent, *next; char *line, **f; const char *sysname, *sysnum, *action; };
-struct udev_enumerate { int nsubsys, nsysname; char *subsys[8], *sysname[8], *parent; struct udev_list_entry *list; };
+struct udev_enumerate { int nsubsys, nsysname, nprop; char *subsys[8], *sysname[8], *prop[8], *propval[8], *parent; struct udev_list_entry *list; };
 struct udev_monitor { int fds[2]; char subsys[64], devtype[64]; char *seen; struct udev_device *queue; pthread_mutex_t lock; };
 
 static char *read_list(void) {
@@ -127,6 +128,15 @@ const char *udev_device_get_sysattr_value(struct udev_device *d, const char *nam
 const char *udev_device_get_property_value(struct udev_device *d, const char *name) { return field(d, 'p', name); }
 int udev_device_get_is_initialized(struct udev_device *d) { return d != NULL; }
 
+/* what SDL2's udev support also looks up (its haptic subsystem always starts it) */
+struct udev_device *udev_device_get_parent_with_subsystem_devtype(struct udev_device *d, const char *subsystem, const char *devtype) {
+    while ((d = udev_device_get_parent(d)) && (strcmp(d->f[1], subsystem) || (devtype && strcmp(d->f[2], devtype)))) {
+    }
+    return d;
+}
+dev_t udev_device_get_devnum(struct udev_device *d) { return 0; } /* the stand-in nodes have no device numbers */
+struct udev_device *udev_device_new_from_devnum(struct udev *u, char type, dev_t devnum) { return NULL; }
+
 /* enumerate */
 struct udev_enumerate *udev_enumerate_new(struct udev *u) { return calloc(1, sizeof(struct udev_enumerate)); }
 
@@ -144,6 +154,7 @@ struct udev_enumerate *udev_enumerate_unref(struct udev_enumerate *e) {
     free_entries(e);
     for (int i = 0; i < e->nsubsys; i++) free(e->subsys[i]);
     for (int i = 0; i < e->nsysname; i++) free(e->sysname[i]);
+    for (int i = 0; i < e->nprop; i++) free(e->prop[i]), free(e->propval[i]);
     free(e->parent);
     free(e);
     return NULL;
@@ -161,6 +172,13 @@ int udev_enumerate_add_match_sysname(struct udev_enumerate *e, const char *s) {
     return 0;
 }
 
+int udev_enumerate_add_match_property(struct udev_enumerate *e, const char *property, const char *value) {
+    if (!e || !property || e->nprop == 8) return -1;
+    e->prop[e->nprop] = strdup(property);
+    e->propval[e->nprop++] = strdup(value ? value : "*");
+    return 0;
+}
+
 int udev_enumerate_add_match_parent(struct udev_enumerate *e, struct udev_device *parent) {
     if (!e || !parent) return -1;
     free(e->parent);
@@ -174,6 +192,10 @@ static int matches(struct udev_enumerate *e, struct udev_device *d) {
     if (!ok) return 0;
     ok = e->nsysname == 0;
     for (int i = 0; i < e->nsysname; i++) ok |= fnmatch(e->sysname[i], d->sysname, 0) == 0;
+    for (int i = 0; ok && i < e->nprop; i++) {
+        const char *v = field(d, 'p', e->prop[i]);
+        ok = v && fnmatch(e->propval[i], v, 0) == 0;
+    }
     size_t n = e->parent ? strlen(e->parent) : 0;
     return ok && (!e->parent || (strncmp(d->f[0], e->parent, n) == 0 && (d->f[0][n] == 0 || d->f[0][n] == '/')));
 }
@@ -259,6 +281,8 @@ int udev_monitor_enable_receiving(struct udev_monitor *m) {
     pthread_detach(thread);
     return 0;
 }
+
+struct udev_monitor *udev_monitor_unref(struct udev_monitor *m) { return NULL; } /* its watch thread keeps it */
 
 int udev_monitor_get_fd(struct udev_monitor *m) { return m ? m->fds[0] : -1; }
 

@@ -44,7 +44,7 @@ public sealed class SdlStandInDevices {
             return;
         }
         string text = ReadCommands();
-        if (!text.StartsWith(consumed, StringComparison.Ordinal)) { // the file was cleared by `reset`
+        if (!text.StartsWith(consumed, StringComparison.Ordinal)) { // the file was started anew (a reset that clears it)
             UnplugAll();
             consumed = string.Empty;
         }
