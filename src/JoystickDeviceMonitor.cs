@@ -108,7 +108,7 @@ internal class JoystickDeviceMonitor : IDisposable {
 
     // Check for devices
     private unsafe void ScanDevices(IntPtr context) {
-        SteamControllerFilter.Initialize();
+        SteamControllerFilter.LoadEnvironmentVariables();
 
         IntPtr enumerator = IntPtr.Zero;
         var devices = new List<DeviceInfo>();
