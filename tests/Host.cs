@@ -45,7 +45,11 @@ sealed class Host : IDisposable {
         Manager.Initialize();
     }
 
+    /// <summary>Runs before each frame's Update (the SDL stand-in's Pump).</summary>
+    public Action BeforeUpdate;
+
     public void Update() {
+        if (BeforeUpdate != null) BeforeUpdate();
         Manager.Update(UpdateLoopType.Update);
     }
 

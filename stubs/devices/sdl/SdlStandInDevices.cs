@@ -12,7 +12,7 @@ using System.Text;
 /// Create it before the program starts SDL: it keeps SDL from opening the evdev and hidraw stand-ins itself, starts
 /// SDL's joystick subsystem and attaches the devices plugged so far, so the program finds them at its start. Then
 /// call Pump() each frame, on the main thread, before the input manager's Update. A device's rumble is written to
-/// the control file as "note ID rumble low=L high=H".
+/// the control file as "note rumble ID low=L high=H".
 /// </summary>
 public sealed class SdlStandInDevices {
 
@@ -183,7 +183,7 @@ public sealed class SdlStandInDevices {
     private int OnRumble(IntPtr userdata, ushort low, ushort high) {
         foreach (Device device in devices.Values) {
             if (device.serial != userdata.ToInt32()) continue;
-            File.AppendAllText(Path.Combine(dir, "control"), "note " + device.id + " rumble low=" + low + " high=" + high + "\n");
+            File.AppendAllText(Path.Combine(dir, "control"), "note rumble " + device.id + " low=" + low + " high=" + high + "\n");
         }
         return 0;
     }
