@@ -19,6 +19,7 @@ using Rewired.HID.Drivers;
 using Rewired.Interfaces;
 using Rewired.Internal;
 using Rewired.Platforms;
+using Rewired.Platforms.Linux.Udev;
 using Rewired.Utils;
 using UnityEngine;
 
@@ -105,7 +106,7 @@ static class Program {
         Console.WriteLine("Connected: id " + IdOf(controller) + " \"" + controller.productName + "\" " + controller.hw_pidVid +
             " axes " + controller.axisCount + " buttons " + controller.buttonCount + " hats " + controller.hardwareHatCount +
             " vibration " + controller.hw_supportsVibration + " source " + controller.inputSource +
-            (controller.controllerExtension != null ? " extension " + Describe(controller.controllerExtension) : ""));
+            (controller.controllerExtension is UdevControllerExtension ? " path " + ((UdevControllerExtension)controller.controllerExtension).deviceNodePath : ""));
     }
 
     static void OnDisconnected(ControllerDisconnectedEventArgs args) {
@@ -140,11 +141,6 @@ static class Program {
 
     static int IdOf(BridgedController controller) {
         return ((IInputManagerJoystickPublic)controller.sourceJoystick).rewiredId;
-    }
-
-    static string Describe(object extension) {
-        return string.Join(" ", extension.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) || p.PropertyType.IsPrimitive)
-            .Select(p => p.Name + "=" + p.GetValue(extension)));
     }
 
     static string ArgText(string[] args, string name) {

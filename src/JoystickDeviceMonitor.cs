@@ -108,7 +108,7 @@ internal class JoystickDeviceMonitor : IDisposable {
 
     // Check for devices
     private unsafe void ScanDevices(IntPtr context) {
-        SteamControllerFilter.LoadEnvironmentVariables();
+        SteamControllerFilter.Initialize();
 
         IntPtr enumerator = IntPtr.Zero;
         var devices = new List<DeviceInfo>();

@@ -152,7 +152,7 @@ internal class HidOutputReport : Rewired.Utils.Classes.Data.NativeBuffer {
             base.Write(value, 2);
         }
     }
-    public HidOutputReport() : base(Rewired.Utils.SystemInfo.is64Bit ? 48 : 44) { // sizeof(struct ff_effect)
+    public HidOutputReport() : base(HidNativeInterop.EffectSize) {
     }
 }
 internal struct NativeStringReader {

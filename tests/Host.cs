@@ -15,6 +15,14 @@ using Rewired.Utils;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+static class TestProcess {
+    /// <summary>Steam's ignore list, read once by the plug-in at its first device scan.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void SetSteamIgnoreList() {
+        Environment.SetEnvironmentVariable("SDL_GAMECONTROLLER_IGNORE_DEVICES", "0x1234/0x56aa");
+    }
+}
+
 sealed class Host : IDisposable {
 
     public readonly PlatformInputManager Manager;
@@ -34,8 +42,11 @@ sealed class Host : IDisposable {
         return Initializer.GetPlatformInitializer().Initialize(config);
     }
 
-    public Host(ConfigVars config = null) {
-        Manager = (PlatformInputManager)Start(config ?? Config());
+    public Host(ConfigVars config = null) : this((PlatformInputManager)Start(config ?? Config())) {
+    }
+
+    public Host(PlatformInputManager manager) {
+        Manager = manager;
         ReInput.primaryInputManager = Manager;
         Manager.DeviceConnectedEvent += c => Connected.Add(c);
         Manager.DeviceDisconnectedEvent += e => Disconnected.Add(e.controllerId);

@@ -36,7 +36,15 @@ public class IdentifierTests {
             GUIText text = new GUIText();
             IElementIdentifierTool tool = Initializer.GetPlatformInitializer().CreateTool(null);
             tool.Initialize(text);
-            tool.Start();
+            System.IO.TextWriter error = System.Console.Error;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetError(log);
+            try {
+                tool.Start();
+            } finally {
+                System.Console.SetError(error);
+            }
+            Assert.Contains("Unable to initialize Raw Input", log.ToString());
             tool.Update();
             Assert.Equal("", text.text);
         }

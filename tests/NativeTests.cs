@@ -30,16 +30,12 @@ public class NativeTests {
 
     [Fact]
     public void LeavesOutDevicesThatAreNoJoystickAndDevicesSteamIgnores() {
-        Environment.SetEnvironmentVariable("SDL_GAMECONTROLLER_IGNORE_DEVICES", "0x1234/0x5679");
-        try {
-            Devices.Send("plug keys name=\"Keys\" vendor=0x1111 product=0x2222 keys=30,31,32",
-                "plug pad1 name=\"Pad One\" " + Devices.Gamepad,
-                "plug pad2 name=\"Pad Two\" " + Devices.Gamepad.Replace("0x5678", "0x5679"));
-            using (Host host = new Host()) {
-                Assert.Equal(new[] { "Pad One" }, host.Connected.Select(c => c.productName));
-            }
-        } finally {
-            Environment.SetEnvironmentVariable("SDL_GAMECONTROLLER_IGNORE_DEVICES", null);
+        // SDL_GAMECONTROLLER_IGNORE_DEVICES names 0x1234/0x56aa (tests/Host.cs)
+        Devices.Send("plug keys name=\"Keys\" vendor=0x1111 product=0x2222 keys=30,31,32",
+            "plug pad1 name=\"Pad One\" " + Devices.Gamepad,
+            "plug ignored name=\"Ignored Pad\" " + Devices.Gamepad.Replace("0x5678", "0x56aa"));
+        using (Host host = new Host()) {
+            Assert.Equal(new[] { "Pad One" }, host.Connected.Select(c => c.productName));
         }
     }
 
@@ -73,38 +69,20 @@ public class NativeTests {
             axis.buttonAxisContribution = Pole.Positive;
             return map;
         };
-        Rewired.Utils.UnityTools.platform = Rewired.Platforms.Platform.LinuxPlayer;
-        JoystickInputManager manager = new JoystickInputManager(Host.Config(), lookup, ReInput.GetNewJoystickId, true, false, false, false);
-        BridgedController pad = null;
-        manager.DeviceConnectedEvent += c => pad = c;
-        manager.Initialize();
-        try {
+        using (Host host = new Host(new JoystickInputManager(Host.Config(), lookup, ReInput.GetNewJoystickId, true, false, false, false))) {
+            BridgedController pad = host.Connected.Single();
             System.Threading.Thread.Sleep(1100); // a hat drops its input for its first second
             Devices.Send("abs pad1 0 -32768", "hat pad1 0 0 1", "key pad1 304 1");
-            Func<ControllerDataUpdater> read = () => {
-                ControllerDataUpdater d = new ControllerDataUpdater(pad.axisCount, pad.buttonCount);
-                manager.UpdateControllerData(((Rewired.Interfaces.IInputManagerJoystickPublic)pad.sourceJoystick).inputManagerId, d);
-                return d;
-            };
-            for (int i = 0; i < 500 && !read().buttonValues[Hat + 4]; i++) {
-                manager.Update(UpdateLoopType.Update);
-                System.Threading.Thread.Sleep(10);
-            }
-            ControllerDataUpdater data = read();
+            Assert.True(host.UpdateUntil(() => host.Read(pad).buttonValues[Hat + 4]));
+            ControllerDataUpdater data = host.Read(pad);
             Assert.InRange(data.axisValues[0], -1f, -0.99f);
             Assert.Equal(1f, data.axisValues[1]);
-            Assert.True(data.buttonValues[Hat + 4], "hat down");
 
             Devices.Send("hat pad1 0 0 0", "key pad1 304 0");
-            for (int i = 0; i < 500 && read().buttonValues[Hat + 4]; i++) {
-                manager.Update(UpdateLoopType.Update);
-                System.Threading.Thread.Sleep(10);
-            }
-            data = read();
+            Assert.True(host.UpdateUntil(() => !host.Read(pad).buttonValues[Hat + 4]));
+            data = host.Read(pad);
             Assert.DoesNotContain(true, data.buttonValues.Skip(Hat));
             Assert.Equal(0f, data.axisValues[1]);
-        } finally {
-            manager.OnDestroy();
         }
     }
 

@@ -333,6 +333,8 @@ class Standin(Operations):
             for f in d.files:
                 if f.kind == 'hidraw':
                     f.q.append(report)
+                    while len(f.q) > 64:  # hidraw keeps the newest 64 reports of a reader
+                        f.q.popleft()
         s.cond.notify_all()
 
     def queue(s, d, events):

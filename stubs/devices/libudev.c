@@ -18,7 +18,7 @@ struct udev { int refs; };
 struct udev_list_entry { struct udev_list_entry *next; char *name, *value; };
 struct udev_device { int refs, n; struct udev_device *parent, *next; char *line, **f; const char *sysname, *sysnum, *action; };
 struct udev_enumerate { int nsubsys, nsysname, nprop; char *subsys[8], *sysname[8], *prop[8], *propval[8], *parent; struct udev_list_entry *list; };
-struct udev_monitor { int fds[2]; char subsys[64], devtype[64]; char *seen; struct udev_device *queue; pthread_mutex_t lock; };
+struct udev_monitor { int fds[2]; char subsys[64], devtype[64]; char *seen; struct udev_device *queue; pthread_mutex_t lock; pthread_t thread; volatile int stop; };
 
 static char *read_list(void) {
     const char *dir = getenv("JOYSTICK_STANDIN_DIR");
@@ -262,7 +262,7 @@ static void queue_missing(struct udev_monitor *m, const char *a, const char *b, 
 
 static void *watch(void *arg) {
     struct udev_monitor *m = arg;
-    for (;;) {
+    while (!m->stop) {
         usleep(100000);
         char *now = read_list();
         queue_missing(m, m->seen, now, "remove");
@@ -274,15 +274,30 @@ static void *watch(void *arg) {
 }
 
 int udev_monitor_enable_receiving(struct udev_monitor *m) {
-    pthread_t thread;
     if (!m || m->seen) return m ? 0 : -1;
     m->seen = read_list();
-    if (pthread_create(&thread, NULL, watch, m) != 0) return -1;
-    pthread_detach(thread);
-    return 0;
+    if (pthread_create(&m->thread, NULL, watch, m) == 0) return 0;
+    free(m->seen);
+    m->seen = NULL;
+    return -1;
 }
 
-struct udev_monitor *udev_monitor_unref(struct udev_monitor *m) { return NULL; } /* its watch thread keeps it */
+struct udev_monitor *udev_monitor_unref(struct udev_monitor *m) {
+    if (!m) return NULL;
+    if (m->seen) {
+        m->stop = 1;
+        pthread_join(m->thread, NULL);
+        free(m->seen);
+    }
+    for (struct udev_device *d = m->queue, *next; d; d = next) {
+        next = d->next;
+        udev_device_unref(d);
+    }
+    close(m->fds[0]);
+    close(m->fds[1]);
+    free(m);
+    return NULL;
+}
 
 int udev_monitor_get_fd(struct udev_monitor *m) { return m ? m->fds[0] : -1; }
 

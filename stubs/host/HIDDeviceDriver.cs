@@ -168,19 +168,15 @@ namespace Rewired.HID.Drivers {
             report.Dispose();
         }
 
-        /// <summary>The stand-in pad's controller extension: it names the driver it comes from.</summary>
+        /// <summary>The stand-in pad's controller extension.</summary>
         private sealed class StandInGamepadExtension : Controller.Extension {
-            private HIDDeviceDriver driver;
-
             public StandInGamepadExtension(HIDDeviceDriver driver) : base(driver) { }
 
             private StandInGamepadExtension(StandInGamepadExtension other) : base(other) { }
 
             internal override void UpdateData(UpdateLoopType updateLoop) { }
 
-            internal override void SourceUpdated(IControllerExtensionSource source) {
-                driver = source as HIDDeviceDriver;
-            }
+            internal override void SourceUpdated(IControllerExtensionSource source) { }
 
             internal override Controller.Extension Clone() {
                 return new StandInGamepadExtension(this);

@@ -101,7 +101,6 @@ namespace Rewired {
     public static class ReInput {
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static int nextJoystickId;
-        private static Platform? platformOverride;
 
         public static ConfigVars configVars = new ConfigVars();
         public static PlatformInputManager primaryInputManager;
@@ -113,12 +112,11 @@ namespace Rewired {
         /// <summary>Seconds on a monotonic clock; safe to read from any thread.</summary>
         public static double realTime { get { return clock.Elapsed.TotalSeconds; } }
 
-        public static bool isEditor { get { return UnityTools.isEditor; } set { UnityTools.isEditor = value; } }
+        public static bool isEditor { get { return UnityTools.isEditor; } }
 
-        /// <summary>The host platform: the effective platform of <see cref="UnityTools"/> unless set.</summary>
+        /// <summary>The host platform: the effective platform of <see cref="UnityTools"/>.</summary>
         public static Platform currentPlatform {
-            get { return platformOverride ?? UnityTools.effectivePlatform; }
-            set { platformOverride = value; }
+            get { return UnityTools.effectivePlatform; }
         }
 
         public static int GetNewJoystickId() {
@@ -156,11 +154,9 @@ namespace Rewired {
         }
 
         public sealed class TimeState {
-            private double frameTime = -1;
-            /// <summary>Time of the current frame; the real time unless the host sets it.</summary>
+            /// <summary>Time of the current frame: the real time.</summary>
             public double unscaledTime {
-                get { return frameTime >= 0 ? frameTime : realTime; }
-                set { frameTime = value; }
+                get { return realTime; }
             }
         }
 
@@ -192,9 +188,6 @@ namespace Rewired {
                 source = other.source;
                 SourceUpdated(source);
             }
-
-            /// <summary>Attaches the extension to its controller (the host does this).</summary>
-            internal void SetController(Controller controller) { this.controller = controller; }
 
             public T GetController<T>() where T : Controller { return controller as T; }
 
