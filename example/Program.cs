@@ -1,6 +1,7 @@
 // The host's part, and no more: sets up the host stand-in, starts the plug-in the way the host does (its
 // Initializer, found by type name), registers the manager as the primary input manager, then runs frames:
-// Update, connection events, each controller's values through the host's ControllerDataUpdater, rumble requests.
+// Update, connection events, each controller's values through the host's ControllerDataUpdater (and the gyroscope
+// of a controller whose extension has one), rumble requests (to the extension of a device a host HID driver runs).
 // Run it through stubs/devices/standin.sh (README). Lines typed on standard input:
 //   rumble N AMOUNT [MOTOR] | stop N   rumble of the N-th connected controller (0 = first)
 //   + | -                              the identifier tool's device keys (identifier mode)
@@ -125,6 +126,8 @@ static class Program {
         updateData(((IInputManagerJoystickPublic)controller.sourceJoystick).inputManagerId, data);
         string values = "axes [" + string.Join(" ", data.axisValues.Select(v => v.ToString("0.00"))) + "] buttons [" +
             string.Join("", data.buttonValues.Select(b => b ? "1" : "0")) + "]";
+        HIDDeviceDriver.StandInGamepadExtension pad = controller.controllerExtension as HIDDeviceDriver.StandInGamepadExtension;
+        if (pad != null) values += " gyroscope [" + string.Join(" ", pad.GyroscopeValues) + "]";
         string last;
         if (printed.TryGetValue(controller, out last) && last == values) return;
         printed[controller] = values;
@@ -135,8 +138,14 @@ static class Program {
         int index = words.Length > 1 ? int.Parse(words[1]) : 0;
         if (index >= controllers.Count) return;
         IInputManagerJoystick joystick = controllers[index].sourceJoystick;
-        if (words[0] == "stop") joystick.StopVibration();
-        else joystick.SetVibration(words.Length > 2 ? float.Parse(words[2]) : 1f, words.Length > 3 ? int.Parse(words[3]) : 0);
+        float amount = words.Length > 2 ? float.Parse(words[2]) : 1f;
+        int motor = words.Length > 3 ? int.Parse(words[3]) : 0;
+        // A device a host HID driver runs rumbles through that driver's controller extension.
+        HIDDeviceDriver.StandInGamepadExtension pad = controllers[index].controllerExtension as HIDDeviceDriver.StandInGamepadExtension;
+        if (pad != null && words[0] == "stop") pad.StopVibration();
+        else if (pad != null) pad.SetVibration(motor, amount);
+        else if (words[0] == "stop") joystick.StopVibration();
+        else joystick.SetVibration(amount, motor);
     }
 
     static int IdOf(BridgedController controller) {

@@ -126,7 +126,7 @@ public class NativeTests {
     /// <summary>The stand-in HID gamepad the host stand-in has a driver for (stubs/host/HIDDeviceDriver.cs).</summary>
     const string HidPad = "name=\"Stand-in HID Pad\" vendor=0x1209 product=0x57a1 bus=usb " +
         "keys=288,289,290,291,292,293,294,295,296,297,298,299,300,301,302,303 abs=0:0:255,1:0:255,3:0:255,4:0:255 hats=1 " +
-        "hid=05010905a10185010930093109330934150026ff007508950481020509190129101500250175019510810205010939150025073500463b016514750495018142750495018103c0";
+        "hid=05010905a10185010930093109330934150026ff007508950481020509190129101500250175019510810205010939150025073500463b01651475049501814275049501810309430944094516008026ff7f4500650075109503810285020600ff09010902150026ff007508950291028503090375089502b102c0";
 
     [Fact]
     public void EnhancedSupportReadsAKnownDeviceOverHidrawUnlessItsTypeIsExcluded() {
@@ -134,9 +134,18 @@ public class NativeTests {
         using (Host host = new Host(Host.Config(enhanced: true))) {
             BridgedController pad = host.Connected.Single();
             Assert.Equal(49, (int)pad.inputSource);
-            Devices.Send("report pad 01ff808080010008");
+            Assert.Contains("feature pad 3", Devices.Log());
+            var extension = Assert.IsType<Rewired.HID.Drivers.HIDDeviceDriver.StandInGamepadExtension>(pad.controllerExtension);
+            Devices.Send("report pad 01ff80808001000864009cff0030");
             Assert.True(host.UpdateUntil(() => host.Read(pad).buttonValues[0]));
             Assert.InRange(host.Read(pad).axisValues[0], 0.99f, 1f);
+            Assert.Equal(new[] { 100f, -100f, 12288f }, extension.GyroscopeValues);
+
+            Assert.Equal(2, pad.hw_localVibrationMotorCount);
+            extension.SetVibration(0, 1f);
+            Assert.True(host.UpdateUntil(() => Devices.Log().Contains("output pad 02ff00")));
+            extension.StopVibration();
+            Assert.True(host.UpdateUntil(() => Devices.Log().Contains("output pad 020000")));
         }
 
         Rewired.Data.ConfigVars config = Host.Config(enhanced: true);
