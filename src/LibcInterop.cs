@@ -24,7 +24,7 @@ internal static class LibcInterop {
 	public const int O_CLOEXEC = 0x80000;
 	public const int O_SYNC = 0x100000;
 	public const int O_PATH = 0x200000;
-	public const int O_TMPFILE = 0x400000;
+	public const int O_TMPFILE = 0x400000 | O_DIRECTORY;
 	public const int O_NDELAY = 0x0800;
 	public const int F_DUPFD = 0;
 	public const int F_GETFD = 1;
@@ -41,8 +41,8 @@ internal static class LibcInterop {
 	public const int F_GETLK64 = 12;
 	public const int F_SETLK64 = 13;
 	public const int F_SETLKW64 = 14;
-	public const int F_GETOWN_EX = 15;
-	public const int F_SETOWN_EX = 16;
+	public const int F_SETOWN_EX = 15;
+	public const int F_GETOWN_EX = 16;
 	public const int F_GETOWNER_UIDS = 17;
 	public const int F_RDLCK = 0;
 	public const int F_WRLCK = 1;
