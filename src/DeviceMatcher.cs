@@ -212,7 +212,7 @@ internal abstract class DeviceMatcher : System.IDisposable, HidJoystick {
     /// </summary>
     private bool ReadCapabilities(InputFlags c) {
         if (!IsBound) return false;
-        int wordCount = 1 + 50 / HidDescriptorUtil.BitsPerWord;
+        int wordCount = 1 + 0x7f / HidDescriptorUtil.BitsPerWord; // FF_MAX: the bits tested below run to 97
         int bitsLength = wordCount * HidDescriptorUtil.BitsPerWord;
 
         // The buffer holds wordCount native words, 8 bytes each on 64-bit and 4 on 32-bit, sized
