@@ -126,7 +126,8 @@ internal class JoystickAxisMapper : AxisCollectorBase
         {
             return;
         }
-        this.sealedAxes = this.otherAxes.ToArray();
+        this.sealedAxes = new[] { xAxis, yAxis, zAxis, rxAxis, ryAxis, rzAxis }.Concat(this.sliderAxes).Concat(new[] { vxAxis, vyAxis, vzAxis })
+            .Where(axis => axis != null).Concat(this.otherAxes).ToArray();
         this.otherAxes = null;
         this.isSealed = true;
     }

@@ -25,7 +25,7 @@ internal static class SpaceMouseDevices {
 
     public static bool TryGetAxisRanges(ushort vendorId, ushort productId, string actionName, out int xScale, out int yScale, out int zScale) {
         for (int i = 0; i < entries.Length; i++) {
-            if (entries[i].Matches(vendorId, productId) && entries[i].IsEnabled) {
+            if (entries[i].Matches(vendorId, productId, actionName) && entries[i].IsEnabled) {
                 xScale   = entries[i].MinAxis;
                 yScale   = entries[i].MaxAxis;
                 zScale   = entries[i].CenterValue;

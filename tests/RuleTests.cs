@@ -5,7 +5,7 @@ using System.Threading;
 using Rewired;
 using Xunit;
 
-/// <summary>Rules of the HID driver path's own parts.</summary>
+/// <summary>Rules of the device paths' own parts.</summary>
 public class RuleTests {
 
     [Fact]
@@ -45,5 +45,25 @@ public class RuleTests {
         Assert.Equal(axis.ScaledMax, axis.ScaledValue);
         axis.RawValue = 0x8000;
         Assert.Equal(-axis.ScaledMax, axis.ScaledValue);
+    }
+
+    [Fact]
+    public void AnAxisMapperKeepsTheAxesItRecognisesWhenSealed() {
+        // usage page 1: X (0x30), Y (0x31), then a usage it does not know (0x38, wheel)
+        CalibratedHidAxis x = new CalibratedHidAxis(1, 1, 0x30, 8, 8, 0, 255, 0, 255, 0xff, 0xff, 1, false);
+        CalibratedHidAxis y = new CalibratedHidAxis(1, 1, 0x31, 16, 8, 0, 255, 0, 255, 0xff, 0xff, 1, false);
+        CalibratedHidAxis wheel = new CalibratedHidAxis(1, 1, 0x38, 24, 8, 0, 255, 0, 255, 0xff, 0xff, 1, false);
+        JoystickAxisMapper mapper = new JoystickAxisMapper();
+        foreach (CalibratedHidAxis axis in new[] { wheel, y, x }) mapper.RegisterAxis(axis);
+        mapper.Seal();
+        Assert.Equal(3, mapper.SealedAxisCount);
+    }
+
+    [Fact]
+    public void AKnownDeviceNameFindsItsAxisRangesWhateverItsIds() {
+        int min, max, center;
+        Assert.True(SpaceMouseDevices.TryGetAxisRanges(0x1111, 0x2222, "SpaceNavigator", out min, out max, out center));
+        Assert.Equal(new[] { -350, 350, 0 }, new[] { min, max, center });
+        Assert.False(SpaceMouseDevices.TryGetAxisRanges(0x1111, 0x2222, null, out min, out max, out center));
     }
 }
