@@ -164,6 +164,9 @@ internal class InputDeviceMonitor : IDisposable {
                 else handle.Dispose();
             }
 
+            for(int i = 0; i < _deviceList.Count; i++) {
+                if(!updatedList.Contains(_deviceList[i])) _deviceList[i].Dispose();
+            }
             _deviceList.Clear();
 
             for(int i = 0; i < updatedList.Count; i++) _deviceList.Add(updatedList[i]);
@@ -252,6 +255,10 @@ internal class InputDeviceMonitor : IDisposable {
             _deviceList.Clear();
         }
         StopThread(true);
+        if(disposing) {
+            if(_udevParamBuffer != null) _udevParamBuffer.Dispose();
+            if(_sysNameBuffer != null) _sysNameBuffer.Dispose();
+        }
         if(_udev != IntPtr.Zero) NativeBackendRouter.ReleaseDevice(_udev);
         _disposed = true;
     }

@@ -469,6 +469,11 @@ internal class JoystickDeviceMonitor : IDisposable {
 
         StopMonitor(true);
 
+        if (disposing) {
+            if (readFdSet != null) readFdSet.Dispose();
+            if (selectTimeout != null) selectTimeout.Dispose();
+        }
+        if (udevMonitor != IntPtr.Zero) LibudevLoader.Dispose(udevMonitor);
         if (udevContext != IntPtr.Zero) LibudevLoader.Release(udevContext);
 
         disposed = true;
