@@ -347,6 +347,7 @@ internal partial class JoystickInputManager : Rewired.PlatformInputManager {
                 if (device.CompareIdentity(previousDevice) >= requiredScore) {
                     device.CopyFrom(previousDevice);
                     registry.AddOrUpdate(device);
+                    break;
                 }
             }
         }

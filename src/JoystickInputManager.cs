@@ -294,6 +294,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 					if (score < minScore) continue;
 					joystick.CopyStateFrom(previous);
 					_registry.AddOrUpdate(joystick);
+					break;
 				}
 			}
 		}

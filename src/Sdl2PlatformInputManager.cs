@@ -333,6 +333,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
                 if(controllerInfo.GetMatchScore(oldController) >= minMatchScore) {
                     controllerInfo.CopyStateFrom(oldController);
                     joystickRegistry.AddOrUpdate(controllerInfo);
+                    break;
                 }
             }
         }
