@@ -187,6 +187,9 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
 
    public void OnDestroy() {
       if(currentDevice != null) currentDevice.StopPolling();
+      if(!started) return;
+      ReInput.primaryInputManager.SystemDeviceConnectedEvent -= OnSystemDeviceConnected;
+      ReInput.primaryInputManager.SystemDeviceDisconnectedEvent -= OnSystemDeviceDisconnected;
    }
 
    #endregion
@@ -211,6 +214,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
    }
 
    private void ResetState() {
+      if(currentDevice != null) currentDevice.StopPolling();
       deviceIndex = 0;
       currentDevice = null;
       currentDeviceInstanceGuid = Guid.Empty;
