@@ -79,7 +79,7 @@ internal class CalibratedHidAxis : HidAxisBase
         }
         else
         {
-            this.Center = (Maximum - Minimum) / 2;
+            this.Center = Minimum + (Maximum - Minimum) / 2;
         }
         this.CenterValue = 0;
         this.Deadzone = -65535;

@@ -25,7 +25,7 @@ internal class ClampedInt {
             return _verticalNormalizedPos;
         }
         set {
-            _verticalNormalizedPos = value;
+            _verticalNormalizedPos = Rewired.Utils.MathTools.Clamp(value, _MinVertScrollNormalizedPos, _maxScrollNormalizedPos);
             if(ValueChanged != null) ValueChanged.Invoke();
         }
     }

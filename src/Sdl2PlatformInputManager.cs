@@ -836,7 +836,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
             hwInfo.hw_pidVid = pidVid;
             hwInfo.hw_isBluetoothDevice = isBluetoothDevice;
             hwInfo.hw_bluetoothDeviceName = productName;
-            hwInfo.hw_systemDeviceName = productName;
+            hwInfo.hw_systemDeviceName = systemName;
             hwInfo.hw_supportsVibration = supportsVibration;
             hwInfo.hw_isSDL2Gamepad = sdlJoystick.deviceKind == ControllerKind.Gamepad;
             hwInfo.hw_localVibrationMotorCount = localVibrationMotorCount;
