@@ -12,7 +12,7 @@ internal interface IJoystickBase : System.IDisposable
 
 	bool AssignBase(IJoystickBase other);
 
-	void SetStateValue(int index, float value, bool force);
+	void SetVibration(int motorIndex, float value, bool force);
 
-	void PollState();
+	void StopVibration();
 }

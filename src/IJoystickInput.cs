@@ -26,6 +26,6 @@ internal interface IJoystickInput : IJoystickBase, System.IDisposable
 	float GetAxisValue(int axisIndex);
     int GetHatState(int hatIndex);
     bool IsButtonPressed(int buttonIndex);
-    int GetAxisCount(int index);
+    int GetHatValue(int hatIndex);
 	UnityEngine.Vector2 GetStickPosition(int stickIndex);
 }

@@ -167,8 +167,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
     #endregion
 
     private void RefreshAvailableDevices() {
-        var _joysticks = GetAvailableDevices();
-        CreateDevicesFromDeviceInfo(_joysticks);
+        CreateDevicesFromDeviceInfo(GetAvailableDevices());
     }
 
     private void CreateDevicesFromDeviceInfo(IList<IJoystickInput> availableDevices) {
@@ -215,7 +214,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
 
         // Send updated controller info for each controller
         for(int i = 0; i < newDeviceCount; i++) {
-            if(_UpdateControllerInfoEvent != null) _UpdateControllerInfoEvent(new UpdateControllerInfoEventArgs((IInputManagerJoystickPublic)controllers[i]));
+            if(_UpdateControllerInfoEvent != null) _UpdateControllerInfoEvent(new UpdateControllerInfoEventArgs(controllers[i]));
         }
 
         // Fire disconnect and connect events
@@ -286,7 +285,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
         }
     }
 
-    private bool IsInputManagerIdInUse(List<Sdl2Joystick> controllers, int inputManagerId) {
+    private bool IsInputManagerIdFree(List<Sdl2Joystick> controllers, int inputManagerId) {
         for(int length = controllers.Count, i = 0; i < length; i++) {
             if(controllers[i] == null) continue;
             if(controllers[i].inputManagerId == inputManagerId) return false;
@@ -361,7 +360,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
                 int matchSlot = match.inputManagerId;
 
                 // Ensure slot is available
-                if(!IsInputManagerIdInUse(controllers, matchSlot)) {
+                if(!IsInputManagerIdFree(controllers, matchSlot)) {
                     matchSlot = GetNewInputManagerId(controllers); // generate a new index
                     match.inputManagerId = matchSlot;
                 }
@@ -375,8 +374,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
     }
 
     private void CheckForConnectedDevices() {
-        var _joysticks = GetAvailableDevices();
-        CreateDevicesFromDeviceInfo(_joysticks);
+        CreateDevicesFromDeviceInfo(GetAvailableDevices());
         this.hasDeviceChangedSinceLastCheck = false;
     }
 
@@ -510,12 +508,12 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
 
         [CustomObfuscation(rename = false)]
         public void SetVibration(float amount, int motorIndex) {
-            sdlJoystick.SetStateValue(motorIndex, amount, false);
+            sdlJoystick.SetVibration(motorIndex, amount, false);
         }
 
         [CustomObfuscation(rename = false)]
         public void StopVibration() {
-            sdlJoystick.PollState();
+            sdlJoystick.StopVibration();
         }
 
         // This class is created when we initialize the inputs
@@ -620,7 +618,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
         private void UpdateAxisData() {
             if(axisCount <= 0) return;
             if(hardwareMap.map.platform == InputPlatform.SDL2_Linux) {
-                var hardwareSet_orig = ((Rewired.Data.Mapping.HardwareJoystickMap.Platform_SDL2_Base)(object)hardwareMap.map).Axes_orig;
+                var hardwareSet_orig = ((Rewired.Data.Mapping.HardwareJoystickMap.Platform_SDL2_Base)hardwareMap.map).Axes_orig;
                 if(hardwareSet_orig == null) return;
 
                 for(int i = 0; i < hardwareSet_orig.Length; i++) {
@@ -631,11 +629,11 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
 
         private void UpdateButtonData() {
             if(buttonCount <= 0) return;
-            var hardwaveSet_orig = ((Rewired.Data.Mapping.HardwareJoystickMap.Platform_SDL2_Base)(object)hardwareMap.map).Buttons_orig;
-            if(hardwaveSet_orig == null) return;
+            var hardwareSet_orig = ((Rewired.Data.Mapping.HardwareJoystickMap.Platform_SDL2_Base)hardwareMap.map).Buttons_orig;
+            if(hardwareSet_orig == null) return;
 
-            for(int i = 0; i < hardwaveSet_orig.Length; i++) {
-                HandleElement(hardwaveSet_orig[i], i);
+            for(int i = 0; i < hardwareSet_orig.Length; i++) {
+                HandleElement(hardwareSet_orig[i], i);
             }
         }
 
@@ -663,7 +661,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
             } else if(axis.sourceType == HardwareElementSourceTypeWithHat.Hat) { // Hat
                 int sourceHat = axis.sourceHat;
                 if(sourceHat < 0 || sourceHat >= hardwareHatCount || sourceHat >= maxHats) return 0.0f;
-                int hatValue = sdlJoystick.GetAxisCount(sourceHat);
+                int hatValue = sdlJoystick.GetHatValue(sourceHat);
                 if(hatValue < 0) return 0.0f; // neutral position
                 float value;
                 if(axis.sourceHatDirection == AxisDirection.Vertical) value = ConvertSDL2HatDirectionToValue(hatValue, AxisDirection.Vertical);
@@ -709,29 +707,29 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
                 int sourceHat = button.sourceHat;
                 if(sourceHat < 0 || sourceHat >= hardwareHatCount || sourceHat >= maxHats) return false;
                 switch(button.sourceHatDirection) {
-                    case HatDirection.Up: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 0, button.sourceHatType);
-                    case HatDirection.UpRight: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 1, button.sourceHatType);
-                    case HatDirection.Right: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 2, button.sourceHatType);
-                    case HatDirection.DownRight: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 3, button.sourceHatType);
-                    case HatDirection.Down: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 4, button.sourceHatType);
-                    case HatDirection.DownLeft: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 5, button.sourceHatType);
-                    case HatDirection.Left: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 6, button.sourceHatType);
-                    case HatDirection.UpLeft: return IsSDL2HatNearDirection(sdlJoystick.GetAxisCount(sourceHat), 7, button.sourceHatType);
+                    case HatDirection.Up: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 0, button.sourceHatType);
+                    case HatDirection.UpRight: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 1, button.sourceHatType);
+                    case HatDirection.Right: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 2, button.sourceHatType);
+                    case HatDirection.DownRight: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 3, button.sourceHatType);
+                    case HatDirection.Down: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 4, button.sourceHatType);
+                    case HatDirection.DownLeft: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 5, button.sourceHatType);
+                    case HatDirection.Left: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 6, button.sourceHatType);
+                    case HatDirection.UpLeft: return IsSDL2HatNearDirection(sdlJoystick.GetHatValue(sourceHat), 7, button.sourceHatType);
                     default: break;
                 }
             }
             return false;
         }
 
-        private bool IsSDL2HatNearDirection(int hatValue, int hatIndex, HatType hatType) {
+        private bool IsSDL2HatNearDirection(int hatValue, int directionIndex, HatType hatType) {
             // No hat position; no match
             if(hatValue < 0) return false;
 
             // Handle forced 4-way hats on unknown controllers
-            if(hardwareMap.isUnknownController && !Rewired.Utils.InputTools.HandleForced4WayHatsOnUnknownControllers(hatIndex, ref hatType)) return false;
+            if(hardwareMap.isUnknownController && !Rewired.Utils.InputTools.HandleForced4WayHatsOnUnknownControllers(directionIndex, ref hatType)) return false;
 
             // Angle in centidegrees of the target direction
-            int targetDirection = 4500 * hatIndex;
+            int targetDirection = 4500 * directionIndex;
             if(hatType == HatType.EightWay && hatValue != targetDirection) return false;
 
             int hatMax;
@@ -745,7 +743,7 @@ internal class Sdl2PlatformInputManager : PlatformInputManager {
             }
 
             // Handle angles near the 0/360 degree origin point.
-            if(hatIndex == 0 && hatValue > hatMax) hatValue -= 36000; // subtract 360 degrees, remapping this value to the negative start of the range so we can check it
+            if(directionIndex == 0 && hatValue > hatMax) hatValue -= 36000; // subtract 360 degrees, remapping this value to the negative start of the range so we can check it
             if(hatValue < targetDirection + dirTol && hatValue > targetDirection - dirTol) {
                 return true;
             }

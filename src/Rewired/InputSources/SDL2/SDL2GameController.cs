@@ -12,7 +12,7 @@ namespace Rewired.InputSources.SDL2 {
                 (int)SDL.SDL_GameControllerAxis.SDL_CONTROLLER_AXIS_MAX,
                 (int)SDL.SDL_GameControllerButton.SDL_CONTROLLER_BUTTON_MAX,
                 0,
-                SDL.SDL_GameControllerHasRumble((IntPtr)(IntPtrWrapper)gameController)) {
+                SDL.SDL_GameControllerHasRumble((IntPtr)gameController)) {
         }
 
         protected override void CloseNative(IntPtr ptr) {

@@ -21,6 +21,8 @@ namespace Rewired.InputSources.SDL2 {
 
         // Arbitrary limit but we shouldn't see more than this many controllers
         private const int MAX_JOYSTICKS = 32;
+        // A mapping line starts with the 32 hex digits of its GUID
+        private const int GUID_STRING_LENGTH = 32;
 
         #endregion
 
@@ -159,12 +161,12 @@ namespace Rewired.InputSources.SDL2 {
             return count;
         }
 
-        private SDL2Joystick CreateJoystick(int joystickId) {
-            var jsPtr = SDL.SDL_JoystickOpen(joystickId);
+        private SDL2Joystick CreateJoystick(int deviceIndex) {
+            var jsPtr = SDL.SDL_JoystickOpen(deviceIndex);
             if (jsPtr == IntPtr.Zero) return null;
             var jsNative = new SDLJoystick(jsPtr);
 
-            var result = CreateDeviceInfo(joystickId, jsNative);
+            var result = CreateDeviceInfo(deviceIndex, jsNative);
             if (result == null) {
                 SDL.SDL_JoystickClose(jsPtr); // failed to create device; clean up
                 return null;
@@ -172,32 +174,32 @@ namespace Rewired.InputSources.SDL2 {
             return new SDL2Joystick(jsNative, result);
         }
 
-        private SDL2GameController CreateGameController(int joystickId) {
-            var gamepadPtr = SDL.SDL_GameControllerOpen(joystickId);
+        private SDL2GameController CreateGameController(int deviceIndex) {
+            var gamepadPtr = SDL.SDL_GameControllerOpen(deviceIndex);
             if (gamepadPtr == IntPtr.Zero) return null;
             var gamepadNative = new SDLGameController(gamepadPtr);
-            var result = CreateGameControllerInfo(joystickId, gamepadNative);
+            var result = CreateGameControllerInfo(deviceIndex, gamepadNative);
             if (result == null) return null;
             if (!result.isGameController) {
                 SDL.SDL_GameControllerClose(gamepadPtr);
                 return null;
             }
-            result.gameControllerName = SDL.SDL_GameControllerName((IntPtr)(IntPtrWrapper)gamepadNative);
+            result.gameControllerName = SDL.SDL_GameControllerName((IntPtr)gamepadNative);
             return new SDL2GameController(gamepadNative, result);
         }
 
-        private SDLDeviceInfo CreateDeviceInfo(int joystickId, SDLJoystick joystickNative) {
+        private SDLDeviceInfo CreateDeviceInfo(int deviceIndex, SDLJoystick joystickNative) {
             if (!_initialized) return null;
-            if ((joystickId < 0) || (joystickId >= MAX_JOYSTICKS)) return null;
+            if ((deviceIndex < 0) || (deviceIndex >= MAX_JOYSTICKS)) return null;
             if (joystickNative == null || !joystickNative.IsValid) return null;
-            IntPtr ptr = (IntPtr)(IntPtrWrapper)joystickNative;
+            IntPtr ptr = (IntPtr)joystickNative;
             return new SDLDeviceInfo {
-                deviceIndex = joystickId,
+                deviceIndex = deviceIndex,
                 instanceId = SDL.SDL_JoystickInstanceID(ptr),
-                isGameController = SDL.SDL_IsGameController(joystickId),
+                isGameController = SDL.SDL_IsGameController(deviceIndex),
                 name = SDL.SDL_JoystickName(ptr),
                 vendorId = SDL.SDL_JoystickGetVendor(ptr),
-                guid = SDL.SDL_JoystickGetDeviceGUID(joystickId),
+                guid = SDL.SDL_JoystickGetDeviceGUID(deviceIndex),
                 axisCount = SDL.SDL_JoystickNumAxes(ptr),
                 buttonCount = SDL.SDL_JoystickNumButtons(ptr),
                 hatCount = SDL.SDL_JoystickNumHats(ptr),
@@ -205,11 +207,11 @@ namespace Rewired.InputSources.SDL2 {
             };
         }
 
-        private SDLDeviceInfo CreateGameControllerInfo(int joystickId, SDLGameController gamepadNative) {
+        private SDLDeviceInfo CreateGameControllerInfo(int deviceIndex, SDLGameController gamepadNative) {
             if (gamepadNative == null || !gamepadNative.IsValid) return null;
-            var jsNative = new SDLJoystick(SDL.SDL_GameControllerGetJoystick((IntPtr)(IntPtrWrapper)gamepadNative));
+            var jsNative = new SDLJoystick(SDL.SDL_GameControllerGetJoystick((IntPtr)gamepadNative));
             if (!jsNative.IsValid) return null;
-            return CreateDeviceInfo(joystickId, jsNative);
+            return CreateDeviceInfo(deviceIndex, jsNative);
         }
 
         private void RefreshDevices() {
@@ -421,8 +423,8 @@ namespace Rewired.InputSources.SDL2 {
             // Add stored mappings for GUIDs that SDL has no mapping for
             for (int i = 0; i < mappings.Length; i++) {
                 if (String.IsNullOrEmpty(mappings[i])) continue;
-                if (mappings[i].Length <= MAX_JOYSTICKS) continue;
-                if (SDL.SDL_GameControllerMappingForGUID(new Guid(mappings[i].Substring(0, MAX_JOYSTICKS))) != string.Empty) continue; // GUID
+                if (mappings[i].Length <= GUID_STRING_LENGTH) continue;
+                if (SDL.SDL_GameControllerMappingForGUID(new Guid(mappings[i].Substring(0, GUID_STRING_LENGTH))) != string.Empty) continue; // GUID
                 SDL.SDL_GameControllerAddMapping(mappings[i]);
             }
         }

@@ -27,7 +27,7 @@ namespace Rewired.InputSources.SDL2 {
 
         public SDL2Joystick(SDLJoystick joystick, SDLDeviceInfo info)
             : this(joystick, info, ControllerKind.Joystick, info.axisCount, info.buttonCount, info.hatCount,
-                SDL.SDL_JoystickHasRumble((IntPtr)(IntPtrWrapper)joystick)) {
+                SDL.SDL_JoystickHasRumble((IntPtr)joystick)) {
         }
 
         protected SDL2Joystick(IntPtrWrapper native, SDLDeviceInfo info, ControllerKind deviceKind, int axisCount, int buttonCount, int hatCount, bool supportsVibration) {
@@ -140,7 +140,7 @@ namespace Rewired.InputSources.SDL2 {
         }
 
         public void DeactivateState() {
-            PollState();
+            StopVibration();
             _isActive = false;
         }
 
@@ -160,16 +160,16 @@ namespace Rewired.InputSources.SDL2 {
         }
 
         // Sets a vibration motor's level (0 to 1)
-        public void SetStateValue(int index, float value, bool force) {
-            if (!_supportsVibration || index < 0 || index >= motorCount) return;
-            ushort level = (ushort)(Math.Min(Math.Max(value, 0f), 1f) * 65535f);
-            if (level == motors[index] && !force) return;
-            motors[index] = level;
+        public void SetVibration(int motorIndex, float value, bool force) {
+            if (!_supportsVibration || motorIndex < 0 || motorIndex >= motorCount) return;
+            ushort level = (ushort)(Math.Min(Math.Max(value, 0f), 1f) * ushort.MaxValue);
+            if (level == motors[motorIndex] && !force) return;
+            motors[motorIndex] = level;
             SendRumble();
         }
 
         // Stops the vibration motors
-        public void PollState() {
+        public void StopVibration() {
             motors[0] = 0;
             motors[1] = 0;
             SendRumble();
@@ -196,8 +196,8 @@ namespace Rewired.InputSources.SDL2 {
         }
 
         // The hat's direction in hundredths of a degree clockwise from up, -1 when centred
-        public int GetAxisCount(int index) {
-            switch (GetHatState(index)) {
+        public int GetHatValue(int hatIndex) {
+            switch (GetHatState(hatIndex)) {
                 case 0x01: return 0; // SDL_HAT_UP
                 case 0x03: return 4500; // SDL_HAT_RIGHTUP
                 case 0x02: return 9000; // SDL_HAT_RIGHT
