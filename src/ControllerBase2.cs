@@ -7,7 +7,7 @@ using System;
 using System.Text;
 using UnityEngine;
 
-internal abstract class ControllerBase2 : IDeviceSource, IDisposable
+internal abstract class DeviceSourceBase : IDeviceSource, IDisposable
 {
     // Fields
 
@@ -22,18 +22,18 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
     // Properties
 
     public abstract InputDeviceType DeviceType { get; }
-    public abstract bool IsConnected { get; }
-    public abstract int DeviceIndex { get; }
+    public abstract bool SupportsVibration { get; }
+    public abstract int VibrationMotorCount { get; }
     public DeviceInfo Info { get { return this.GetDeviceInfo(); } }
-    public string ProductName { get { return this.GetProduct(); } }
+    public string ProductName { get { return this.GetProductName(); } }
     public string Manufacturer { get { return this.GetManufacturer(); } }
-    public int VendorId { get { return this.GetProductId(); } } // DeviceInfo.ProductId holds the vendor id
-    public int ProductId { get { return this.GetVendorId(); } } // DeviceInfo.VendorId holds the product id
-    public bool IsBluetooth { get { return this.GetIsEnabled(); } }
+    public int VendorId { get { return this.GetVendorId(); } }
+    public int ProductId { get { return this.GetProductId(); } }
+    public bool IsBluetooth { get { return this.GetIsBluetooth(); } }
 
     // Methods
 
-    public ControllerBase2(DeviceInfo deviceInfo)
+    public DeviceSourceBase(DeviceInfo deviceInfo)
     {
         if (deviceInfo == null) {
             throw new ArgumentNullException("deviceInfo");
@@ -47,14 +47,14 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         return this.deviceInfo;
     }
 
-    public abstract void InitializeDevice();
+    public abstract void UpdateFinished();
     public abstract bool IsDeviceActive();
-    public string GetProductName()
+    public string GetSystemName()
     {
-        return this.deviceInfo.ProductName;
+        return this.deviceInfo.SystemName;
     }
 
-    public string GetProduct()
+    public string GetProductName()
     {
         return this.deviceInfo.Product;
     }
@@ -64,14 +64,14 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         return this.deviceInfo.Manufacturer;
     }
 
-    public int GetProductId()
-    {
-        return this.deviceInfo.ProductId;
-    }
-
     public int GetVendorId()
     {
         return this.deviceInfo.VendorId;
+    }
+
+    public int GetProductId()
+    {
+        return this.deviceInfo.ProductId;
     }
 
     public PidVid GetPidVid()
@@ -89,9 +89,9 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         return this.fallbackGuid;
     }
 
-    public bool GetIsEnabled()
+    public bool GetIsBluetooth()
     {
-        return this.deviceInfo.IsEnabled;
+        return this.deviceInfo.IsBluetooth;
     }
 
     public IControllerDriver GetHidDriver()
@@ -111,8 +111,8 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         }
     }
 
-    public abstract void SetElementValue(int index, float value, bool state);
-    public abstract void PollDevice();
+    public abstract void SetVibration(int index, float value, bool state);
+    public abstract void StopVibration();
     public void AssignSource(IDeviceSource source)
     {
     }
@@ -125,7 +125,7 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
     {
     }
 
-    public bool HasCapability(DeviceInfo other)
+    public bool IsSameDevice(DeviceInfo other)
     {
         if (other == null) {
             return false;
@@ -142,7 +142,7 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         StringBuilder fallback = new StringBuilder(identity.ToString());
         if ((this.hidDriver != null) && this.deviceInfo.Connection.HasValue) {
             StringBuilder suffix;
-            DeviceInfo2 connection = this.deviceInfo.Connection.Value;
+            HidrawDeviceInfo connection = this.deviceInfo.Connection.Value;
             suffix = new StringBuilder();
             suffix.Append("_").Append(connection.SystemPath);
             if (!string.IsNullOrEmpty(connection.SystemName)) {
@@ -157,15 +157,15 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
 
             identity.Append("_").Append(connection.Index);
         } else {
-            identity.Append("_").Append(this.deviceInfo.HardwareId);
-            if (!string.IsNullOrEmpty(this.deviceInfo.Serial)) {
-                identity.Append("_").Append(this.deviceInfo.Serial);
+            identity.Append("_").Append(this.deviceInfo.DevNode);
+            if (!string.IsNullOrEmpty(this.deviceInfo.SysPath)) {
+                identity.Append("_").Append(this.deviceInfo.SysPath);
             }
-            if (!string.IsNullOrEmpty(this.deviceInfo.Revision)) {
-                identity.Append("_").Append(this.deviceInfo.Revision);
+            if (!string.IsNullOrEmpty(this.deviceInfo.BusType)) {
+                identity.Append("_").Append(this.deviceInfo.BusType);
             }
-            if (!string.IsNullOrEmpty(this.deviceInfo.Location)) {
-                identity.Append("_").Append(this.deviceInfo.Location);
+            if (!string.IsNullOrEmpty(this.deviceInfo.SerialNumber)) {
+                identity.Append("_").Append(this.deviceInfo.SerialNumber);
             }
             fallback = new StringBuilder(identity.ToString());
         }
@@ -178,7 +178,7 @@ internal abstract class ControllerBase2 : IDeviceSource, IDisposable
         GC.SuppressFinalize(this);
     }
 
-    ~ControllerBase2()
+    ~DeviceSourceBase()
     {
         this.DisposeCore(false);
     }

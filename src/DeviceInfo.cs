@@ -4,7 +4,7 @@ internal class DeviceInfo
 {
     // Nested Types
 
-    public class ProductStrings
+    public class CapabilityStrings
     {
         public string Abs;
         public string Ev;
@@ -19,40 +19,40 @@ internal class DeviceInfo
 
     // Fields
 
-    public string Label;
-    public readonly ProductStrings Names;
+    public string ParentSysPath;
+    public readonly CapabilityStrings Capabilities;
     public readonly DeviceExtras Extras;
-    public string Serial;
-    public string Path;
-    public string Description;
-    public string HardwareId;
-    public string Tag;
-    public string ProductName;
-    public bool Flag;
-    public bool IsEnabled;
-    public string Revision;
-    public string Vendor;
-    public string Model;
-    public int ProductId;
+    public string SysPath;
+    public string SysName;
+    public string SysNum;
+    public string DevNode;
+    public string DevType;
+    public string SystemName;
+    public bool IsInitialized;
+    public bool IsBluetooth;
+    public string BusType;
+    public string BluetoothAddress;
+    public string Version;
     public int VendorId;
+    public int ProductId;
     public string Manufacturer;
     public string Product;
-    public string Location;
-    public DeviceInfo2? Connection;
+    public string SerialNumber;
+    public HidrawDeviceInfo? Connection;
 
     // Properties
     public Rewired.PidVid ProductVendorIds
     {
         get
         {
-            return new Rewired.PidVid((ushort)this.VendorId, (ushort)this.ProductId);
+            return new Rewired.PidVid((ushort)this.ProductId, (ushort)this.VendorId);
         }
     }
 
     // Methods
     public DeviceInfo()
     {
-        this.Names = new ProductStrings();
+        this.Capabilities = new CapabilityStrings();
         this.Extras = new DeviceExtras();
     }
 
@@ -61,19 +61,19 @@ internal class DeviceInfo
         if (other == null) {
             return false;
         }
-        if (this.ProductId != other.ProductId) {
+        if (this.VendorId != other.VendorId) {
             return false;
         }
-        if (this.VendorId != other.VendorId) {
+        if (this.ProductId != other.ProductId) {
             return false;
         }
         if (this.Product != other.Product) {
             return false;
         }
-        if (this.IsEnabled != other.IsEnabled) {
+        if (this.IsBluetooth != other.IsBluetooth) {
             return false;
         }
-        if (this.HardwareId != other.HardwareId) {
+        if (this.DevNode != other.DevNode) {
             return false;
         }
         if (this.Connection.HasValue != other.Connection.HasValue) {

@@ -1,6 +1,6 @@
 using System;
 
-internal struct DeviceInfo2
+internal struct HidrawDeviceInfo
 {
     public string SystemPath;
     public string SystemName;
@@ -27,7 +27,7 @@ internal struct DeviceInfo2
 
     public int Index;
 
-    public uint CapabilityFlags;
-    public uint SupportedFlags;
-    public uint StateFlags;
+    public uint InputReportLength;
+    public uint OutputReportLength;
+    public uint FeatureReportLength;
 }

@@ -14,7 +14,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
     private readonly DeviceFile hidraw;
     private readonly HidOutputSender asyncWriteThread;
     private readonly InputReportReader asyncReadThread;
-    private readonly DeviceInfo2 deviceStreamInfo;
+    private readonly HidrawDeviceInfo deviceStreamInfo;
 
     public InputReportReader.ReportHandler InputReceived;
 
@@ -22,15 +22,15 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
     public HIDDeviceDriver.HIDProperties properties { get { return _properties; } }
     public bool IsOpen => hidraw.IsOpen;
 
-    public RawHidDevice(DeviceInfo2 deviceStreamInfo, uint platformDeviceIndex) {
+    public RawHidDevice(HidrawDeviceInfo deviceStreamInfo, uint pollRate) {
         hidraw = new DeviceFile();
         this.deviceStreamInfo = deviceStreamInfo;
         asyncWriteThread = new HidOutputSender(WriteSync);
         asyncReadThread = new InputReportReader(
             deviceStreamInfo.SystemPath,
-            (int)deviceStreamInfo.CapabilityFlags,
+            (int)deviceStreamInfo.InputReportLength,
             deviceStreamInfo.SerialNumber,
-            platformDeviceIndex
+            pollRate
         );
         asyncReadThread.OnDataReceived += HandleOnDataReceived;
 
@@ -41,9 +41,9 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
             deviceStreamInfo.Manufacturer,
             deviceStreamInfo.UsagePage,
             deviceStreamInfo.Usage,
-            (int)deviceStreamInfo.CapabilityFlags,
-            (int)deviceStreamInfo.SupportedFlags,
-            (int)deviceStreamInfo.StateFlags
+            (int)deviceStreamInfo.InputReportLength,
+            (int)deviceStreamInfo.OutputReportLength,
+            (int)deviceStreamInfo.FeatureReportLength
         );
     }
 
@@ -195,9 +195,9 @@ internal sealed class HidControllerDriver : ControllerBase {
     // Constructor / Initialization
     ///////////////////////////////////////////////
 
-    public static HidControllerDriver Create(DeviceInfo joystickId, HIDDeviceDriver.DriverType driverType, UpdateLoopSetting updateLoopSetting, uint platformDeviceIndex) {
+    public static HidControllerDriver Create(DeviceInfo deviceInfo, HIDDeviceDriver.DriverType driverType, UpdateLoopSetting updateLoopSetting, uint pollRate) {
         try {
-            return new HidControllerDriver(joystickId, driverType, updateLoopSetting, platformDeviceIndex);
+            return new HidControllerDriver(deviceInfo, driverType, updateLoopSetting, pollRate);
         } catch (DriverCreationException) {
             return null; // the connection failed
         } catch (Exception ex) {
@@ -206,21 +206,21 @@ internal sealed class HidControllerDriver : ControllerBase {
         }
     }
 
-    private HidControllerDriver(DeviceInfo joystickId, HIDDeviceDriver.DriverType driverType, UpdateLoopSetting updateLoopSetting, uint platformDeviceIndex) : base(joystickId) {
+    private HidControllerDriver(DeviceInfo deviceInfo, HIDDeviceDriver.DriverType driverType, UpdateLoopSetting updateLoopSetting, uint pollRate) : base(deviceInfo) {
         try {
-            if (!joystickId.Connection.HasValue) throw new Exception("Device is not a HID device.");
-            driver = new RawHidDevice(joystickId.Connection.Value, platformDeviceIndex);
+            if (!deviceInfo.Connection.HasValue) throw new Exception("Device is not a HID device.");
+            driver = new RawHidDevice(deviceInfo.Connection.Value, pollRate);
             driver.InputReceived += OnDataReceived;
 
             // Open the native device for communication
-            if (!driver.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + GetProductName() + ".");
+            if (!driver.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + GetSystemName() + ".");
 
             // Create driver
             HIDDeviceDriver hidDeviceDriver = HIDDeviceDriver.GetDriver(
                 driverType,
                 new HIDDeviceDriver.InitArgs(
                     updateLoop: updateLoopSetting,
-                    initialAxisCalibrationMode: joystickId.IsEnabled ? BusType.Bluetooth : BusType.USB,
+                    initialAxisCalibrationMode: deviceInfo.IsBluetooth ? BusType.Bluetooth : BusType.USB,
                     axisCenter: 65535,
                     axisZero: -65535,
                     axisDeadZone: -1,
@@ -254,7 +254,7 @@ internal sealed class HidControllerDriver : ControllerBase {
         for (int i = 0; i < gyroscopeCount; i++) gyroscopes[i].Update(updateLoop);
     }
 
-    public override void InitializeDevice() {
+    public override void UpdateFinished() {
         // Clear the was true for this update on the polling sets
         buttonSet.Current.ClearWasTrueThisFrame();
     }
@@ -279,26 +279,26 @@ internal sealed class HidControllerDriver : ControllerBase {
     // Controller Extensions
     ///////////////////////////////////////////////
 
-    public override void SetElementValue(int index, float value, bool immediate) {
+    public override void SetVibration(int index, float value, bool immediate) {
     }
 
     public void SetVibration(float heavyMotorStrength, float lightMotorStrength) {
     }
 
-    public override void PollDevice() {
+    public override void StopVibration() {
     }
 
     ///////////////////////////////////////////////
     // Element Info
     ///////////////////////////////////////////////
 
-    public override int AxisCount { get { return buttonCount; } }
+    public override int ButtonCount { get { return buttonCount; } }
 
-    public override int ButtonCount { get { return axisCount; } }
+    public override int AxisCount { get { return axisCount; } }
 
     public override int HatCount { get { return hatCount; } }
 
-    public override bool HasRumble {
+    public override bool HasElements {
         get {
             if (buttonCount > 0) return true;
             if (axisCount > 0) return true;
@@ -309,14 +309,14 @@ internal sealed class HidControllerDriver : ControllerBase {
 
     public override InputSource SourceKind { get { return RawHidInputSource; } }
 
-    public override bool HasMotion { get { return true; } }
+    public override bool HasReceivedInput { get { return true; } }
 
     public override float GetAxisState(int index) {
         if (index < 0 || index >= axisCount) return 0f;
         return axisValues.GetAxisValue(index);
     }
 
-    public override int GetButtonState(int index) {
+    public override int GetAxisRawValue(int index) {
         if (index < 0 || index >= axisCount) return 0;
         return axisValues.GetRawValue(index);
     }
@@ -331,9 +331,9 @@ internal sealed class HidControllerDriver : ControllerBase {
         return hatCalibrators[index].HatAngle;
     }
 
-    public override bool IsConnected { get { return hidDriver.VibrationMotorCount > 0; } }
+    public override bool SupportsVibration { get { return hidDriver.VibrationMotorCount > 0; } }
 
-    public override int DeviceIndex { get { return hidDriver.VibrationMotorCount; } }
+    public override int VibrationMotorCount { get { return hidDriver.VibrationMotorCount; } }
 
     public override void GetElementNames(int index, out string name, out string description) {
         name = null;

@@ -27,9 +27,9 @@ internal static class HidApiNative {
 
     // Input, output and feature report lengths in bytes (with the report id byte when ids are used)
     public struct DescriptorInfo {
-        public uint Capabilities;
-        public uint Supported;
-        public uint State;
+        public uint InputReportLength;
+        public uint OutputReportLength;
+        public uint FeatureReportLength;
     }
 
     // device: a udev device of subsystem hidraw
@@ -145,9 +145,9 @@ internal static class HidApiNative {
                 lengths[t] = Math.Max(lengths[t], (uint)((bits[t, id] + 7) / 8 + (usesIds ? 1 : 0)));
             }
         }
-        info.Capabilities = lengths[0];
-        info.Supported = lengths[1];
-        info.State = lengths[2];
+        info.InputReportLength = lengths[0];
+        info.OutputReportLength = lengths[1];
+        info.FeatureReportLength = lengths[2];
         return 0;
     }
 }

@@ -6,10 +6,10 @@ internal sealed partial class HidJoystick : ControllerBase {
 
     private readonly DeviceFile _deviceFile;
 
-    private System.Collections.Generic.Dictionary<int, HidButtonElement> _buttonsByCode;
     private System.Collections.Generic.Dictionary<int, HidAxisElement> _axesByCode;
+    private System.Collections.Generic.Dictionary<int, HidButtonElement> _buttonsByCode;
     private System.Collections.Generic.Dictionary<int, HidHatElement> _hatsByCode;
-    private bool _hasMotionCached;
+    private bool _hasReceivedInputCached;
     private bool _rumbleDirty;
     private HidReportReader _reportReader;
     private MirroredBuffer _keyStateBuffer;
@@ -21,40 +21,40 @@ internal sealed partial class HidJoystick : ControllerBase {
 
     public bool IsReady {
         get {
-            return _isParsed && (HasRumble);
+            return _isParsed && (HasElements);
         }
     }
     private bool _isParsed;
-
-    public override int AxisCount {
-        get { return _axisCount; }
-    }
-    private int _axisCount;
 
     public override int ButtonCount {
         get { return _buttonCount; }
     }
     private int _buttonCount;
 
+    public override int AxisCount {
+        get { return _axisCount; }
+    }
+    private int _axisCount;
+
     public override int HatCount {
         get { return _hatCount; }
     }
     private int _hatCount;
 
-    public int TouchpadState {
+    public int TouchpadCount {
         get { return _touchpadCount; }
     }
     private int _touchpadCount;
-
-    public HidButtonElement[] Buttons {
-        get { return _buttons; }
-    }
-    private HidButtonElement[] _buttons;
 
     public HidAxisElement[] Axes {
         get { return _axes; }
     }
     private HidAxisElement[] _axes;
+
+    public HidButtonElement[] Buttons {
+        get { return _buttons; }
+    }
+    private HidButtonElement[] _buttons;
 
     public HidHatElement[] Hats {
         get { return _hats; }
@@ -85,15 +85,15 @@ internal sealed partial class HidJoystick : ControllerBase {
         try {
             // Open the HID device.
             _deviceFile = new DeviceFile();
-            if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
-                throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.ProductName);
+            if(!_deviceFile.Open(deviceInfo.DevNode, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.SystemName);
             }
             if(QueryForceFeedback(deviceInfo.Extras)) {
                 // Supports Force Feedback
-                if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.ReadWrite, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                if(!_deviceFile.Open(deviceInfo.DevNode, DeviceFile.AccessMode.ReadWrite, DeviceFile.BlockingMode.NonBlockingRequired)) {
                     // Failed to open HID device with Force Feedback capability. Try Read-only
-                    if(!_deviceFile.Open(deviceInfo.HardwareId, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
-                        throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.ProductName);
+                    if(!_deviceFile.Open(deviceInfo.DevNode, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.NonBlockingRequired)) {
+                        throw new System.Exception("Failed to open HID device. The device will not function: " + deviceInfo.SystemName);
                     }
                 }
             }
@@ -110,20 +110,20 @@ internal sealed partial class HidJoystick : ControllerBase {
             if(!IsReady) return;
 
             // Create lookup dictionaries
-            if(_axisCount > MinElementCount) {
-                _axesByCode = new System.Collections.Generic.Dictionary<int, HidAxisElement>();
-                for(int i = 0; i < _axisCount; i++) _axesByCode.Add(_axes[i].Code, _axes[i]);
-            }
             if(_buttonCount > MinElementCount) {
                 _buttonsByCode = new System.Collections.Generic.Dictionary<int, HidButtonElement>();
                 for(int i = 0; i < _buttonCount; i++) _buttonsByCode.Add(_buttons[i].Code, _buttons[i]);
+            }
+            if(_axisCount > MinElementCount) {
+                _axesByCode = new System.Collections.Generic.Dictionary<int, HidAxisElement>();
+                for(int i = 0; i < _axisCount; i++) _axesByCode.Add(_axes[i].Code, _axes[i]);
             }
             if(_hatCount > MinElementCount) {
                 _hatsByCode = new System.Collections.Generic.Dictionary<int, HidHatElement>();
                 for(int i = 0; i < _hatCount; i++) _hatsByCode.Add(_hats[i].Code, _hats[i]);
             }
 
-            if(IsConnected) {
+            if(SupportsVibration) {
                 _rumbleState = new HidRumbleState();
                 _outputBuffer = new MirroredBuffer(System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem)));
             }
@@ -139,8 +139,8 @@ internal sealed partial class HidJoystick : ControllerBase {
    
     public override void UpdateDevice(Rewired.UpdateLoopType updateLoop) {
         base.UpdateDevice(updateLoop);
-        for(int i = 0; i < _axisCount; i++) {
-            _axes[i].Update(updateLoop);
+        for(int i = 0; i < _buttonCount; i++) {
+            _buttons[i].Update(updateLoop);
         }
         ReadEvents();
 
@@ -151,9 +151,9 @@ internal sealed partial class HidJoystick : ControllerBase {
         }
     }
 
-    public override void InitializeDevice() {
-        for(int i = 0; i < _axisCount; i++) {
-            _axes[i].Reset(); // zero raw values
+    public override void UpdateFinished() {
+        for(int i = 0; i < _buttonCount; i++) {
+            _buttons[i].ClearFrameFlag(); // clear this frame's press flag
         }
     }
 
@@ -161,9 +161,9 @@ internal sealed partial class HidJoystick : ControllerBase {
         return _deviceFile.IsOpen; // device is still attached
     }
     
-    public override void SetElementValue(int index, float value, bool stopOthers) {
-        if(index < 0 || index >= DeviceIndex) return;
-        if(!IsConnected) return;
+    public override void SetVibration(int index, float value, bool stopOthers) {
+        if(index < 0 || index >= VibrationMotorCount) return;
+        if(!SupportsVibration) return;
 
         if(stopOthers) {
             _rumbleState.WeakMagnitude = 0;
@@ -181,13 +181,13 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
     
     public void SetVibration(float weakMotor, float strongMotor) {
-        if(!IsConnected) return;
+        if(!SupportsVibration) return;
         _rumbleState.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotor) * 65535.0f);
         _rumbleState.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotor) * 65535.0f);
         _rumbleDirty = true;
     }
     
-    public override void PollDevice() {
+    public override void StopVibration() {
         SetVibration(0.0f, 0.0f);
     }
 
@@ -201,7 +201,7 @@ internal sealed partial class HidJoystick : ControllerBase {
 
     private void UploadEffect(HidOutputReport report) {
         if(report == null) return;
-        _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetUploadEffectRequest(), (nint)(Rewired.Utils.Classes.Data.NativeBuffer)report);
+        _deviceFile.IoctlBuffer(HidNativeInterop.GetUploadEffectRequest(), (nint)report);
     }
 
     private void WriteRumbleReport(HidOutputReport report) {
@@ -224,7 +224,7 @@ internal sealed partial class HidJoystick : ControllerBase {
         int blockCount = 1 + 50 / NativeBitSet.PointerSize;
         int size = blockCount * NativeBitSet.PointerSize;
         MirroredBuffer buffer = new MirroredBuffer(blockCount * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4)); // allocate pointer size for each block
-        if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(21, size), buffer.Pointer) < 0) return false; // io error
+        if(_deviceFile.IoctlBuffer(HidNativeInterop.GetBitsRequest(21, size), buffer.Pointer) < 0) return false; // io error
 
         // Supported effects
         extras.SupportsSine = NativeBitSet.IsBitSet(90, MirroredBuffer.GetPointer(buffer));
@@ -245,15 +245,15 @@ internal sealed partial class HidJoystick : ControllerBase {
 
         // Number of simultaneous effects
         long effectCount;
-        _deviceFile.IoctlOut((ulong)HidNativeInterop.GetEffectCountRequest(), out effectCount);
+        _deviceFile.IoctlOut(HidNativeInterop.GetEffectCountRequest(), out effectCount);
         extras.MaxEffects = (int)effectCount;
         
         return true;
     }
 
-    public override bool HasRumble {
+    public override bool HasElements {
         get {
-            return _axisCount > 0 || _buttonCount > 0 || _hatCount > 0;
+            return _buttonCount > 0 || _axisCount > 0 || _hatCount > 0;
         }
     }
 
@@ -261,24 +261,24 @@ internal sealed partial class HidJoystick : ControllerBase {
         get { return (Rewired.InputSource)7; }
     }
 
-    public override bool HasMotion {
+    public override bool HasReceivedInput {
         get {
-            if(_hasMotionCached) return true;
-            for(int i = 0; i < _buttonCount; i++) {
-                if(_buttons[i].IsMotion) {
-                    _hasMotionCached = true;
+            if(_hasReceivedInputCached) return true;
+            for(int i = 0; i < _axisCount; i++) {
+                if(_axes[i].IsMotion) {
+                    _hasReceivedInputCached = true;
                     return true;
                 }
             }
-            for(int i = 0; i < _axisCount; i++) {
-                if(_axes[i].IsMotion) {
-                    _hasMotionCached = true;
+            for(int i = 0; i < _buttonCount; i++) {
+                if(_buttons[i].IsMotion) {
+                    _hasReceivedInputCached = true;
                     return true;
                 }
             }
             for(int i = 0; i < _hatCount; i++) {
                 if(_hats[i].IsMotion) {
-                    _hasMotionCached = true;
+                    _hasReceivedInputCached = true;
                     return true;
                 }
             }
@@ -287,18 +287,18 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
 
     public override float GetAxisState(int index) {
-        if(index < 0 || index >= _buttonCount) return 0.0f;
-        return _buttons[index].Value;
+        if(index < 0 || index >= _axisCount) return 0.0f;
+        return _axes[index].Value;
     }
 
-    public override int GetButtonState(int index) {
-        if(index < 0 || index >= _buttonCount) return 0;
-        return _buttons[index].RawValue;
+    public override int GetAxisRawValue(int index) {
+        if(index < 0 || index >= _axisCount) return 0;
+        return _axes[index].RawValue;
     }
 
     public override bool IsButtonDown(int index) {
-        if(index < 0 || index >= _axisCount) return false;
-        return _axes[index].IsPressed;
+        if(index < 0 || index >= _buttonCount) return false;
+        return _buttons[index].IsPressed;
     }
 
     public override int GetHatValue(int index) {
@@ -306,12 +306,12 @@ internal sealed partial class HidJoystick : ControllerBase {
         return _hats[index].Direction;
     }
 
-    public override bool IsConnected {
+    public override bool SupportsVibration {
         get { return GetDeviceInfo().Extras.SupportsRumble; }
     }
     
-    public override int DeviceIndex {
-        get { return !IsConnected ? 0 : 2; }
+    public override int VibrationMotorCount {
+        get { return !SupportsVibration ? 0 : 2; }
     }
 
     // Control Methods
@@ -330,8 +330,8 @@ internal sealed partial class HidJoystick : ControllerBase {
         nint absBits = System.Runtime.InteropServices.Marshal.AllocHGlobal(absSize);
         nint relBits = System.Runtime.InteropServices.Marshal.AllocHGlobal(relSize);
 
-        System.Collections.Generic.List<HidButtonElement> buttons = new System.Collections.Generic.List<HidButtonElement>();
         System.Collections.Generic.List<HidAxisElement> axes = new System.Collections.Generic.List<HidAxisElement>();
+        System.Collections.Generic.List<HidButtonElement> buttons = new System.Collections.Generic.List<HidButtonElement>();
         System.Collections.Generic.List<HidHatElement> hats = new System.Collections.Generic.List<HidHatElement>();
         
         // Read the current key states
@@ -339,35 +339,35 @@ internal sealed partial class HidJoystick : ControllerBase {
 
         try {
             // Get the supported key, absolute axis and relative axis bits
-            if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(1, keySize), keyBits) >= 0 &&
-               _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(3, absSize), absBits) >= 0 &&
-               _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetBitsRequest(2, relSize), relBits) >= 0) {
+            if(_deviceFile.IoctlBuffer(HidNativeInterop.GetBitsRequest(1, keySize), keyBits) >= 0 &&
+               _deviceFile.IoctlBuffer(HidNativeInterop.GetBitsRequest(3, absSize), absBits) >= 0 &&
+               _deviceFile.IoctlBuffer(HidNativeInterop.GetBitsRequest(2, relSize), relBits) >= 0) {
 
                 for(int code = 288; code <= maxKeyCode; code++) {
                     if(NativeBitSet.IsBitSet(code, keyBits)) {
-                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                        buttons.Add(new HidButtonElement(code, GetBit(code, _keyStateBuffer)));
                     }
                 }
                 for(int code = 256; code < 288; code++) {
                     if(NativeBitSet.IsBitSet(code, keyBits)) {
-                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                        buttons.Add(new HidButtonElement(code, GetBit(code, _keyStateBuffer)));
                     }
                 }
                 for(int code = 0; code < 256; code++) {
                     if(NativeBitSet.IsBitSet(code, keyBits)) {
-                        axes.Add(new HidAxisElement(code, GetBit(code, _keyStateBuffer)));
+                        buttons.Add(new HidButtonElement(code, GetBit(code, _keyStateBuffer)));
                     }
                 }
                 for(int code = 0; code <= LastAbsoluteAxisCode; code++) {
                     if(code == 16) {
-                        code = 23; // skip the hat axes, they are handled below
+                        code = 23; // skip the hat buttons, they are handled below
                     } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _reportReader)) {
-                        buttons.Add(HidButtonElement.FromAbsInfo(code, HidReportReader.GetPointer(_reportReader)));
+                        axes.Add(HidAxisElement.FromAbsInfo(code, HidReportReader.GetPointer(_reportReader)));
                     }
                 }
                 for(int code = 0; code <= 15; code++) {
                     if(NativeBitSet.IsBitSet(code, relBits)) {
-                        buttons.Add(CreateButtonElement(code));
+                        axes.Add(CreateRelativeAxisElement(code));
                     }
                 }
                 for(int code = 16; code <= 23; code += 2) {
@@ -394,23 +394,23 @@ internal sealed partial class HidJoystick : ControllerBase {
         }
 
         // Convert lists to arrays
-        _axes = axes.ToArray();
         _buttons = buttons.ToArray();
+        _axes = axes.ToArray();
         _hats = hats.ToArray();
 
-        _axisCount = _axes.Length;
         _buttonCount = _buttons.Length;
+        _axisCount = _axes.Length;
         _hatCount = _hats.Length;
         _touchpadCount = _touchpad != null ? 1 : 0;
     }
 
     private void PollAllStates() {
         double time = Rewired.ReInput.realTime;
-        for(int i = 0; i < _buttonCount; i++) {
-            if(_buttons[i].Calibration.IsAbsolute) {
-                if(ReadAbsInfo(_buttons[i].Code, _reportReader)) {
+        for(int i = 0; i < _axisCount; i++) {
+            if(_axes[i].Calibration.IsAbsolute) {
+                if(ReadAbsInfo(_axes[i].Code, _reportReader)) {
                     _reportReader.Refresh();
-                    _buttons[i].SetState(_reportReader.Value, time);
+                    _axes[i].SetState(_reportReader.Value, time);
                 }
             }
         }
@@ -424,8 +424,8 @@ internal sealed partial class HidJoystick : ControllerBase {
             }
         }
         ReadKeyStates(_keyStateBuffer);
-        for(int i = 0; i < _axisCount; i++) {
-            _axes[i].SetValue(GetBit(_axes[i].Code, _keyStateBuffer), time);
+        for(int i = 0; i < _buttonCount; i++) {
+            _buttons[i].SetValue(GetBit(_buttons[i].Code, _keyStateBuffer), time);
         }
     }
 
@@ -444,19 +444,19 @@ internal sealed partial class HidJoystick : ControllerBase {
                             if(code == 3) PollAllStates(); // SYN_DROPPED: events were lost, read the whole state again
                             break;
                         case 1: // EV_KEY
-                            if(_axesByCode != null && _axesByCode.ContainsKey(code)) _axesByCode[code].SetValue(value, time);
+                            if(_buttonsByCode != null && _buttonsByCode.ContainsKey(code)) _buttonsByCode[code].SetValue(value, time);
                             break;
                         case 2: // EV_REL
-                            if(_buttonsByCode != null && _buttonsByCode.ContainsKey(code)) {
-                                if(_buttonsByCode[code].UsesConfig) _buttonsByCode[code].SetState(value, time);
-                                else _buttonsByCode[code].AddValue(value, time);
+                            if(_axesByCode != null && _axesByCode.ContainsKey(code)) {
+                                if(_axesByCode[code].UsesConfig) _axesByCode[code].SetState(value, time);
+                                else _axesByCode[code].AddValue(value, time);
                             }
                             break;
                         case 3: // EV_ABS
                             if(code >= 16 && code <= 23) { // hat axes: the hat is keyed by its X code
                                 if(_hatsByCode != null && _hatsByCode.ContainsKey(code - ((code - 16) & 1))) _hatsByCode[code - ((code - 16) & 1)].SetAxisValue(value, (code - 16) & 1, time);
-                            } else if(_buttonsByCode != null && _buttonsByCode.ContainsKey(code)) {
-                                _buttonsByCode[code].SetState(value, time);
+                            } else if(_axesByCode != null && _axesByCode.ContainsKey(code)) {
+                                _axesByCode[code].SetState(value, time);
                             }
                             break;
                     }
@@ -466,13 +466,13 @@ internal sealed partial class HidJoystick : ControllerBase {
     }
 
     private bool ReadAbsInfo(int code, HidReportReader reader) {
-        int result = _deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetAbsInfoRequest(code), HidReportReader.GetPointer(reader));
+        int result = _deviceFile.IoctlBuffer(HidNativeInterop.GetAbsInfoRequest(code), HidReportReader.GetPointer(reader));
         reader.Refresh();
         return result >= 0;
     }
 
     private bool ReadKeyStates(MirroredBuffer buffer) {
-        if(_deviceFile.IoctlBuffer((ulong)HidNativeInterop.GetKeyStateRequest(buffer.Length), buffer.Pointer) < 0) return false; // io error
+        if(_deviceFile.IoctlBuffer(HidNativeInterop.GetKeyStateRequest(buffer.Length), buffer.Pointer) < 0) return false; // io error
         return true;
     }
 
@@ -482,14 +482,14 @@ internal sealed partial class HidJoystick : ControllerBase {
         return ((buffer[byteIndex] & (1 << bitIndex)) > 0) ? 1 : 0;
     }
 
-    private HidButtonElement CreateButtonElement(int code) {
+    private HidAxisElement CreateRelativeAxisElement(int code) {
         if(SpaceMouseDevices.IsSupported((ushort)VendorId, (ushort)ProductId, null) && code >= 0 && code <= 15) {
-            float scale = SpaceMouseDevices.GetDeadZone((ushort)VendorId, (ushort)ProductId, null);
+            float scale = SpaceMouseDevices.GetTimeout((ushort)VendorId, (ushort)ProductId, null);
             int min, max, flat;
             SpaceMouseDevices.TryGetAxisRanges((ushort)VendorId, (ushort)ProductId, out min, out max, out flat);
-            return HidButtonElement.FromValueCaps(code, new HidValueCaps(min, max, flat, scale));
+            return HidAxisElement.FromValueCaps(code, new HidValueCaps(min, max, flat, scale));
         }
-        return HidButtonElement.FromCode(code);
+        return HidAxisElement.FromCode(code);
     }
 
     // Dispose

@@ -1,8 +1,8 @@
 internal interface IDeviceSource : System.IDisposable
 {
 	InputDeviceType DeviceType { get; }
-	bool IsConnected { get; }
-	int DeviceIndex { get; }
+	bool SupportsVibration { get; }
+	int VibrationMotorCount { get; }
 
 	DeviceInfo Info { get; }
 	string ProductName { get; }
@@ -12,12 +12,12 @@ internal interface IDeviceSource : System.IDisposable
 	bool IsBluetooth { get; }
 
 	void UpdateDevice(Rewired.UpdateLoopType updateLoop);
-	void InitializeDevice();
+	void UpdateFinished();
 	void AssignSource(IDeviceSource other);
 	void ResetDevice();
 	void ReleaseDevice();
 	bool IsDeviceActive();
-	bool HasCapability(DeviceInfo info);
-	void SetElementValue(int index, float value, bool force);
-	void PollDevice();
+	bool IsSameDevice(DeviceInfo info);
+	void SetVibration(int motorIndex, float value, bool force);
+	void StopVibration();
 }

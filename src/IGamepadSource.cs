@@ -1,11 +1,11 @@
 internal interface IGamepadSource : IDeviceSource, System.IDisposable
 {
-	int AxisCount { get; }
 	int ButtonCount { get; }
+	int AxisCount { get; }
 	int HatCount { get; }
-	bool HasRumble { get; }
+	bool HasElements { get; }
 	Rewired.InputSource SourceKind { get; }
-	bool HasMotion { get; }
+	bool HasReceivedInput { get; }
 	System.Guid DeviceInstanceGuid { get; }
 	System.Guid DevicePersistentGuid { get; }
 	string DeviceName { get; }
@@ -17,14 +17,14 @@ internal interface IGamepadSource : IDeviceSource, System.IDisposable
 	Rewired.Controller.Extension ControllerExtension { get; }
 	System.Guid instanceGuid { get; }
 	string name { get; }
-	bool isWiredBT { get; }
+	bool isBluetoothDevice { get; }
 	string productName { get; }
 	string manufacturerName { get; }
 	object identifier { get; }
 
-	void SetRumble(int value);
+	void SetInstanceId(int value);
 	float GetAxisState(int axisIndex);
-	int GetButtonState(int buttonIndex);
+	int GetAxisRawValue(int axisIndex);
 	bool IsButtonDown(int buttonIndex);
 	int GetHatValue(int hatIndex);
 	void GetElementNames(int index, out string name, out string identifier);

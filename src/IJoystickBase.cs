@@ -10,7 +10,7 @@ internal interface IJoystickBase : System.IDisposable
 
 	bool IsStateActive();
 
-	bool AssignBase(IJoystickBase other);
+	bool CopyStateFrom(IJoystickBase other);
 
 	void SetVibration(int motorIndex, float value, bool force);
 

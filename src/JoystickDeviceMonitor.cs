@@ -132,51 +132,51 @@ internal class JoystickDeviceMonitor : IDisposable {
 
                 if (LibudevLoader.GetDevtypeEntry(parent).ToString().StartsWith("input") && IsJoystick(parent)) {
                     var info = new DeviceInfo();
-                    info.Label = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(parent));
-                    info.ProductName = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "name")));
+                    info.ParentSysPath = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(parent));
+                    info.SystemName = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "name")));
 
                     try {
-                        info.ProductId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/vendor")), 16);
+                        info.VendorId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/vendor")), 16);
                     } catch {
                         // ignored
                     }
 
                     try {
-                        info.VendorId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/product")), 16);
+                        info.ProductId = Convert.ToInt32(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/product")), 16);
                     } catch {
                         // ignored
                     }
 
-                    if (SteamControllerFilter.ShouldIgnoreDevice((ushort)info.ProductId, (ushort)info.VendorId)) {
+                    if (SteamControllerFilter.ShouldIgnoreDevice((ushort)info.VendorId, (ushort)info.ProductId)) {
                         LibudevLoader.FreeList(device);
                         continue;
                     }
 
                     devices.Add(info);
 
-                    info.Revision = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/bustype"));
-                    info.Model = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/version"));
+                    info.BusType = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/bustype"));
+                    info.Version = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "id/version"));
 
                     var bluetoothLink = LibudevLoader.FindAncestor(device, "bluetooth", "link");
-                    info.IsEnabled = bluetoothLink != IntPtr.Zero;
-                    if (!info.IsEnabled && !string.IsNullOrEmpty(info.Revision)) {
+                    info.IsBluetooth = bluetoothLink != IntPtr.Zero;
+                    if (!info.IsBluetooth && !string.IsNullOrEmpty(info.BusType)) {
                         uint busType;
-                        if (uint.TryParse(info.Revision, out busType) && busType == BusBluetooth) {
-                            info.IsEnabled = true;
+                        if (uint.TryParse(info.BusType, out busType) && busType == BusBluetooth) {
+                            info.IsBluetooth = true;
                         }
                     }
 
-                    if (info.IsEnabled) {
-                        info.Vendor = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(bluetoothLink, "address"));
-                        info.Product = info.ProductName;
+                    if (info.IsBluetooth) {
+                        info.BluetoothAddress = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(bluetoothLink, "address"));
+                        info.Product = info.SystemName;
                     } else {
                         var usbDevice = LibudevLoader.FindAncestor(device, "usb", "usb_device");
                         if (usbDevice != IntPtr.Zero) {
                             info.Manufacturer = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "manufacturer")));
                             info.Product = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "product")));
-                            info.Location = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "serial")));
+                            info.SerialNumber = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(usbDevice, "serial")));
                         } else {
-                            info.Product = info.ProductName;
+                            info.Product = info.SystemName;
                         }
                     }
 
@@ -184,7 +184,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                     var hidEntries = new List<HidDeviceEntry>();
                     FindHidDevices(context, device, hidEntries);
                     for (int i = 0; i < hidEntries.Count; i++) {
-                        if (hidEntries[i].Device.ProductId == info.VendorId && hidEntries[i].Device.VendorId == info.ProductId) {
+                        if (hidEntries[i].Device.ProductId == info.ProductId && hidEntries[i].Device.VendorId == info.VendorId) {
                             hidEntry = hidEntries[i];
                             break;
                         }
@@ -209,7 +209,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                                 throw new Exception();
                             }
 
-                            info.Connection = new DeviceInfo2 {SystemPath = hidEntry.Device.Path, SystemName = hidEntry.DevicePath, VendorId = hidEntry.Device.VendorId, ProductId = hidEntry.Device.ProductId, ProductName = hidEntry.Device.ProductName, Version = hidEntry.Device.Version, Manufacturer = hidEntry.Device.Manufacturer, SerialNumber = hidEntry.Device.SerialNumber, UsagePage = hidEntry.Device.UsagePage, Usage = hidEntry.Device.Usage, Index = hidEntry.Device.InterfaceNumber, IsBluetooth = hidEntry.Device.Bus == HidApiNative.HidBusType.HID_API_BUS_BLUETOOTH, CapabilityFlags = parsed.Capabilities, SupportedFlags = parsed.Supported, StateFlags = parsed.State};
+                            info.Connection = new HidrawDeviceInfo {SystemPath = hidEntry.Device.Path, SystemName = hidEntry.DevicePath, VendorId = hidEntry.Device.VendorId, ProductId = hidEntry.Device.ProductId, ProductName = hidEntry.Device.ProductName, Version = hidEntry.Device.Version, Manufacturer = hidEntry.Device.Manufacturer, SerialNumber = hidEntry.Device.SerialNumber, UsagePage = hidEntry.Device.UsagePage, Usage = hidEntry.Device.Usage, Index = hidEntry.Device.InterfaceNumber, IsBluetooth = hidEntry.Device.Bus == HidApiNative.HidBusType.HID_API_BUS_BLUETOOTH, InputReportLength = parsed.InputReportLength, OutputReportLength = parsed.OutputReportLength, FeatureReportLength = parsed.FeatureReportLength};
                         } catch {
                             // ignored
                         } finally {
@@ -217,23 +217,23 @@ internal class JoystickDeviceMonitor : IDisposable {
                         }
                     }
 
-                    info.Names.Abs = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/abs"));
-                    info.Names.Ev = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ev"));
-                    info.Names.Ff = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ff"));
-                    info.Names.Key = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/key"));
-                    info.Names.Led = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/led"));
-                    info.Names.Msc = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/msc"));
-                    info.Names.Rel = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/rel"));
-                    info.Names.Snd = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/snd"));
-                    info.Names.Sw = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/sw"));
+                    info.Capabilities.Abs = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/abs"));
+                    info.Capabilities.Ev = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ev"));
+                    info.Capabilities.Ff = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/ff"));
+                    info.Capabilities.Key = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/key"));
+                    info.Capabilities.Led = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/led"));
+                    info.Capabilities.Msc = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/msc"));
+                    info.Capabilities.Rel = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/rel"));
+                    info.Capabilities.Snd = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/snd"));
+                    info.Capabilities.Sw = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/sw"));
 
-                    info.Serial = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(device));
-                    info.Path = NativeStringReader.ReadString(LibudevLoader.GetDevtypeEntry(device));
-                    info.Description = NativeStringReader.ReadString(LibudevLoader.GetDevnodeEntry(device));
-                    info.HardwareId = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device));
-                    info.Tag = NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device));
+                    info.SysPath = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(device));
+                    info.SysName = NativeStringReader.ReadString(LibudevLoader.GetDevtypeEntry(device));
+                    info.SysNum = NativeStringReader.ReadString(LibudevLoader.GetDevnodeEntry(device));
+                    info.DevNode = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device));
+                    info.DevType = NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device));
 
-                    info.Flag = LibudevLoader.GetMajor(device) == 1;
+                    info.IsInitialized = LibudevLoader.GetMajor(device) == 1;
                 }
 
                 if (device != IntPtr.Zero) LibudevLoader.FreeList(device);
@@ -297,7 +297,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                 var info = devices[i];
                 if (info == null) continue;
                 if (FindExisting(updated, info) != null) continue;
-                ControllerBase2 existing = FindExisting(joysticks, info);
+                DeviceSourceBase existing = FindExisting(joysticks, info);
                 if (existing != null) {
                     updated.Add((IDeviceSource) existing);
                 } else {
@@ -321,7 +321,7 @@ internal class JoystickDeviceMonitor : IDisposable {
         try {
             if (useCustomDrivers && info.Connection.HasValue) {
                 var skipDefault = info.Connection.Value.UsagePage != 1 || !UsageNameResolver.Default.IsKnownUsage(info.Connection.Value.Usage);
-                var driverType = HIDDeviceDriver.FindDriverId(info.ProductId, info.VendorId, excludedDeviceTypes);
+                var driverType = HIDDeviceDriver.FindDriverId(info.VendorId, info.ProductId, excludedDeviceTypes);
                 if (driverType != HIDDeviceDriver.DriverType.None) {
                     var driver = HidControllerDriver.Create(info, driverType, updateLoop, driverPollRate);
                     if (driver != null) return driver;
@@ -348,11 +348,11 @@ internal class JoystickDeviceMonitor : IDisposable {
         if (DevicesChanged != null) DevicesChanged();
     }
 
-    private ControllerBase2 FindExisting(List<IDeviceSource> list, DeviceInfo info) {
+    private DeviceSourceBase FindExisting(List<IDeviceSource> list, DeviceInfo info) {
         if (list == null || info == null) return null;
         for (int i = 0; i < list.Count; i++) {
-            var candidate = list[i] as ControllerBase2;
-            if (candidate != null && candidate.HasCapability(info)) return candidate;
+            var candidate = list[i] as DeviceSourceBase;
+            if (candidate != null && candidate.IsSameDevice(info)) return candidate;
         }
         return null;
     }

@@ -19,20 +19,20 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
     private PlatformInputManager _primaryInputManager;
     private readonly bool _processJoysticks;
-    private readonly bool _secondaryOption;
-    private readonly bool _tertiaryOption;
+    private readonly bool _useNativeMouse;
+    private readonly bool _useNativeKeyboard;
     private readonly Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> _hardwareMapLookup;
     private readonly Func<int> _getNewRewiredId;
 
-    public JoystickInputManager(ConfigVars configVars, Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> hardwareMapLookup, Func<int> getNewRewiredId, bool processJoysticks, bool secondaryOption, bool tertiaryOption, bool quaternaryOption) {
+    public JoystickInputManager(ConfigVars configVars, Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> hardwareMapLookup, Func<int> getNewRewiredId, bool processJoysticks, bool useNativeMouse, bool useNativeKeyboard, bool useEnhancedDeviceSupport) {
 		try {
 			_hardwareMapLookup = hardwareMapLookup;
 			_getNewRewiredId = getNewRewiredId;
 			_processJoysticks = processJoysticks;
-			_secondaryOption = secondaryOption;
-			_tertiaryOption = tertiaryOption;
+			_useNativeMouse = useNativeMouse;
+			_useNativeKeyboard = useNativeKeyboard;
 			_primaryInputManager = this;
-			_inputSource = new JoystickInputSource(configVars, processJoysticks, secondaryOption, tertiaryOption, quaternaryOption);
+			_inputSource = new JoystickInputSource(configVars, processJoysticks, useNativeMouse, useNativeKeyboard, useEnhancedDeviceSupport);
 			_inputDataUpdateDelegate = UpdateControllerData;
 			_inputSource.DeviceChangedEvent += OnDeviceChanged;
 		} catch (System.Exception) {
@@ -174,12 +174,12 @@ internal partial class JoystickInputManager : PlatformInputManager {
 					joystick.HardwareVersion = source.HardwareVersion;
 					joystick.DeviceKind = source.DeviceType;
 					joystick.SortKey = source.SortOrder;
-					joystick.HardwareAxisCount = source.ButtonCount;
-					joystick.HardwareButtonCount = source.AxisCount;
+					joystick.HardwareAxisCount = source.AxisCount;
+					joystick.HardwareButtonCount = source.ButtonCount;
 					joystick.HardwareHatCount = source.HatCount;
 					joystick.IsBluetooth = source.IsBluetoothDevice;
-					joystick.SupportsVibration = source.IsConnected;
-					joystick.LocalVibrationMotorCount = source.DeviceIndex;
+					joystick.SupportsVibration = source.SupportsVibration;
+					joystick.LocalVibrationMotorCount = source.VibrationMotorCount;
 					joystick.extension = source.ControllerExtension;
 					source.ResetDevice();
 					joystick.SourceJoystick = source;
@@ -503,12 +503,12 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
 			[CustomObfuscation(rename = false)]
 			public void SetVibration(float amount, int motorIndex) {
-				SourceJoystick.SetElementValue(motorIndex, amount, false);
+				SourceJoystick.SetVibration(motorIndex, amount, false);
 			}
 
 			[CustomObfuscation(rename = false)]
 			public void StopVibration() {
-				SourceJoystick.PollDevice();
+				SourceJoystick.StopVibration();
 			}
 
 			#endregion
@@ -518,7 +518,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				UpdateAxes();
 				UpdateButtons();
 				if (!_hasReceivedInput) {
-					if (SourceJoystick.HasMotion) {
+					if (SourceJoystick.HasReceivedInput) {
 						_hasReceivedInput = true;
 					}
 				}

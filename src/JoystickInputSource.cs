@@ -7,7 +7,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
 
 #region Private Fields
 
-    private JoystickDeviceMonitor _platformDriver;
+    private JoystickDeviceMonitor _deviceMonitor;
     private List<IGamepadSource> _joysticks;
     private bool _isDisposed;
     
@@ -18,12 +18,12 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
     /// <summary>
     /// Constructor
     /// </summary>
-    public JoystickInputSource(Rewired.Data.ConfigVars configVars, bool initializePlatformDrivers, bool createSentinelDeviceForControllerAssignmentIfNeeded, bool updateJoysticksOnBackgroundThread, bool useExclusiveMode)
+    public JoystickInputSource(Rewired.Data.ConfigVars configVars, bool processJoysticks, bool useNativeMouse, bool useNativeKeyboard, bool useEnhancedDeviceSupport)
     {
         try
         {
             // Create driver
-            _platformDriver = new JoystickDeviceMonitor(configVars, useExclusiveMode);
+            _deviceMonitor = new JoystickDeviceMonitor(configVars, useEnhancedDeviceSupport);
         }
         catch(System.Exception)
         {
@@ -32,7 +32,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
         }
         
         // Initialize Joysticks
-        _platformDriver.DevicesChanged += HandleDeviceChangedEvent;
+        _deviceMonitor.DevicesChanged += HandleDeviceChangedEvent;
         UpdateJoysticksArray();
     }
     
@@ -86,7 +86,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
     [Rewired.CustomObfuscation(rename = false)]
     public void Update()
     {
-        _platformDriver.ApplyPendingEvents();
+        _deviceMonitor.ApplyPendingEvents();
     }
     
     /// <summary>
@@ -110,7 +110,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
         for(int i = 0; i < _joysticks.Count; i++) {
             var joystick = _joysticks[i];
             if(joystick == null) continue;
-            joystick.InitializeDevice();
+            joystick.UpdateFinished();
         }
     }
     
@@ -131,7 +131,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
     
     private void UpdateJoysticksArray()
     {
-        _joysticks = _platformDriver.GetCustomJoysticks();
+        _joysticks = _deviceMonitor.GetCustomJoysticks();
     }
 
     private void HandleDeviceChangedEvent()
@@ -146,28 +146,28 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
 
     public void Dispose()
     {
-        Dispose2(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
     ~JoystickInputSource()
     {
         // Finalizer
-        Dispose2(false);
+        Dispose(false);
     }
 
     /// <summary>
     /// Disposes managed resources.
     /// </summary>
     /// <param name="disposing">If true, object is being disposed from Dispose(). If false, object is being disposed from Finalize().</param>
-    protected virtual void Dispose2(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if(_isDisposed) return; // object is already disposed
 
         // If not finalizing, dispose of managed objects
         if(disposing) {
             // Dispose managed resources here
-            if(_platformDriver != null) _platformDriver.Dispose();
+            if(_deviceMonitor != null) _deviceMonitor.Dispose();
         }
 
         // Mark object as disposed

@@ -139,14 +139,14 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
       s += "Current Device " + deviceIndex + ": \"" + currentDevice.name + "\"\n";
       s += "(Press + or - to change monitored device id.)\n\n";
       Print("System Name", "\"" + currentDevice.name + "\"");
-      Print("Is Bluetooth Device", currentDevice.isWiredBT);
+      Print("Is Bluetooth Device", currentDevice.isBluetoothDevice);
       Print("Product Name", "\"" + currentDevice.productName + "\"");
       Print("Manufacturer", "\"" + currentDevice.manufacturerName + "\"");
       Print("Identifier", currentDevice.identifier);
       s += "\n";
 
-      Print("Axis Count", currentDevice.ButtonCount);
-      Print("Button Count", currentDevice.AxisCount);
+      Print("Axis Count", currentDevice.AxisCount);
+      Print("Button Count", currentDevice.ButtonCount);
       Print("Hat Count", currentDevice.HatCount);
       s += "\n";
 
@@ -160,8 +160,8 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
       }
 
       // Display axes
-      for(int i = 0; i < currentDevice.ButtonCount; i++) {
-         string val = currentDevice.GetAxisState(i).ToString() + " (" + currentDevice.GetButtonState(i).ToString() + ")";
+      for(int i = 0; i < currentDevice.AxisCount; i++) {
+         string val = currentDevice.GetAxisState(i).ToString() + " (" + currentDevice.GetAxisRawValue(i).ToString() + ")";
          string name = "Axis " + i;
          Print(name, val);
       }
@@ -176,7 +176,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
       // display buttons
       string set = "";
       // Builds a comma-separated list of pressed indices, such as "0, 3".
-      for(int i = 0; i < currentDevice.AxisCount; i++) {
+      for(int i = 0; i < currentDevice.ButtonCount; i++) {
          if(!currentDevice.IsButtonDown(i)) continue;
          if(set != "") set += ", ";
          set += i;

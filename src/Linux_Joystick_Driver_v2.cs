@@ -6,7 +6,7 @@ using Rewired.Data;
 using UnityEngine;
 using Controller = Rewired.Controller;
 
-internal abstract class ControllerBase : ControllerBase2, IGamepadSource, IDeviceSource, IDisposable
+internal abstract class ControllerBase : DeviceSourceBase, IGamepadSource, IDeviceSource, IDisposable
 {
 	private int instanceId;
 
@@ -14,21 +14,21 @@ internal abstract class ControllerBase : ControllerBase2, IGamepadSource, IDevic
 
 	private static int nextInstanceIdCounter;
 
-	public abstract int AxisCount { get; }
-
 	public abstract int ButtonCount { get; }
+
+	public abstract int AxisCount { get; }
 
 	public abstract int HatCount { get; }
 
-	public abstract bool HasRumble { get; }
+	public abstract bool HasElements { get; }
 
 	public abstract InputSource SourceKind { get; }
 
-	public abstract bool HasMotion { get; }
+	public abstract bool HasReceivedInput { get; }
 
 	public abstract float GetAxisState(int index);
 
-	public abstract int GetButtonState(int index);
+	public abstract int GetAxisRawValue(int index);
 
 	public abstract bool IsButtonDown(int index);
 
@@ -38,17 +38,17 @@ internal abstract class ControllerBase : ControllerBase2, IGamepadSource, IDevic
 
 	public Guid DeviceInstanceGuid { get { return GetIdentityGuid(); } }
 	public Guid DevicePersistentGuid { get { return GetFallbackGuid(); } }
-	public string DeviceName { get { return GetProduct(); } }
-	public string SystemName { get { return GetProductName(); } }
+	public string DeviceName { get { return GetProductName(); } }
+	public string SystemName { get { return GetSystemName(); } }
 	public PidVid DevicePidVid { get { return GetPidVid(); } }
-	public int HardwareVersion { get { int version; return int.TryParse(GetDeviceInfo().Model, System.Globalization.NumberStyles.HexNumber, null, out version) ? version : 0; } } // udev "id/version", hex
+	public int HardwareVersion { get { int version; return int.TryParse(GetDeviceInfo().Version, System.Globalization.NumberStyles.HexNumber, null, out version) ? version : 0; } } // udev "id/version", hex
 	public int SortOrder { get { return GetInstanceId(); } }
-	public bool IsBluetoothDevice { get { return GetIsEnabled(); } }
+	public bool IsBluetoothDevice { get { return GetIsBluetooth(); } }
 	public Controller.Extension ControllerExtension { get { return GetExtension(); } }
 	public Guid instanceGuid { get { return GetIdentityGuid(); } }
-	public string name { get { return GetProductName(); } }
-	public bool isWiredBT { get { return GetIsEnabled(); } }
-	public string productName { get { return GetProduct(); } }
+	public string name { get { return GetSystemName(); } }
+	public bool isBluetoothDevice { get { return GetIsBluetooth(); } }
+	public string productName { get { return GetProductName(); } }
 	public string manufacturerName { get { return GetManufacturer(); } }
 	public object identifier { get { return GetPidVid(); } }
 	public void StartPolling() { ResetDevice(); }
@@ -66,7 +66,7 @@ internal abstract class ControllerBase : ControllerBase2, IGamepadSource, IDevic
 		return instanceId;
 	}
 
-	public void SetRumble(int value)
+	public void SetInstanceId(int value)
 	{
 		instanceId = value;
 	}

@@ -5,51 +5,51 @@ internal static class SpaceMouseDevices {
     private const float PERUSAL_COMPENSATION_FACTOR = 0.034f;
 
     /// <summary>Returns true if a matching device entry exists and is enabled.</summary>
-    public static bool IsSupported(ushort vendorId, ushort productId, string actionName = null) {
-        DeviceEntry rule = FindMatch(vendorId, productId, actionName);
+    public static bool IsSupported(ushort vendorId, ushort productId, string deviceName = null) {
+        DeviceEntry rule = FindMatch(vendorId, productId, deviceName);
         if (rule == null) return false;
         return rule.IsEnabled;
     }
 
     /// <summary>Returns the dead zone of the matching device entry, or 0 if none matches.</summary>
-    public static float GetDeadZone(ushort vendorId, ushort productId, string actionName = null) {
-        DeviceEntry rule = FindMatch(vendorId, productId, actionName);
+    public static float GetTimeout(ushort vendorId, ushort productId, string deviceName = null) {
+        DeviceEntry rule = FindMatch(vendorId, productId, deviceName);
         if (rule == null) return 0f;
-        return rule.DeadZone;
+        return rule.Timeout;
     }
 
     /// <summary>Gets the axis minimum, maximum and center value of an enabled device matching vendor and product id.</summary>
-    public static bool TryGetAxisRanges(ushort vendorId, ushort productId, out int xScale, out int yScale, out int zScale) {
-        return TryGetAxisRanges(vendorId, productId, null, out xScale, out yScale, out zScale);
+    public static bool TryGetAxisRanges(ushort vendorId, ushort productId, out int min, out int max, out int zero) {
+        return TryGetAxisRanges(vendorId, productId, null, out min, out max, out zero);
     }
 
-    public static bool TryGetAxisRanges(ushort vendorId, ushort productId, string actionName, out int xScale, out int yScale, out int zScale) {
+    public static bool TryGetAxisRanges(ushort vendorId, ushort productId, string deviceName, out int min, out int max, out int zero) {
         for (int i = 0; i < entries.Length; i++) {
-            if (entries[i].Matches(vendorId, productId, actionName) && entries[i].IsEnabled) {
-                xScale   = entries[i].MinAxis;
-                yScale   = entries[i].MaxAxis;
-                zScale   = entries[i].CenterValue;
+            if (entries[i].Matches(vendorId, productId, deviceName) && entries[i].IsEnabled) {
+                min   = entries[i].MinAxis;
+                max   = entries[i].MaxAxis;
+                zero   = entries[i].CenterValue;
                 return true;
             }
         }
-        xScale = yScale = zScale = 0;
+        min = max = zero = 0;
         return false;
     }
 
     /// <summary>Returns true if any device entry matches.</summary>
-    public static bool IsKnownDevice(ushort vendorId, ushort productId, string actionName = null) {
-        return AnyMatch(vendorId, productId, actionName);
+    public static bool IsKnownDevice(ushort vendorId, ushort productId, string deviceName = null) {
+        return AnyMatch(vendorId, productId, deviceName);
     }
-    private static bool AnyMatch(ushort vendorId, ushort productId, string actionName = null) {
+    private static bool AnyMatch(ushort vendorId, ushort productId, string deviceName = null) {
         for (int i = 0; i < entries.Length; i++) {
-            if (entries[i].Matches(vendorId, productId, actionName)) return true;
+            if (entries[i].Matches(vendorId, productId, deviceName)) return true;
         }
         return false;
     }
 
-    private static DeviceEntry FindMatch(ushort vendorId, ushort productId, string actionName = null) {
+    private static DeviceEntry FindMatch(ushort vendorId, ushort productId, string deviceName = null) {
         for (int i = 0; i < entries.Length; i++) {
-            if (entries[i].Matches(vendorId, productId, actionName)) {
+            if (entries[i].Matches(vendorId, productId, deviceName)) {
                 return entries[i];
             }
         }
@@ -76,28 +76,28 @@ internal static class SpaceMouseDevices {
         public readonly int MinAxis;
         public readonly int MaxAxis;
         public readonly int CenterValue;
-        public readonly float DeadZone;
+        public readonly float Timeout;
 
-        public DeviceEntry(ushort vid, ushort pid, string action, bool run, int x, int y, int z, float sc) {
+        public DeviceEntry(ushort vid, ushort pid, string name, bool enabled, int min, int max, int zero, float timeout) {
             VendorId    = vid;
             ProductId   = pid;
-            if (action != null) { Name = action; }
+            if (name != null) { Name = name; }
             else { Name = string.Empty; }
-            IsEnabled = run;
-            MinAxis      = x;
-            MaxAxis      = y;
-            CenterValue      = z;
-            DeadZone       = sc;
+            IsEnabled = enabled;
+            MinAxis      = min;
+            MaxAxis      = max;
+            CenterValue      = zero;
+            Timeout       = timeout;
         }
 
         public bool Matches(ushort vid, ushort pid) {
             return VendorId == vid && ProductId == pid;
         }
-        public bool Matches(ushort vid, ushort pid, string action) {
-            return (VendorId == vid && ProductId == pid) || (!string.IsNullOrEmpty(action) && Name == action);
+        public bool Matches(ushort vid, ushort pid, string name) {
+            return (VendorId == vid && ProductId == pid) || (!string.IsNullOrEmpty(name) && Name == name);
         }
-        public bool Matches(string action) {
-            return !string.IsNullOrEmpty(action) && Name == action;
+        public bool Matches(string name) {
+            return !string.IsNullOrEmpty(name) && Name == name;
         }
     }
 

@@ -149,7 +149,7 @@ namespace Rewired.InputSources.SDL2 {
         }
 
         // Takes over the values of another open of the same device
-        public bool AssignBase(IJoystickBase other) {
+        public bool CopyStateFrom(IJoystickBase other) {
             SDL2Joystick source = other as SDL2Joystick;
             if (source == null || source == this || source.instanceId != instanceId) return false;
             Array.Copy(source.state.axes, state.axes, Math.Min(source.state.axes.Length, state.axes.Length));

@@ -31,15 +31,15 @@ namespace Rewired.Platforms.Linux.Udev
             return hasData && enabled && source.Source != null;
         }
 
-        public string systemPath { get { return IsDataAvailable() ? source.Source.Info.Serial : string.Empty; } }
-        public string systemName { get { return IsDataAvailable() ? source.Source.Info.Path : string.Empty; } }
-        public string systemNumber { get { return IsDataAvailable() ? source.Source.Info.Description : string.Empty; } }
-        public string deviceNodePath { get { return IsDataAvailable() ? source.Source.Info.HardwareId : string.Empty; } }
-        public string deviceType { get { return IsDataAvailable() ? source.Source.Info.Tag : string.Empty; } }
-        public string address { get { return IsDataAvailable() ? source.Source.Info.Vendor : string.Empty; } }
-        public string version { get { return IsDataAvailable() ? source.Source.Info.Model : string.Empty; } }
-        public string busType { get { return IsDataAvailable() ? source.Source.Info.Revision : string.Empty; } }
-        public string serialNumber { get { return IsDataAvailable() ? source.Source.Info.Location : string.Empty; } }
+        public string systemPath { get { return IsDataAvailable() ? source.Source.Info.SysPath : string.Empty; } }
+        public string systemName { get { return IsDataAvailable() ? source.Source.Info.SysName : string.Empty; } }
+        public string systemNumber { get { return IsDataAvailable() ? source.Source.Info.SysNum : string.Empty; } }
+        public string deviceNodePath { get { return IsDataAvailable() ? source.Source.Info.DevNode : string.Empty; } }
+        public string deviceType { get { return IsDataAvailable() ? source.Source.Info.DevType : string.Empty; } }
+        public string address { get { return IsDataAvailable() ? source.Source.Info.BluetoothAddress : string.Empty; } }
+        public string version { get { return IsDataAvailable() ? source.Source.Info.Version : string.Empty; } }
+        public string busType { get { return IsDataAvailable() ? source.Source.Info.BusType : string.Empty; } }
+        public string serialNumber { get { return IsDataAvailable() ? source.Source.Info.SerialNumber : string.Empty; } }
         public string productName { get { return IsDataAvailable() ? source.Source.ProductName : string.Empty; } }
         public string manufacturer { get { return IsDataAvailable() ? source.Source.Manufacturer : string.Empty; } }
         public ushort vendorId { get { return IsDataAvailable() ? (ushort)source.Source.VendorId : (ushort)0; } }
