@@ -9,8 +9,8 @@ internal class AxisCalibration {
 	
 	#region Static Methods
 
-	public static AxisCalibration Create(int w_absolute, int x_absolute, int y_deadZone, int z_flat, int aa_factor) {
-		return new AxisCalibration(w_absolute, x_absolute, y_deadZone, z_flat, aa_factor);
+	public static AxisCalibration Create(int min, int max, int fuzz, int flat, int resolution) {
+		return new AxisCalibration(min, max, fuzz, flat, resolution);
 	}
 
 	public static AxisCalibration CreateEmpty() {
@@ -24,24 +24,24 @@ internal class AxisCalibration {
 
 	#region Private Constructors
 
-	private AxisCalibration(int w_absolute, int x_absolute, int y_deadZone, int z_flat, int aa_factor) {
+	private AxisCalibration(int min, int max, int fuzz, int flat, int resolution) {
 		this.IsAbsolute = true;
-		this.Min = w_absolute;
-		this.Max = x_absolute;
-		this.Fuzz = y_deadZone;
-		this.Flat = z_flat;
-		this.Resolution = aa_factor;
+		this.Min = min;
+		this.Max = max;
+		this.Fuzz = fuzz;
+		this.Flat = flat;
+		this.Resolution = resolution;
 
 		// Can't be zero length ranges
-		if(w_absolute >= x_absolute) {
-			w_absolute = -32768;
-			x_absolute = 32767;
+		if(min >= max) {
+			min = -32768;
+			max = 32767;
 		}
 
 		// For example, -32768..32767 gives 32768 + (-32768) = 0. A range of 0..255 takes the
 		// second branch and gives 256 >> 1 = 128. Any other range gives 0.
-		if(w_absolute < 0 && x_absolute > 0) { Zero = (x_absolute + 1) + w_absolute; } // non-inclusive
-		else if(w_absolute < x_absolute && x_absolute > 0) { Zero = ((x_absolute + 1) >> 1); } // odd rounds to split evenly
+		if(min < 0 && max > 0) { Zero = (max + 1) + min; } // non-inclusive
+		else if(min < max && max > 0) { Zero = ((max + 1) >> 1); } // odd rounds to split evenly
 		else { Zero = 0; } // non-inclusive
 	}
 	#endregion
@@ -66,11 +66,10 @@ internal class AxisCalibration {
 
 	#region Operators
 
-	[System.Runtime.CompilerServices.SpecialName]
 	public static AxisCalibration FromRaw(AxisData axisCalibration) {
 		// A null AxisData yields null, not an empty calibration.
 		if(axisCalibration == null) return null;
-		return AxisCalibration.Create(axisCalibration.FirstValue, axisCalibration.SecondValue, axisCalibration.ThirdValue, axisCalibration.FourthValue, axisCalibration.FifthValue);
+		return AxisCalibration.Create(axisCalibration.Min, axisCalibration.Max, axisCalibration.Fuzz, axisCalibration.Flat, axisCalibration.Resolution);
 	}
 	#endregion
 }

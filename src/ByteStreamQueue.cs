@@ -688,8 +688,7 @@ internal class ByteStreamQueue : IDisposable
             if (_ringBuffer.IsVersionValid(m.Offset, m.Token))
                 return m;
             // Dequeue removes the same record that Peek just returned.
-            var nm = _streamMetadataOrder.Dequeue();
-            PopMetadata(nm);
+            PopMetadata(_streamMetadataOrder.Dequeue());
         }
         return null;
     }
@@ -756,7 +755,7 @@ internal class ByteStreamQueue : IDisposable
     {
         // Releases the ring buffer and pending records, then suppresses the finalizer because its
         // work is already done.
-        Dispose4(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
@@ -767,13 +766,13 @@ internal class ByteStreamQueue : IDisposable
     {
         // The finalizer passes false, so it only marks the object disposed; it does not call
         // Clear, the callback or the ring buffer's Dispose.
-        Dispose4(false);
+        Dispose(false);
     }
 
     /// <summary>
     /// Implements the <see cref="IDisposable"/> model.
     /// </summary>
-    protected void Dispose4(bool disposing)
+    protected void Dispose(bool disposing)
     {
         // Makes every Dispose call after the first a no-op.
         if (_isDisposed)

@@ -8,11 +8,11 @@ internal class CalibratedHidAxis : HidAxisBase
     public readonly int Minimum;
     public readonly int Maximum;
     public readonly int Center;
-    public readonly int Deadzone;
+    public readonly int ScaledMin;
     public readonly int ScaledMax;
     public readonly int CenterValue;
-    public readonly uint ValueMask;
-    public readonly uint ValueLimit;
+    public readonly uint Units;
+    public readonly uint UnitsExponent;
     public readonly int Resolution;
     public uint RawValue;
     public virtual int ScaledValue
@@ -28,15 +28,15 @@ internal class CalibratedHidAxis : HidAxisBase
             {
                 return CenterValue;
             }
-            return (int)CalibratedHidAxis.Remap(value, Minimum, Maximum, Deadzone, ScaledMax);
+            return (int)CalibratedHidAxis.Remap(value, Minimum, Maximum, ScaledMin, ScaledMax);
         }
     }
-    public CalibratedHidAxis(byte reportId, ushort usagePage, ushort usage, int reportOffset, int bitCount, int logicalMin, int logicalMax, int physicalMin, int physicalMax, uint valueMask, uint valueLimit, int resolution, bool zeroBased) : base(reportId, usagePage, usage, reportOffset, bitCount)
+    public CalibratedHidAxis(byte reportId, ushort usagePage, ushort usage, int reportOffset, int bitCount, int logicalMin, int logicalMax, int physicalMin, int physicalMax, uint units, uint unitsExponent, int resolution, bool zeroBased) : base(reportId, usagePage, usage, reportOffset, bitCount)
     {
         this.Minimum = logicalMin;
         this.Maximum = logicalMax;
-        this.ValueMask = valueMask;
-        this.ValueLimit = valueLimit;
+        this.Units = units;
+        this.UnitsExponent = unitsExponent;
         this.Resolution = resolution;
         this.IsSigned = (logicalMin < 0 || logicalMax < 0);
         if (logicalMin > logicalMax || logicalMax - logicalMin < 2)
@@ -82,7 +82,7 @@ internal class CalibratedHidAxis : HidAxisBase
             this.Center = Minimum + (Maximum - Minimum) / 2;
         }
         this.CenterValue = 0;
-        this.Deadzone = -65535;
+        this.ScaledMin = -65535;
         this.ScaledMax = 65535;
         if (this.IsSigned)
         {
@@ -93,7 +93,7 @@ internal class CalibratedHidAxis : HidAxisBase
         {
             this.Minimum = 0;
             this.Center = 0;
-            this.Deadzone = 0;
+            this.ScaledMin = 0;
         }
         this.RefreshValue();
     }

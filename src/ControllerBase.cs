@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Rewired;
 using Rewired.Data;
 using UnityEngine;
@@ -60,7 +59,6 @@ internal abstract class ControllerBase : DeviceSourceBase, IGamepadSource, IDevi
 		instanceId = NextInstanceId;
 	}
 
-	[SpecialName]
 	public int GetInstanceId()
 	{
 		return instanceId;

@@ -88,25 +88,25 @@ internal class DeviceFile : System.IDisposable {
     public int Ioctl(ulong ioctl_request)
     {
         if (_fd < 0) return -1;
-        return OperandCodec.Ioctl(_fd, ioctl_request);
+        return LibcIoctl.Ioctl(_fd, ioctl_request);
     }
 
     public int IoctlBuffer(ulong ioctl_request, IntPtr dataPtr)
     {
         if (_fd < 0) return -1;
-        return OperandCodec.IoctlBuffer(_fd, ioctl_request, dataPtr);
+        return LibcIoctl.IoctlBuffer(_fd, ioctl_request, dataPtr);
     }
 
     public int IoctlOut(ulong ioctl_request, out long value)
     {
         if (_fd < 0) { value = 0; return -1; }
-        return OperandCodec.IoctlOut(_fd, ioctl_request, out value);
+        return LibcIoctl.IoctlOut(_fd, ioctl_request, out value);
     }
 
     public unsafe int IoctlPointer(ulong ioctl_request, void* value)
     {
         if (_fd < 0) return -1;
-        return OperandCodec.IoctlPointer(_fd, ioctl_request, value);
+        return LibcIoctl.IoctlPointer(_fd, ioctl_request, value);
     }
 
     public int ReadBytes(IntPtr value, int count)

@@ -7,8 +7,8 @@ internal class HatSwitchAxis : HidAxisBase
     public readonly int SpareIndex;
     public readonly int SpareOffset;
     public readonly int LastIndex;
-    public readonly uint RawBoundLow;
-    public readonly uint RawBoundHigh;
+    public readonly uint Units;
+    public readonly uint UnitsExponent;
     public readonly int Granularity;
     private readonly int stepSize;
     public uint CurrentRawValue;
@@ -16,11 +16,11 @@ internal class HatSwitchAxis : HidAxisBase
     {
         get
         {
-            if ((long)(ulong)this.CurrentRawValue < this.Minimum || (long)(ulong)this.CurrentRawValue > this.Maximum)
+            if ((long)this.CurrentRawValue < this.Minimum || (long)this.CurrentRawValue > this.Maximum)
             {
                 return -1;
             }
-            int angle = (int)(((long)(ulong)this.CurrentRawValue - this.Minimum) / (long)((ulong)this.stepSize) * 4500L);
+            int angle = (int)(((long)this.CurrentRawValue - this.Minimum) / this.stepSize * 4500L);
             if (angle >= 36000)
             {
                 angle = 0;
@@ -28,12 +28,12 @@ internal class HatSwitchAxis : HidAxisBase
             return angle;
         }
     }
-    public HatSwitchAxis(byte reportId, ushort usagePage, ushort usage, int reportOffset, int bitCount, int logicalMin, int logicalMax, int physicalMin, int physicalMax, uint rawBoundLow, uint rawBoundHigh, int granularity) : base(reportId, usagePage, usage, reportOffset, bitCount)
+    public HatSwitchAxis(byte reportId, ushort usagePage, ushort usage, int reportOffset, int bitCount, int logicalMin, int logicalMax, int physicalMin, int physicalMax, uint units, uint unitsExponent, int granularity) : base(reportId, usagePage, usage, reportOffset, bitCount)
     {
         this.Minimum = logicalMin;
         this.Maximum = logicalMax;
-        this.RawBoundLow = rawBoundLow;
-        this.RawBoundHigh = rawBoundHigh;
+        this.Units = units;
+        this.UnitsExponent = unitsExponent;
         this.Granularity = granularity;
         this.InitialRawValue = logicalMin - 1;
         if (this.InitialRawValue < 0)

@@ -60,9 +60,9 @@ internal static class HidApiNative {
         // usage page and usage of the first collection, from the report descriptor
         var file = new DeviceFile();
         if (file.Open(info.Path, DeviceFile.AccessMode.Read, DeviceFile.BlockingMode.Blocking)) {
-            OperandEncoding.EncodedSlot descriptor;
+            HidrawIoctl.ReportDescriptor descriptor;
             DescriptorInfo lengths;
-            if (GetReportDescriptor(file.Handle, out descriptor) >= 0) Parse(&descriptor.Payload.Value, descriptor.Tag, out lengths, out info.UsagePage, out info.Usage);
+            if (GetReportDescriptor(file.Handle, out descriptor) >= 0) Parse(&descriptor.Payload.Value, descriptor.Size, out lengths, out info.UsagePage, out info.Usage);
             file.Close();
         }
         return info;
@@ -73,12 +73,12 @@ internal static class HidApiNative {
     }
 
     // HIDIOCGRDESCSIZE, then HIDIOCGRDESC
-    public static unsafe int GetReportDescriptor(int fd, out OperandEncoding.EncodedSlot descriptor) {
-        descriptor = OperandEncoding.EncodedSlot.Empty();
-        fixed (OperandEncoding.EncodedSlot* slot = &descriptor) {
-            int result = OperandCodec.IoctlPointer(fd, OperandEncoding.SingleWordCode, &slot->Tag);
+    public static unsafe int GetReportDescriptor(int fd, out HidrawIoctl.ReportDescriptor descriptor) {
+        descriptor = HidrawIoctl.ReportDescriptor.Empty();
+        fixed (HidrawIoctl.ReportDescriptor* slot = &descriptor) {
+            int result = LibcIoctl.IoctlPointer(fd, HidrawIoctl.ReportDescriptorSizeRequest, &slot->Size);
             if (result < 0) return result;
-            return OperandCodec.IoctlPointer(fd, OperandEncoding.SizedBlockCode, slot);
+            return LibcIoctl.IoctlPointer(fd, HidrawIoctl.ReportDescriptorRequest, slot);
         }
     }
 

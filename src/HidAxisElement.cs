@@ -32,7 +32,7 @@ internal class HidAxisElement : InputStateBase {
 		: base(elementIdentifierId)
 	{
 		this.Calibration = AxisCalibration.FromRaw(axisCalibration);
-		SetState(axisCalibration.Version, Rewired.ReInput.realTime);
+		SetState(axisCalibration.RawValue, Rewired.ReInput.realTime);
 	}
 	#endregion
 
@@ -64,12 +64,12 @@ internal class HidAxisElement : InputStateBase {
 				if(this.valueCaps != null) { 
 					return r.ValueInNewRange((float)currentValue, this.valueCaps.Minimum, this.valueCaps.Maximum, -1.0f, 1.0f);
 				} else {
-					return (float)currentValue;
+					return currentValue;
 				}
 			}
 
 			// This should not happen, but here as a fail-safe
-			return (float)currentValue;
+			return currentValue;
 		}
 	}
 	#endregion

@@ -42,7 +42,7 @@ internal class HidButtonElement : InputStateBase {
 		if(!this.wasChanged && newValue > 0) {
 			this.wasChanged = true;
 		}
-		this.buttonLoopSet.SetValue(0, (newValue > 0.0f), newValueRealTime);
+		this.buttonLoopSet.SetValue(0, (newValue > 0), newValueRealTime);
 	}
 	#endregion
 }

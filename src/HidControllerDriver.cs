@@ -103,7 +103,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
                 int result = -1;
                 double endTime = ReInput.realTime + timeoutMs * 0.001;
                 do {
-                    result = hidraw.IoctlBuffer(OperandEncoding.EncodeSlot(reportLength), (IntPtr)buffer);
+                    result = hidraw.IoctlBuffer(HidrawIoctl.GetFeatureRequest(reportLength), (IntPtr)buffer);
                     retryCount--;
                     if (timeoutMs > 0 && result < 0 && ReInput.realTime >= endTime) return null;
                 } while (result < 0 && retryCount >= 0);
@@ -181,7 +181,7 @@ internal sealed class HidControllerDriver : ControllerBase {
     private int gyroscopeCount;
     private int touchpadCount;
 
-    private readonly RawHidDevice driver;
+    private readonly RawHidDevice device;
     private AxisValueCollector axisValues;
     private bool disposed;
 
@@ -209,11 +209,11 @@ internal sealed class HidControllerDriver : ControllerBase {
     private HidControllerDriver(DeviceInfo deviceInfo, HIDDeviceDriver.DriverType driverType, UpdateLoopSetting updateLoopSetting, uint pollRate) : base(deviceInfo) {
         try {
             if (!deviceInfo.Connection.HasValue) throw new Exception("Device is not a HID device.");
-            driver = new RawHidDevice(deviceInfo.Connection.Value, pollRate);
-            driver.InputReceived += OnDataReceived;
+            device = new RawHidDevice(deviceInfo.Connection.Value, pollRate);
+            device.InputReceived += OnDataReceived;
 
             // Open the native device for communication
-            if (!driver.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + GetSystemName() + ".");
+            if (!device.OpenDevice(DeviceFile.AccessMode.ReadWrite)) throw new Exception("Failed to open hidraw device. Cannot support special features of " + GetSystemName() + ".");
 
             // Create driver
             HIDDeviceDriver hidDeviceDriver = HIDDeviceDriver.GetDriver(
@@ -225,7 +225,7 @@ internal sealed class HidControllerDriver : ControllerBase {
                     axisZero: -65535,
                     axisDeadZone: -1,
                     axisResolution: 4500,
-                    deviceIOHandler: driver
+                    deviceIOHandler: device
                 )
             );
             if (hidDeviceDriver == null) throw new DriverCreationException();
@@ -249,7 +249,7 @@ internal sealed class HidControllerDriver : ControllerBase {
 
     public override void UpdateDevice(UpdateLoopType updateLoop) {
         base.UpdateDevice(updateLoop);
-        driver.Poll();
+        device.Poll();
         buttonSet.SetUpdateLoop(updateLoop);
         for (int i = 0; i < gyroscopeCount; i++) gyroscopes[i].Update(updateLoop);
     }
@@ -260,13 +260,13 @@ internal sealed class HidControllerDriver : ControllerBase {
     }
 
     public override bool IsDeviceActive() {
-        return driver.IsOpen;
+        return device.IsOpen;
     }
 
     // Callback for device's InputReceived event
     private void OnDataReceived(IntPtr buffer, int bytesRead, double time) {
         if (bytesRead <= 0) return; // not a valid report
-        HIDDeviceDriver driver = hidDriver as HIDDeviceDriver;
+        HIDDeviceDriver driver = hidDriver;
         if (driver.ParseInputReport(buffer, bytesRead, time)) {
             // Update the data sets
             UpdateButtonData(driver);
@@ -346,7 +346,7 @@ internal sealed class HidControllerDriver : ControllerBase {
 
     // Configures the controller for this platform
     private void ConfigureController() {
-        HIDDeviceDriver driver = hidDriver as HIDDeviceDriver;
+        HIDDeviceDriver driver = hidDriver;
 
         // Counts
         buttonCount = driver.ButtonCount;
@@ -414,7 +414,7 @@ internal sealed class HidControllerDriver : ControllerBase {
             hidAxis.usage.units,
             hidAxis.usage.unitsExp,
             0,
-            UsageNameResolver.GetAxisCoordinateMode(hidAxis.usage.usagePage, hidAxis.usage.usage)
+            HidUsages.IsZeroBasedAxis(hidAxis.usage.usagePage, hidAxis.usage.usage)
         );
     }
 
@@ -438,9 +438,9 @@ internal sealed class HidControllerDriver : ControllerBase {
 
     protected override void DisposeCore(bool disposing) {
         if (disposed) return;
-        if (disposing && driver != null) {
+        if (disposing && device != null) {
             // Release managed resources only if disposing = true;
-            driver.Dispose();
+            device.Dispose();
         }
         disposed = true;
         base.DisposeCore(disposing);

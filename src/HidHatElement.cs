@@ -31,7 +31,7 @@ internal class HidHatElement : InputStateBase {
 		get { return verticalValue; }
 	}
 
-	public void GetNames(out string str0, out string str1) {
+	public void FormatValues(out string str0, out string str1) {
 		str0 = " Value: " + currentValue + " " + horizontalCalibration;
 		str1 = " Value: " + verticalValue + " " + verticalCalibration;
 	}

@@ -11,13 +11,13 @@ internal sealed partial class HidJoystick : ControllerBase {
     private System.Collections.Generic.Dictionary<int, HidHatElement> _hatsByCode;
     private bool _hasReceivedInputCached;
     private bool _rumbleDirty;
-    private HidReportReader _reportReader;
+    private AbsInfoReader _reportReader;
     private MirroredBuffer _keyStateBuffer;
     private HidNativeInterop.HidReportItem[] _reportItems;
     private int _reportItemsSize;
     private int _reportItemSize;
     private MirroredBuffer _outputBuffer;
-    private HidRumbleState _rumbleState;
+    private RumbleEffect _rumbleState;
 
     public bool IsReady {
         get {
@@ -98,7 +98,7 @@ internal sealed partial class HidJoystick : ControllerBase {
                 }
             }
 
-            _reportReader = new HidReportReader();
+            _reportReader = new AbsInfoReader();
             _keyStateBuffer = new MirroredBuffer(768);
             _reportItems = new HidNativeInterop.HidReportItem[MaxReportItems];
             _reportItemsSize = _reportItems.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem));
@@ -124,7 +124,7 @@ internal sealed partial class HidJoystick : ControllerBase {
             }
 
             if(SupportsVibration) {
-                _rumbleState = new HidRumbleState();
+                _rumbleState = new RumbleEffect();
                 _outputBuffer = new MirroredBuffer(System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem)));
             }
 
@@ -199,14 +199,14 @@ internal sealed partial class HidJoystick : ControllerBase {
         WriteRumbleReport(_rumbleState);
     }
 
-    private void UploadEffect(HidOutputReport report) {
+    private void UploadEffect(ForceFeedbackEffect report) {
         if(report == null) return;
         _deviceFile.IoctlBuffer(HidNativeInterop.GetUploadEffectRequest(), (nint)report);
     }
 
-    private void WriteRumbleReport(HidOutputReport report) {
+    private void WriteRumbleReport(ForceFeedbackEffect report) {
         // Build the report
-        int offset = HidReportSizes.EventLayout.TypeOffset; // start at the event type
+        int offset = InputEventLayout.EventLayout.TypeOffset; // start at the event type
         _outputBuffer.WriteUInt16(21, offset); offset += 2; // event type (force feedback)
         _outputBuffer.WriteUInt16((ushort)report.EffectId, offset); offset += 2; // effect id
         _outputBuffer.WriteInt32(1, offset); // times to repeat
@@ -265,19 +265,19 @@ internal sealed partial class HidJoystick : ControllerBase {
         get {
             if(_hasReceivedInputCached) return true;
             for(int i = 0; i < _axisCount; i++) {
-                if(_axes[i].IsMotion) {
+                if(_axes[i].HasChanged) {
                     _hasReceivedInputCached = true;
                     return true;
                 }
             }
             for(int i = 0; i < _buttonCount; i++) {
-                if(_buttons[i].IsMotion) {
+                if(_buttons[i].HasChanged) {
                     _hasReceivedInputCached = true;
                     return true;
                 }
             }
             for(int i = 0; i < _hatCount; i++) {
-                if(_hats[i].IsMotion) {
+                if(_hats[i].HasChanged) {
                     _hasReceivedInputCached = true;
                     return true;
                 }
@@ -362,7 +362,7 @@ internal sealed partial class HidJoystick : ControllerBase {
                     if(code == 16) {
                         code = 23; // skip the hat buttons, they are handled below
                     } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _reportReader)) {
-                        axes.Add(HidAxisElement.FromAbsInfo(code, HidReportReader.GetPointer(_reportReader)));
+                        axes.Add(HidAxisElement.FromAbsInfo(code, AbsInfoReader.GetPointer(_reportReader)));
                     }
                 }
                 for(int code = 0; code <= 15; code++) {
@@ -373,9 +373,9 @@ internal sealed partial class HidJoystick : ControllerBase {
                 for(int code = 16; code <= 23; code += 2) {
                     if(NativeBitSet.IsBitSet(code, absBits) || NativeBitSet.IsBitSet(code + 1, absBits)) {
                         if(ReadAbsInfo(code, _reportReader)) {
-                            AxisData firstInfo = new AxisData(HidReportReader.GetPointer(_reportReader));
+                            AxisData firstInfo = new AxisData(AbsInfoReader.GetPointer(_reportReader));
                             if(ReadAbsInfo(code + 1, _reportReader)) {
-                                hats.Add(new HidHatElement(code, code + 1, firstInfo, HidReportReader.GetPointer(_reportReader)));
+                                hats.Add(new HidHatElement(code, code + 1, firstInfo, AbsInfoReader.GetPointer(_reportReader)));
                             }
                         }
                     }
@@ -435,7 +435,7 @@ internal sealed partial class HidJoystick : ControllerBase {
             int bytesRead;
             do {
                 bytesRead = _deviceFile.ReadBytes((System.IntPtr)items, _reportItemsSize);
-                if(bytesRead < 0 && System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 19) _deviceFile.Close(); // ENODEV: the device was removed
+                if(bytesRead < 0 && System.Runtime.InteropServices.Marshal.GetLastWin32Error() == ErrnoCodes.ENODEV) _deviceFile.Close(); // the device was removed
                 for(int i = 0; i < bytesRead / _reportItemSize; i++) {
                     int code = items[i].Code;
                     int value = items[i].Value;
@@ -465,8 +465,8 @@ internal sealed partial class HidJoystick : ControllerBase {
         }
     }
 
-    private bool ReadAbsInfo(int code, HidReportReader reader) {
-        int result = _deviceFile.IoctlBuffer(HidNativeInterop.GetAbsInfoRequest(code), HidReportReader.GetPointer(reader));
+    private bool ReadAbsInfo(int code, AbsInfoReader reader) {
+        int result = _deviceFile.IoctlBuffer(HidNativeInterop.GetAbsInfoRequest(code), AbsInfoReader.GetPointer(reader));
         reader.Refresh();
         return result >= 0;
     }
@@ -508,7 +508,7 @@ internal sealed partial class HidJoystick : ControllerBase {
         firstName = null;
         secondName = null;
         if(index < 0 || index >= _hatCount) return;
-        _hats[index].GetNames(out firstName, out secondName);
+        _hats[index].FormatValues(out firstName, out secondName);
     }
 
     public static bool IsSupportedDevice(ushort vendorId, ushort productId) {

@@ -27,15 +27,14 @@ internal sealed class HidOutputSender : IDisposable {
     // Synchronization.
     private readonly object _syncRoot = new object();
 
-    private WriteReportHandler _commandReportSender;  // send-path delegate
+    private WriteReportHandler _writeReport;  // send-path delegate
     private bool disposed;
 
     public HidOutputSender(WriteReportHandler writeReportDelegate) {
         if (writeReportDelegate == null) throw new ArgumentNullException("writeReportDelegate");
-        _commandReportSender = writeReportDelegate;
+        _writeReport = writeReportDelegate;
         _inputBuffer = new ReportBuffer();
         _outputBuffer = new ReportBuffer();
-        _syncRoot = new object();
     }
 
     public void Write(OutputReport reportData, int timeoutMs) {
@@ -143,7 +142,7 @@ internal sealed class HidOutputSender : IDisposable {
             if (!_outputBuffer.HasPendingReport) return;
             try {
                 var entry = _outputBuffer.TakePending();
-                _commandReportSender(entry.Report, entry.TimeoutMs);
+                _writeReport(entry.Report, entry.TimeoutMs);
             } catch (Exception e) {
                 Logger.LogError("An exception occurred while sending HID output report.\nMessage: " + e.Message, true);
             }
@@ -179,7 +178,7 @@ internal sealed class HidOutputSender : IDisposable {
         private bool _full = false;
         private PendingReport _entry;
         private NativeBuffer _reportBuffer;
-        private int _buffSize;
+        private int _timeoutMs;
         private bool disposed = false;
 
         public bool HasPendingReport {
@@ -210,7 +209,7 @@ internal sealed class HidOutputSender : IDisposable {
             }
             _entry.Report.data = _reportBuffer.Pointer;
             _entry.Report.length = report.length;
-            _buffSize = timeoutMs;
+            _timeoutMs = timeoutMs;
             _full = true;
         }
 
@@ -231,15 +230,15 @@ internal sealed class HidOutputSender : IDisposable {
         }
 
         public void Dispose() {
-            Dispose4(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
         ~ReportBuffer() {
-            Dispose4(false);
+            Dispose(false);
         }
 
-        protected virtual void Dispose4(bool disposing) {
+        protected virtual void Dispose(bool disposing) {
             if (disposed) return;
             if (disposing) {
                 if (_reportBuffer != null) _reportBuffer.Dispose();

@@ -19,7 +19,7 @@ internal abstract class InputStateBase {
 		get { return currentValue;  }
 	}
 	
-	public bool IsMotion {
+	public bool HasChanged {
 		get { return this.wasChanged; }
 	}
 	#endregion

@@ -27,7 +27,7 @@ internal class JoystickAxisMapper : AxisCollectorBase
     }
     public JoystickAxisMapper()
     {
-        this.sliderAxes = new CalibratedHidAxis[2];
+        this.sliderAxes = new CalibratedHidAxis[MaxSliderCount];
         this.otherAxes = new List<CalibratedHidAxis>();
     }
     public override void RegisterAxis(CalibratedHidAxis axis)
@@ -84,7 +84,7 @@ internal class JoystickAxisMapper : AxisCollectorBase
                     }
                     break;
                 case 54:
-                    if (this.sliderCount < 2)
+                    if (this.sliderCount < MaxSliderCount)
                     {
                         this.sliderAxes[this.sliderCount] = axis;
                         this.sliderCount++;

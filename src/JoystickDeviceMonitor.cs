@@ -98,7 +98,7 @@ internal class JoystickDeviceMonitor : IDisposable {
     // Starts the monitor
     private void StartMonitor(IntPtr context) {
         readFdSet = LinuxInputNative.CreateFdSet();
-        selectTimeout = new NativeBuffer(HidReportSizes.Timeval.Size);
+        selectTimeout = new NativeBuffer(InputEventLayout.Timeval.Size);
 
         udevMonitor = LibudevLoader.GetDeviceByPath(context, "udev");
         LibudevLoader.AddMatchTag(udevMonitor, "input", null);
@@ -197,14 +197,14 @@ internal class JoystickDeviceMonitor : IDisposable {
                                 throw new Exception("Could not open HID device");
                             }
 
-                            OperandEncoding.EncodedSlot descriptor;
+                            HidrawIoctl.ReportDescriptor descriptor;
                             var result = HidApiNative.GetReportDescriptor(file.Handle, out descriptor);
                             if (result < 0) {
                                 throw new Exception();
                             }
 
                             HidApiNative.DescriptorInfo parsed;
-                            var parseResult = HidApiNative.ParseDescriptor(&(descriptor.Payload.Value), descriptor.Tag, out parsed);
+                            var parseResult = HidApiNative.ParseDescriptor(&(descriptor.Payload.Value), descriptor.Size, out parsed);
                             if (parseResult < 0) {
                                 throw new Exception();
                             }
@@ -320,7 +320,7 @@ internal class JoystickDeviceMonitor : IDisposable {
         HidJoystick joystick;
         try {
             if (useCustomDrivers && info.Connection.HasValue) {
-                var skipDefault = info.Connection.Value.UsagePage != 1 || !UsageNameResolver.Default.IsKnownUsage(info.Connection.Value.Usage);
+                var skipDefault = info.Connection.Value.UsagePage != 1 || !HidUsages.Default.IsKnownUsage(info.Connection.Value.Usage);
                 var driverType = HIDDeviceDriver.FindDriverId(info.VendorId, info.ProductId, excludedDeviceTypes);
                 if (driverType != HIDDeviceDriver.DriverType.None) {
                     var driver = HidControllerDriver.Create(info, driverType, updateLoop, driverPollRate);

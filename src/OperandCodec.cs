@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 // libc ioctl and the Linux _IOC request encoding (dir 0 none, 1 write, 2 read).
-internal static class OperandCodec
+internal static class LibcIoctl
 {
     private const string LibraryName = "libc.so.6";
 

@@ -1,38 +1,38 @@
-internal static class OperandEncoding
+internal static class HidrawIoctl
 {
-    private const int Group = 0x48;
+    private const int HidrawIoctlType = 0x48;
     private const int WordSize = 4;
 
-    public static ulong SingleWordCode
+    public static ulong ReportDescriptorSizeRequest
     {
         get
         {
-            return OperandCodec.EncodeRead(0x48, 1, WordSize);
+            return LibcIoctl.EncodeRead(0x48, 1, WordSize);
         }
     }
 
-    public static ulong SizedBlockCode
+    public static ulong ReportDescriptorRequest
     {
         get
         {
-            return OperandCodec.EncodeRead(0x48, 2, System.Runtime.InteropServices.Marshal.SizeOf(typeof(EncodedSlot)));
+            return LibcIoctl.EncodeRead(0x48, 2, System.Runtime.InteropServices.Marshal.SizeOf(typeof(ReportDescriptor)));
         }
     }
 
-    public static ulong EncodeSlot(int q)
+    public static ulong GetFeatureRequest(int length)
     {
-        return OperandCodec.Encode(0x3u, Group, 7, q);
+        return LibcIoctl.Encode(0x3u, HidrawIoctlType, 7, length);
     }
 
 
-    public struct EncodedSlot
+    public struct ReportDescriptor
     {
-        public uint Tag;
+        public uint Size;
         public PaddedBuffer Payload;
 
-        public static EncodedSlot Empty()
+        public static ReportDescriptor Empty()
         {
-            return default(EncodedSlot);
+            return default(ReportDescriptor);
         }
 
 

@@ -44,7 +44,7 @@ internal class HidSampleReader : HidSensorBase {
     }
 
     public override void ProcessReport(Rewired.Utils.Classes.Data.NativeBuffer buffer, double time) {
-        if((object)buffer == null) {
+        if(buffer == null) {
             return;
         }
 
@@ -312,7 +312,7 @@ internal class IntegerInputReader : HidInputElement {
     }
 
     public override void ProcessReport(Rewired.Utils.Classes.Data.NativeBuffer buffer, double time) {
-        if((object)buffer == null) {
+        if(buffer == null) {
             return;
         }
 

@@ -30,7 +30,7 @@ internal class DeviceExtras {
     public DeviceExtras() {
     }
 }
-internal class HidReportReader {
+internal class AbsInfoReader {
     private AxisData record;
     private System.IntPtr pointer;
     public System.IntPtr Pointer {
@@ -40,29 +40,29 @@ internal class HidReportReader {
     }
     public int Value {
         get {
-            return record.Version;
+            return record.RawValue;
         }
     }
-    public int FirstValue {
+    public int Min {
         get {
-            return record.FirstValue;
+            return record.Min;
         }
     }
-    public int SecondValue {
+    public int Max {
         get {
-            return record.SecondValue;
+            return record.Max;
         }
     }
-    public int FourthValue {
+    public int Flat {
         get {
-            return record.FourthValue;
+            return record.Flat;
         }
     }
-    public HidReportReader() {
+    public AbsInfoReader() {
         pointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(24);
         record = new AxisData();
     }
-    ~HidReportReader() {
+    ~AbsInfoReader() {
         if (pointer != System.IntPtr.Zero) {
             System.Runtime.InteropServices.Marshal.FreeHGlobal(pointer);
         }
@@ -70,16 +70,16 @@ internal class HidReportReader {
     public void Refresh() {
         record.ReadFrom(pointer);
     }
-    public static System.IntPtr GetPointer(HidReportReader obj) {
+    public static System.IntPtr GetPointer(AbsInfoReader obj) {
         return obj;
     }
-    public static implicit operator System.IntPtr(HidReportReader obj) {
+    public static implicit operator System.IntPtr(AbsInfoReader obj) {
         if (obj == null) {
             return System.IntPtr.Zero;
         }
         return obj.Pointer;
     }
-    public static implicit operator AxisData(HidReportReader obj) {
+    public static implicit operator AxisData(AbsInfoReader obj) {
         if (obj == null) {
             return null;
         }
@@ -87,12 +87,12 @@ internal class HidReportReader {
     }
 }
 internal class AxisData {
-    public int Version;
-    public int FirstValue;
-    public int SecondValue;
-    public int ThirdValue;
-    public int FourthValue;
-    public int FifthValue;
+    public int RawValue;
+    public int Min;
+    public int Max;
+    public int Fuzz;
+    public int Flat;
+    public int Resolution;
     public AxisData() {
     }
     public AxisData(System.IntPtr ptr) {
@@ -102,15 +102,15 @@ internal class AxisData {
         return new AxisData(ptr);
     }
     public void ReadFrom(System.IntPtr c) {
-        Version = System.Runtime.InteropServices.Marshal.ReadInt32(c);
-        FirstValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 4);
-        SecondValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 8);
-        ThirdValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 12);
-        FourthValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 16);
-        FifthValue = System.Runtime.InteropServices.Marshal.ReadInt32(c, 20);
+        RawValue = System.Runtime.InteropServices.Marshal.ReadInt32(c);
+        Min = System.Runtime.InteropServices.Marshal.ReadInt32(c, 4);
+        Max = System.Runtime.InteropServices.Marshal.ReadInt32(c, 8);
+        Fuzz = System.Runtime.InteropServices.Marshal.ReadInt32(c, 12);
+        Flat = System.Runtime.InteropServices.Marshal.ReadInt32(c, 16);
+        Resolution = System.Runtime.InteropServices.Marshal.ReadInt32(c, 20);
     }
 }
-internal class HidRumbleState : HidOutputReport {
+internal class RumbleEffect : ForceFeedbackEffect {
     public ushort StrongMagnitude {
         set {
             base.Write(value, 16);
@@ -121,8 +121,8 @@ internal class HidRumbleState : HidOutputReport {
             base.Write(value, 18);
         }
     }
-    public HidRumbleState() {
-        Tag = 80;
+    public RumbleEffect() {
+        EffectType = 80;
         EffectId = -1;
     }
 }
@@ -138,8 +138,8 @@ internal struct DeviceEvent {
         Action = action;
     }
 }
-internal class HidOutputReport : Rewired.Utils.Classes.Data.NativeBuffer {
-    public ushort Tag {
+internal class ForceFeedbackEffect : Rewired.Utils.Classes.Data.NativeBuffer {
+    public ushort EffectType {
         set {
             base.Write(value, 0);
         }
@@ -152,7 +152,7 @@ internal class HidOutputReport : Rewired.Utils.Classes.Data.NativeBuffer {
             base.Write(value, 2);
         }
     }
-    public HidOutputReport() : base(HidNativeInterop.EffectSize) {
+    public ForceFeedbackEffect() : base(HidNativeInterop.EffectSize) {
     }
 }
 internal struct NativeStringReader {

@@ -1,6 +1,6 @@
 // HID usages the plug-in tells apart.
-internal class UsageNameResolver {
-    public static readonly UsageNameResolver Default = new UsageNameResolver();
+internal class HidUsages {
+    public static readonly HidUsages Default = new HidUsages();
 
     // Generic Desktop joystick, gamepad and multi-axis controller
     public bool IsKnownUsage(ushort usage) {
@@ -9,7 +9,7 @@ internal class UsageNameResolver {
 
     // True for a one-sided axis that rests at its minimum: Generic Desktop slider,
     // Simulation Controls throttle, accelerator, brake and clutch.
-    public static bool GetAxisCoordinateMode(ushort usagePage, ushort usage) {
+    public static bool IsZeroBasedAxis(ushort usagePage, ushort usage) {
         if (usagePage == 0x01) return usage == 0x36;
         if (usagePage == 0x02) return usage == 0xBB || usage == 0xC4 || usage == 0xC5 || usage == 0xC6;
         return false;
