@@ -41,9 +41,9 @@ internal class DeviceFile : System.IDisposable {
 #region API Functions
 
     [DllImport(LibraryName, SetLastError=(true), EntryPoint="read")]
-    public static extern int Read2(int fd, IntPtr value, int count);
+    public static extern int read(int fd, IntPtr value, int count);
     [DllImport(LibraryName, SetLastError=(true), EntryPoint="write")]
-    public static extern int Write2(int fd, IntPtr value, int count);
+    public static extern int write(int fd, IntPtr value, int count);
 
 #endregion
 
@@ -60,7 +60,7 @@ internal class DeviceFile : System.IDisposable {
         // Set blocking mode
         if(accessMethod == DeviceFile.BlockingMode.NonBlockingOptional || accessMethod == DeviceFile.BlockingMode.NonBlockingRequired)
         {
-            if (LibcInterop.fcntl(_fd, /*F_SETFL*/4, 2048/*O_NONBLOCK*/) == -1)
+            if (LibcInterop.fcntl(_fd, LibcInterop.F_SETFL, LibcInterop.O_NONBLOCK) == -1)
             {
                 if (accessMethod == DeviceFile.BlockingMode.NonBlockingRequired)
                 {
@@ -112,18 +112,18 @@ internal class DeviceFile : System.IDisposable {
     public int ReadBytes(IntPtr value, int count)
     {
         if (_fd < 0) return -1;
-        return /*read*/Read2(_fd, value, count);
+        return read(_fd, value, count);
     }
 
     public int WriteBytes(IntPtr value, int count)
     {
         if (_fd < 0) return -1;
-        return /*write*/Write2(_fd, value, count);
+        return write(_fd, value, count);
     }
 
 #region IDisposable Members
 
-    protected virtual void Dispose3(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (!_isDisposed)
         {
@@ -134,7 +134,7 @@ internal class DeviceFile : System.IDisposable {
 
     public void Dispose()
     {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
@@ -143,11 +143,11 @@ internal class DeviceFile : System.IDisposable {
         switch (access)
         {
             case DeviceFile.AccessMode.Read:
-                return /*O_RDONLY*/(0);
+                return LibcInterop.O_RDONLY;
             case DeviceFile.AccessMode.Write:
-                return /*O_WRONLY*/(1);
+                return LibcInterop.O_WRONLY;
             case DeviceFile.AccessMode.ReadWrite:
-                return /*O_RDWR*/(2);
+                return LibcInterop.O_RDWR;
             default:
                 throw new NotImplementedException();
         }

@@ -36,15 +36,15 @@ internal static class HidApiNative {
     public static unsafe HidDeviceInfo GetDeviceInfo(IntPtr device) {
         var hid = LibudevLoader.FindAncestor(device, "hid", null);
         if (hid == IntPtr.Zero) return null;
-        var ids = NativeStringReader.ReadString(LibudevLoader.GetPropertyEntry(hid, "HID_ID")).Split(':'); // bus:vendor:product
+        var ids = NativeStringReader.ReadString(LibudevLoader.GetPropertyValue(hid, "HID_ID")).Split(':'); // bus:vendor:product
         if (ids.Length != 3) return null;
         var bus = Convert.ToUInt32(ids[0], 16);
         var info = new HidDeviceInfo {
-            Path = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device)),
+            Path = NativeStringReader.ReadString(LibudevLoader.GetDevnode(device)),
             VendorId = (ushort)Convert.ToUInt32(ids[1], 16),
             ProductId = (ushort)Convert.ToUInt32(ids[2], 16),
-            ProductName = NativeStringReader.ReadString(LibudevLoader.GetPropertyEntry(hid, "HID_NAME")),
-            SerialNumber = NativeStringReader.ReadString(LibudevLoader.GetPropertyEntry(hid, "HID_UNIQ")),
+            ProductName = NativeStringReader.ReadString(LibudevLoader.GetPropertyValue(hid, "HID_NAME")),
+            SerialNumber = NativeStringReader.ReadString(LibudevLoader.GetPropertyValue(hid, "HID_UNIQ")),
             Manufacturer = string.Empty,
             InterfaceNumber = -1,
             Bus = bus == BusUsb ? HidBusType.HID_API_BUS_USB : (bus == BusBluetooth ? HidBusType.HID_API_BUS_BLUETOOTH : HidBusType.HID_API_BUS_UNKNOWN)

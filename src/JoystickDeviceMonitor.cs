@@ -100,10 +100,10 @@ internal class JoystickDeviceMonitor : IDisposable {
         readFdSet = LinuxInputNative.CreateFdSet();
         selectTimeout = new NativeBuffer(InputEventLayout.Timeval.Size);
 
-        udevMonitor = LibudevLoader.GetDeviceByPath(context, "udev");
-        LibudevLoader.AddMatchTag(udevMonitor, "input", null);
-        LibudevLoader.GetUsecSinceInit(udevMonitor);
-        monitorFd = LibudevLoader.GetNumValue(udevMonitor);
+        udevMonitor = LibudevLoader.MonitorNewFromNetlink(context, "udev");
+        LibudevLoader.MonitorFilterAddMatchSubsystemDevtype(udevMonitor, "input", null);
+        LibudevLoader.MonitorEnableReceiving(udevMonitor);
+        monitorFd = LibudevLoader.MonitorGetFd(udevMonitor);
     }
 
     // Check for devices
@@ -114,25 +114,25 @@ internal class JoystickDeviceMonitor : IDisposable {
         var devices = new List<DeviceInfo>();
 
         try {
-            enumerator = LibudevLoader.GetMonitor(context);
-            LibudevLoader.GetAttributeValue(enumerator, "input");
-            LibudevLoader.CheckSysattr(enumerator, "event*");
-            LibudevLoader.GetMonitorFd(enumerator);
+            enumerator = LibudevLoader.EnumerateNew(context);
+            LibudevLoader.EnumerateAddMatchSubsystem(enumerator, "input");
+            LibudevLoader.EnumerateAddMatchSysname(enumerator, "event*");
+            LibudevLoader.EnumerateScanDevices(enumerator);
 
-            for (var entry = LibudevLoader.GetNextListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
-                var syspath = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
-                var device = LibudevLoader.FindDevice(context, syspath);
+            for (var entry = LibudevLoader.EnumerateGetListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
+                var syspath = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
+                var device = LibudevLoader.DeviceNewFromSyspath(context, syspath);
                 if (device == IntPtr.Zero) continue;
 
-                var parent = LibudevLoader.GetNextAncestor(device);
+                var parent = LibudevLoader.GetParent(device);
                 if (parent == IntPtr.Zero) {
-                    LibudevLoader.FreeList(device);
+                    LibudevLoader.DeviceUnref(device);
                     continue;
                 }
 
-                if (LibudevLoader.GetDevtypeEntry(parent).ToString().StartsWith("input") && IsJoystick(parent)) {
+                if (LibudevLoader.GetSysname(parent).ToString().StartsWith("input") && IsJoystick(parent)) {
                     var info = new DeviceInfo();
-                    info.ParentSysPath = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(parent));
+                    info.ParentSysPath = NativeStringReader.ReadString(LibudevLoader.GetSyspath(parent));
                     info.SystemName = StringTools.SanitizeDeviceString(NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "name")));
 
                     try {
@@ -148,7 +148,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                     }
 
                     if (SteamControllerFilter.ShouldIgnoreDevice((ushort)info.VendorId, (ushort)info.ProductId)) {
-                        LibudevLoader.FreeList(device);
+                        LibudevLoader.DeviceUnref(device);
                         continue;
                     }
 
@@ -227,21 +227,21 @@ internal class JoystickDeviceMonitor : IDisposable {
                     info.Capabilities.Snd = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/snd"));
                     info.Capabilities.Sw = NativeStringReader.ReadString(LibudevLoader.GetSysattrValue(parent, "capabilities/sw"));
 
-                    info.SysPath = NativeStringReader.ReadString(LibudevLoader.GetSubsystemEntry(device));
-                    info.SysName = NativeStringReader.ReadString(LibudevLoader.GetDevtypeEntry(device));
-                    info.SysNum = NativeStringReader.ReadString(LibudevLoader.GetDevnodeEntry(device));
-                    info.DevNode = NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device));
-                    info.DevType = NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device));
+                    info.SysPath = NativeStringReader.ReadString(LibudevLoader.GetSyspath(device));
+                    info.SysName = NativeStringReader.ReadString(LibudevLoader.GetSysname(device));
+                    info.SysNum = NativeStringReader.ReadString(LibudevLoader.GetSysnum(device));
+                    info.DevNode = NativeStringReader.ReadString(LibudevLoader.GetDevnode(device));
+                    info.DevType = NativeStringReader.ReadString(LibudevLoader.GetDevtype(device));
 
-                    info.IsInitialized = LibudevLoader.GetMajor(device) == 1;
+                    info.IsInitialized = LibudevLoader.GetIsInitialized(device) == 1;
                 }
 
-                if (device != IntPtr.Zero) LibudevLoader.FreeList(device);
+                if (device != IntPtr.Zero) LibudevLoader.DeviceUnref(device);
             }
         } catch {
             // ignored
         } finally {
-            if (enumerator != IntPtr.Zero) LibudevLoader.Unref(enumerator);
+            if (enumerator != IntPtr.Zero) LibudevLoader.EnumerateUnref(enumerator);
         }
 
         UpdateJoysticks(devices);
@@ -257,22 +257,22 @@ internal class JoystickDeviceMonitor : IDisposable {
             if (hidParent == IntPtr.Zero)
                 return;
 
-            enumerator = LibudevLoader.GetMonitor(context);
+            enumerator = LibudevLoader.EnumerateNew(context);
             if (enumerator == IntPtr.Zero)
                 return;
 
-            LibudevLoader.GetAttributeValue(enumerator, "hidraw");
-            LibudevLoader.CompareDevices(enumerator, hidParent);
+            LibudevLoader.EnumerateAddMatchSubsystem(enumerator, "hidraw");
+            LibudevLoader.EnumerateAddMatchParent(enumerator, hidParent);
 
-            LibudevLoader.GetMonitorFd(enumerator);
+            LibudevLoader.EnumerateScanDevices(enumerator);
 
-            for (var entry = LibudevLoader.GetNextListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
+            for (var entry = LibudevLoader.EnumerateGetListEntry(enumerator); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
                 var hidDevice = IntPtr.Zero;
                 HidApiNative.HidDeviceInfo hidInfo = null;
 
-                var path = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+                var path = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
                 if (!string.IsNullOrEmpty(path)) {
-                    hidDevice = LibudevLoader.FindDevice(context, path);
+                    hidDevice = LibudevLoader.DeviceNewFromSyspath(context, path);
                     if (hidDevice == IntPtr.Zero) continue;
 
                     hidInfo = HidApiNative.GetDeviceInfo(hidDevice);
@@ -281,12 +281,12 @@ internal class JoystickDeviceMonitor : IDisposable {
                     }
                 }
 
-                if (hidDevice != IntPtr.Zero) LibudevLoader.FreeList(hidDevice);
+                if (hidDevice != IntPtr.Zero) LibudevLoader.DeviceUnref(hidDevice);
             }
         } catch {
             // ignored
         } finally {
-            if (enumerator != IntPtr.Zero) LibudevLoader.Unref(enumerator);
+            if (enumerator != IntPtr.Zero) LibudevLoader.EnumerateUnref(enumerator);
         }
     }
 
@@ -373,7 +373,7 @@ internal class JoystickDeviceMonitor : IDisposable {
     }
 
     private static bool HasJoystickProperty(IntPtr device) {
-        var value = NativeStringReader.ReadString(LibudevLoader.GetPropertyEntry(device, JoystickProperty));
+        var value = NativeStringReader.ReadString(LibudevLoader.GetPropertyValue(device, JoystickProperty));
         if (string.IsNullOrEmpty(value)) return false;
         int number;
         if (!int.TryParse(value, out number)) return false;
@@ -381,30 +381,30 @@ internal class JoystickDeviceMonitor : IDisposable {
     }
 
     private static void LogProperties(IntPtr device) {
-        for (var entry = LibudevLoader.GetSiblingNode(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
-            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
-            var value = NativeStringReader.ReadString(LibudevLoader.GetActionEntry(entry));
+        for (var entry = LibudevLoader.GetPropertiesListEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
+            var value = NativeStringReader.ReadString(LibudevLoader.ListEntryGetValue(entry));
             Logger.Log("Property Name = " + name + " Value = " + value);
         }
     }
 
     private static void LogTags(IntPtr device) {
-        for (var entry = LibudevLoader.GetLinkHandle(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
-            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+        for (var entry = LibudevLoader.GetTagsListEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
             Logger.Log("Tag Name = " + name);
         }
     }
 
     private static void LogSysattrs(IntPtr device) {
-        for (var entry = LibudevLoader.GetFirstEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
-            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+        for (var entry = LibudevLoader.GetSysattrListEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
             Logger.Log("Sysattr = " + name);
         }
     }
 
     private static void LogDevlinks(IntPtr device) {
-        for (var entry = LibudevLoader.GetParentNode(device); entry != IntPtr.Zero; entry = LibudevLoader.GetInitHandle(entry)) {
-            var name = NativeStringReader.ReadString(LibudevLoader.GetVersionEntry(entry));
+        for (var entry = LibudevLoader.GetDevlinksListEntry(device); entry != IntPtr.Zero; entry = LibudevLoader.ListEntryGetNext(entry)) {
+            var name = NativeStringReader.ReadString(LibudevLoader.ListEntryGetName(entry));
             Logger.Log("Devlink = " + name);
         }
     }
@@ -427,12 +427,12 @@ internal class JoystickDeviceMonitor : IDisposable {
             LinuxInputNative.FdSet(fd, readFdSet);
             while (LinuxInputNative.Select(fd + 1, (IntPtr)readFdSet, IntPtr.Zero, IntPtr.Zero, (IntPtr)selectTimeout) >= 0 && LinuxInputNative.FdIsSet(fd, readFdSet)) {
                 // A device was added or removed
-                var device = LibudevLoader.GetEnumerator(monitorHandle);
+                var device = LibudevLoader.MonitorReceiveDevice(monitorHandle);
                 if (device == IntPtr.Zero) return;
-                var model = NativeStringReader.ReadString(LibudevLoader.GetModelEntry(device));
-                var deviceEvent = new DeviceEvent(NativeStringReader.ReadString(LibudevLoader.GetSysnumEntry(device)), NativeStringReader.ReadString(LibudevLoader.GetNameEntry(device)), NativeStringReader.ReadString(LibudevLoader.GetValueEntry(device)), model);
+                var action = NativeStringReader.ReadString(LibudevLoader.GetAction(device));
+                var deviceEvent = new DeviceEvent(NativeStringReader.ReadString(LibudevLoader.GetDevnode(device)), NativeStringReader.ReadString(LibudevLoader.GetSubsystem(device)), NativeStringReader.ReadString(LibudevLoader.GetDevtype(device)), action);
                 incomingEvents.Enqueue(deviceEvent);
-                LibudevLoader.FreeList(device);
+                LibudevLoader.DeviceUnref(device);
             }
         }
     }
@@ -473,7 +473,7 @@ internal class JoystickDeviceMonitor : IDisposable {
             if (readFdSet != null) readFdSet.Dispose();
             if (selectTimeout != null) selectTimeout.Dispose();
         }
-        if (udevMonitor != IntPtr.Zero) LibudevLoader.Dispose(udevMonitor);
+        if (udevMonitor != IntPtr.Zero) LibudevLoader.MonitorUnref(udevMonitor);
         if (udevContext != IntPtr.Zero) LibudevLoader.Release(udevContext);
 
         disposed = true;

@@ -114,9 +114,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysnameEntry(list_entry) : default(NativeStringReader)));
 	}
 
-	public static IntPtr GetParent(IntPtr udev)
+	public static IntPtr UdevGetUserdata(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParent(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParent(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParent(udev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.UdevGetUserdata(udev) : new IntPtr(0)));
 	}
 
 	public static void SetReference(IntPtr monitor, IntPtr callback)
@@ -140,35 +140,35 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetFirstChild(callback) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetFirstChild(callback) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetFirstChild(callback) : new IntPtr(0)));
 	}
 
-	public static void Unref(IntPtr monitor)
+	public static void EnumerateUnref(IntPtr enumerate)
 	{
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.Unref(monitor);
+			PrimaryNative.EnumerateUnref(enumerate);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.Unref(monitor);
+			SecondaryNative.EnumerateUnref(enumerate);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.Unref(monitor);
+			TertiaryNative.EnumerateUnref(enumerate);
 			break;
 		}
 	}
 
-	public static IntPtr GetDevnode(IntPtr monitor)
+	public static IntPtr EnumerateRef(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnode(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnode(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnode(monitor) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateRef(enumerate) : new IntPtr(0)));
 	}
 
-	public static IntPtr GetMonitor(IntPtr subsystem)
+	public static IntPtr EnumerateNew(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetMonitor(subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetMonitor(subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetMonitor(subsystem) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateNew(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateNew(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateNew(udev) : new IntPtr(0)));
 	}
 
-	public static int GetAttributeValue(IntPtr monitor, string subsystem)
+	public static int EnumerateAddMatchSubsystem(IntPtr enumerate, string subsystem)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetAttributeValue(monitor, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetAttributeValue(monitor, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetAttributeValue(monitor, subsystem) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : (-1)));
 	}
 
 	public static int SetAttributeValue(IntPtr monitor, string devtype)
@@ -196,9 +196,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.AddMatchSubsystem(monitor, tag) : (-1)));
 	}
 
-	public static int CompareDevices(IntPtr monitor, IntPtr device)
+	public static int EnumerateAddMatchParent(IntPtr enumerate, IntPtr parent)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.CompareDevices(monitor, device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.CompareDevices(monitor, device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.CompareDevices(monitor, device) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchParent(enumerate, parent) : (-1)));
 	}
 
 	public static int GetDevnum(IntPtr monitor)
@@ -206,9 +206,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnum(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnum(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnum(monitor) : (-1)));
 	}
 
-	public static int CheckSysattr(IntPtr monitor, string subsystem)
+	public static int EnumerateAddMatchSysname(IntPtr enumerate, string sysname)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.CheckSysattr(monitor, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.CheckSysattr(monitor, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.CheckSysattr(monitor, subsystem) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchSysname(enumerate, sysname) : (-1)));
 	}
 
 	public static int SetSysattr(IntPtr monitor, string gTag)
@@ -216,9 +216,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SetSysattr(monitor, gTag) : (-1)));
 	}
 
-	public static int GetMonitorFd(IntPtr device)
+	public static int EnumerateScanDevices(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetMonitorFd(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetMonitorFd(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetMonitorFd(device) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateScanDevices(enumerate) : (-1)));
 	}
 
 	public static int GetTimeout(IntPtr device)
@@ -226,9 +226,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetTimeout(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetTimeout(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetTimeout(device) : (-1)));
 	}
 
-	public static IntPtr GetNextListEntry(IntPtr device)
+	public static IntPtr EnumerateGetListEntry(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetNextListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetNextListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetNextListEntry(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateGetListEntry(enumerate) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetListEntryName(IntPtr device)
@@ -236,18 +236,18 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetListEntryName(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetListEntryName(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetListEntryName(device) : new IntPtr(0)));
 	}
 
-	public static void FreeList(IntPtr device)
+	public static void DeviceUnref(IntPtr device)
 	{
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.FreeList(device);
+			PrimaryNative.DeviceUnref(device);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.FreeList(device);
+			SecondaryNative.DeviceUnref(device);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.FreeList(device);
+			TertiaryNative.DeviceUnref(device);
 			break;
 		}
 	}
@@ -257,9 +257,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceList(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceList(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceList(device) : new IntPtr(0)));
 	}
 
-	public static IntPtr FindDevice(IntPtr dev, string attr)
+	public static IntPtr DeviceNewFromSyspath(IntPtr udev, string syspath)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.FindDevice(dev, attr) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.FindDevice(dev, attr) : ((loaderKind == LoaderKind.One) ? TertiaryNative.FindDevice(dev, attr) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.One) ? TertiaryNative.DeviceNewFromSyspath(udev, syspath) : new IntPtr(0)));
 	}
 
 	public static IntPtr WatchDevice(IntPtr list_entry, char delim, IntPtr copy)
@@ -289,19 +289,19 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParentDevice(devices) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParentDevice(devices) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParentDevice(devices) : new IntPtr(0)));
 	}
 
-	public static IntPtr GetNextAncestor(IntPtr list_entry)
+	public static IntPtr GetParent(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetNextAncestor(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetNextAncestor(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetNextAncestor(list_entry) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParent(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParent(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParent(device) : new IntPtr(0)));
 	}
 
-	public static IntPtr FindAncestor(IntPtr enumerator, string subsystem, string sysname)
+	public static IntPtr FindAncestor(IntPtr device, string subsystem, string devtype)
 	{
-		return FindAncestorCore(enumerator, subsystem, sysname);
+		return FindAncestorCore(device, subsystem, devtype);
 	}
 
-	private static IntPtr FindAncestorCore(IntPtr enumerator, string subsystem, string sysname)
+	private static IntPtr FindAncestorCore(IntPtr device, string subsystem, string devtype)
 	{
-		if (enumerator == IntPtr.Zero)
+		if (device == IntPtr.Zero)
 		{
 			return IntPtr.Zero;
 		}
@@ -311,12 +311,12 @@ internal static class LibudevLoader
 		}
 		try
 		{
-			IntPtr intPtr = enumerator;
-			while ((intPtr = GetNextAncestor(intPtr)) != IntPtr.Zero)
+			IntPtr intPtr = device;
+			while ((intPtr = GetParent(intPtr)) != IntPtr.Zero)
 			{
 				try
 				{
-					string text = NativeStringReader.ReadString(GetNameEntry(intPtr));
+					string text = NativeStringReader.ReadString(GetSubsystem(intPtr));
 					if (string.IsNullOrEmpty(text))
 					{
 						continue;
@@ -325,12 +325,12 @@ internal static class LibudevLoader
 					{
 						continue;
 					}
-					if (string.IsNullOrEmpty(sysname))
+					if (string.IsNullOrEmpty(devtype))
 					{
 						return intPtr;
 					}
-					string constraint = NativeStringReader.ReadString(GetValueEntry(intPtr));
-					if (!sysname.Equals(constraint, StringComparison.OrdinalIgnoreCase))
+					string constraint = NativeStringReader.ReadString(GetDevtype(intPtr));
+					if (!devtype.Equals(constraint, StringComparison.OrdinalIgnoreCase))
 					{
 						continue;
 					}
@@ -352,59 +352,59 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDriverEntry(dev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDriverEntry(dev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDriverEntry(dev) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetNameEntry(IntPtr list_entry)
+	public static NativeStringReader GetSubsystem(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetNameEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetNameEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetNameEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSubsystem(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSubsystem(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSubsystem(device) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetValueEntry(IntPtr list_entry)
+	public static NativeStringReader GetDevtype(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetValueEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetValueEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetValueEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevtype(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevtype(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevtype(device) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetSubsystemEntry(IntPtr list_entry)
+	public static NativeStringReader GetSyspath(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSubsystemEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSubsystemEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSubsystemEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSyspath(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSyspath(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSyspath(device) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetDevtypeEntry(IntPtr list_entry)
+	public static NativeStringReader GetSysname(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevtypeEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevtypeEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevtypeEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysname(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysname(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysname(device) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetDevnodeEntry(IntPtr list_entry)
+	public static NativeStringReader GetSysnum(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnodeEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnodeEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnodeEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysnum(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysnum(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysnum(device) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetSysnumEntry(IntPtr list_entry)
+	public static NativeStringReader GetDevnode(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysnumEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysnumEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysnumEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnode(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnode(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnode(device) : default(NativeStringReader)));
 	}
 
-	public static int GetMajor(IntPtr monitor)
+	public static int GetIsInitialized(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetMajor(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetMajor(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetMajor(monitor) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetIsInitialized(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetIsInitialized(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetIsInitialized(device) : (-1)));
 	}
 
-	public static IntPtr GetParentNode(IntPtr device)
+	public static IntPtr GetDevlinksListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParentNode(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParentNode(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParentNode(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevlinksListEntry(device) : new IntPtr(0)));
 	}
 
-	public static IntPtr GetSiblingNode(IntPtr device)
+	public static IntPtr GetPropertiesListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSiblingNode(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSiblingNode(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSiblingNode(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetPropertiesListEntry(device) : new IntPtr(0)));
 	}
 
-	public static IntPtr GetLinkHandle(IntPtr monitor)
+	public static IntPtr GetTagsListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetLinkHandle(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetLinkHandle(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetLinkHandle(monitor) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetTagsListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetTagsListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetTagsListEntry(device) : new IntPtr(0)));
 	}
 
-	public static NativeStringReader GetPropertyEntry(IntPtr enumerate, string v)
+	public static NativeStringReader GetPropertyValue(IntPtr device, string key)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetPropertyEntry(enumerate, v) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetPropertyEntry(enumerate, v) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetPropertyEntry(enumerate, v) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetPropertyValue(device, key) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetAccessEntry(IntPtr devices)
@@ -417,9 +417,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceHandle(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceHandle(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceHandle(device) : new IntPtr(0)));
 	}
 
-	public static NativeStringReader GetModelEntry(IntPtr list_entry)
+	public static NativeStringReader GetAction(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetModelEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetModelEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetModelEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetAction(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetAction(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetAction(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSysattrValue(IntPtr device, string sysattr)
@@ -427,9 +427,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysattrValue(device, sysattr) : default(NativeStringReader)));
 	}
 
-	public static IntPtr GetFirstEntry(IntPtr hwdb)
+	public static IntPtr GetSysattrListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetFirstEntry(hwdb) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetFirstEntry(hwdb) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetFirstEntry(hwdb) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysattrListEntry(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetNextEntry(IntPtr dev)
@@ -447,9 +447,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetInitFlag(entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetInitFlag(entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetInitFlag(entry) : new IntPtr(-1)));
 	}
 
-	public static IntPtr GetInitHandle(IntPtr list_entry)
+	public static IntPtr ListEntryGetNext(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetInitHandle(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetInitHandle(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetInitHandle(list_entry) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetNext(list_entry) : new IntPtr(0)));
 	}
 
 	public static IntPtr OpenByName(IntPtr q, string r)
@@ -457,14 +457,14 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.OpenByName(q, r) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.OpenByName(q, r) : ((loaderKind == LoaderKind.One) ? TertiaryNative.OpenByName(q, r) : new IntPtr(0)));
 	}
 
-	public static NativeStringReader GetVersionEntry(IntPtr list_entry)
+	public static NativeStringReader ListEntryGetName(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetVersionEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetVersionEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetVersionEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetName(list_entry) : default(NativeStringReader)));
 	}
 
-	public static NativeStringReader GetActionEntry(IntPtr list_entry)
+	public static NativeStringReader ListEntryGetValue(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetActionEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetActionEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetActionEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetValue(list_entry) : default(NativeStringReader)));
 	}
 
 	public static IntPtr GetSeatHandle(IntPtr h)
@@ -472,18 +472,18 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSeatHandle(h) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSeatHandle(h) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSeatHandle(h) : new IntPtr(0)));
 	}
 
-	public static void Dispose(IntPtr h)
+	public static void MonitorUnref(IntPtr monitor)
 	{
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.Dispose(h);
+			PrimaryNative.MonitorUnref(monitor);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.Dispose(h);
+			SecondaryNative.MonitorUnref(monitor);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.Dispose(h);
+			TertiaryNative.MonitorUnref(monitor);
 			break;
 		}
 	}
@@ -493,9 +493,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevicePointer(h) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevicePointer(h) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevicePointer(h) : new IntPtr(0)));
 	}
 
-	public static IntPtr GetDeviceByPath(IntPtr h, string to_match)
+	public static IntPtr MonitorNewFromNetlink(IntPtr udev, string name)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceByPath(h, to_match) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceByPath(h, to_match) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceByPath(h, to_match) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorNewFromNetlink(udev, name) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetChildDevice(IntPtr hwdb, string modalias)
@@ -503,9 +503,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetChildDevice(hwdb, modalias) : new IntPtr(0)));
 	}
 
-	public static int GetUsecSinceInit(IntPtr q)
+	public static int MonitorEnableReceiving(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetUsecSinceInit(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetUsecSinceInit(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetUsecSinceInit(q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorEnableReceiving(monitor) : (-1)));
 	}
 
 	public static int SetMonitorIndex(IntPtr iter, int q)
@@ -513,19 +513,19 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SetMonitorIndex(iter, q) : (-1)));
 	}
 
-	public static int GetNumValue(IntPtr q)
+	public static int MonitorGetFd(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetNumValue(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetNumValue(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetNumValue(q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorGetFd(monitor) : (-1)));
 	}
 
-	public static IntPtr GetEnumerator(IntPtr q)
+	public static IntPtr MonitorReceiveDevice(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetEnumerator(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetEnumerator(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetEnumerator(q) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorReceiveDevice(monitor) : new IntPtr(0)));
 	}
 
-	public static int AddMatchTag(IntPtr q, string tag, string value)
+	public static int MonitorFilterAddMatchSubsystemDevtype(IntPtr monitor, string subsystem, string devtype)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.AddMatchTag(q, tag, value) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.AddMatchTag(q, tag, value) : ((loaderKind == LoaderKind.One) ? TertiaryNative.AddMatchTag(q, tag, value) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : (-1)));
 	}
 
 	public static int RemoveMatch(IntPtr q, string tag)
@@ -533,9 +533,9 @@ internal static class LibudevLoader
 		return (loaderKind == LoaderKind.Default) ? PrimaryNative.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.RemoveMatch(q, tag) : (-1)));
 	}
 
-	public static int GetIsInitialized(IntPtr q)
+	public static int MonitorFilterUpdate(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetIsInitialized(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetIsInitialized(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetIsInitialized(q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorFilterUpdate(monitor) : (-1)));
 	}
 
 	public static int GetHasParent(IntPtr q)
