@@ -12,10 +12,10 @@ internal static class LibudevLoader
 		loaderKind = LoaderKind.None;
 		try
 		{
-			IntPtr udev = PrimaryNative.OpenContext();
+			IntPtr udev = LibudevNative.OpenContext();
 			if (udev != IntPtr.Zero)
 			{
-				PrimaryNative.Release(udev);
+				LibudevNative.Release(udev);
 			}
 			loaderKind = LoaderKind.Default;
 			return;
@@ -25,10 +25,10 @@ internal static class LibudevLoader
 		}
 		try
 		{
-			IntPtr udev = TertiaryNative.OpenContext();
+			IntPtr udev = Libudev1Native.OpenContext();
 			if (udev != IntPtr.Zero)
 			{
-				TertiaryNative.Release(udev);
+				Libudev1Native.Release(udev);
 			}
 			loaderKind = LoaderKind.One;
 			return;
@@ -38,10 +38,10 @@ internal static class LibudevLoader
 		}
 		try
 		{
-			IntPtr udev = SecondaryNative.OpenContext();
+			IntPtr udev = Libudev0Native.OpenContext();
 			if (udev != IntPtr.Zero)
 			{
-				SecondaryNative.Release(udev);
+				Libudev0Native.Release(udev);
 			}
 			loaderKind = LoaderKind.Zero;
 			return;
@@ -54,7 +54,7 @@ internal static class LibudevLoader
 
 	public static IntPtr ResolveHandle(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ResolveHandle(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ResolveHandle(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ResolveHandle(udev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ResolveHandle(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ResolveHandle(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ResolveHandle(udev) : new IntPtr(0)));
 	}
 
 	public static void Release(IntPtr udev)
@@ -62,25 +62,25 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.Release(udev);
+			LibudevNative.Release(udev);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.Release(udev);
+			Libudev0Native.Release(udev);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.Release(udev);
+			Libudev1Native.Release(udev);
 			break;
 		}
 	}
 
 	public static IntPtr OpenContext()
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.OpenContext() : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.OpenContext() : ((loaderKind == LoaderKind.One) ? TertiaryNative.OpenContext() : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.OpenContext() : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.OpenContext() : ((loaderKind == LoaderKind.One) ? Libudev1Native.OpenContext() : new IntPtr(0)));
 	}
 
 	public static int GetFlags(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetFlags(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetFlags(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetFlags(udev) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetFlags(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetFlags(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetFlags(udev) : (-1)));
 	}
 
 	public static void SetFlags(IntPtr udev, int flags)
@@ -88,35 +88,35 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.SetFlags(udev, flags);
+			LibudevNative.SetFlags(udev, flags);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.SetFlags(udev, flags);
+			Libudev0Native.SetFlags(udev, flags);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.SetFlags(udev, flags);
+			Libudev1Native.SetFlags(udev, flags);
 			break;
 		}
 	}
 
 	public static NativeStringReader GetDeviceEntry(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceEntry(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceEntry(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceEntry(udev) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDeviceEntry(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDeviceEntry(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDeviceEntry(udev) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSyspathEntry(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSyspathEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSyspathEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSyspathEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSyspathEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSyspathEntry(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSyspathEntry(list_entry) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSysnameEntry(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysnameEntry(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSysnameEntry(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSysnameEntry(list_entry) : default(NativeStringReader)));
 	}
 
 	public static IntPtr UdevGetUserdata(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.UdevGetUserdata(udev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.UdevGetUserdata(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.UdevGetUserdata(udev) : new IntPtr(0)));
 	}
 
 	public static void SetReference(IntPtr monitor, IntPtr callback)
@@ -124,20 +124,20 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.SetReference(monitor, callback);
+			LibudevNative.SetReference(monitor, callback);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.SetReference(monitor, callback);
+			Libudev0Native.SetReference(monitor, callback);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.SetReference(monitor, callback);
+			Libudev1Native.SetReference(monitor, callback);
 			break;
 		}
 	}
 
 	public static IntPtr GetFirstChild(IntPtr callback)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetFirstChild(callback) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetFirstChild(callback) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetFirstChild(callback) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetFirstChild(callback) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetFirstChild(callback) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetFirstChild(callback) : new IntPtr(0)));
 	}
 
 	public static void EnumerateUnref(IntPtr enumerate)
@@ -145,95 +145,95 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.EnumerateUnref(enumerate);
+			LibudevNative.EnumerateUnref(enumerate);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.EnumerateUnref(enumerate);
+			Libudev0Native.EnumerateUnref(enumerate);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.EnumerateUnref(enumerate);
+			Libudev1Native.EnumerateUnref(enumerate);
 			break;
 		}
 	}
 
 	public static IntPtr EnumerateRef(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateRef(enumerate) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateRef(enumerate) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateRef(enumerate) : new IntPtr(0)));
 	}
 
 	public static IntPtr EnumerateNew(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateNew(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateNew(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateNew(udev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateNew(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateNew(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateNew(udev) : new IntPtr(0)));
 	}
 
 	public static int EnumerateAddMatchSubsystem(IntPtr enumerate, string subsystem)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateAddMatchSubsystem(enumerate, subsystem) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateAddMatchSubsystem(enumerate, subsystem) : (-1)));
 	}
 
 	public static int SetAttributeValue(IntPtr monitor, string devtype)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SetAttributeValue(monitor, devtype) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SetAttributeValue(monitor, devtype) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SetAttributeValue(monitor, devtype) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.SetAttributeValue(monitor, devtype) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.SetAttributeValue(monitor, devtype) : ((loaderKind == LoaderKind.One) ? Libudev1Native.SetAttributeValue(monitor, devtype) : (-1)));
 	}
 
 	public static int ConfigureFilter(IntPtr monitor, string subsystem, string devType)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ConfigureFilter(monitor, subsystem, devType) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ConfigureFilter(monitor, subsystem, devType) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ConfigureFilter(monitor, subsystem, devType) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ConfigureFilter(monitor, subsystem, devType) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ConfigureFilter(monitor, subsystem, devType) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ConfigureFilter(monitor, subsystem, devType) : (-1)));
 	}
 
 	public static int AddMatchProperty(IntPtr monitor, string subsystem, string deviceType)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.AddMatchProperty(monitor, subsystem, deviceType) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.AddMatchProperty(monitor, subsystem, deviceType) : ((loaderKind == LoaderKind.One) ? TertiaryNative.AddMatchProperty(monitor, subsystem, deviceType) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.AddMatchProperty(monitor, subsystem, deviceType) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.AddMatchProperty(monitor, subsystem, deviceType) : ((loaderKind == LoaderKind.One) ? Libudev1Native.AddMatchProperty(monitor, subsystem, deviceType) : (-1)));
 	}
 
 	public static int AddMatchSysattr(IntPtr monitor, string tagfilter, string subsystem)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.AddMatchSysattr(monitor, tagfilter, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.AddMatchSysattr(monitor, tagfilter, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.AddMatchSysattr(monitor, tagfilter, subsystem) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.AddMatchSysattr(monitor, tagfilter, subsystem) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.AddMatchSysattr(monitor, tagfilter, subsystem) : ((loaderKind == LoaderKind.One) ? Libudev1Native.AddMatchSysattr(monitor, tagfilter, subsystem) : (-1)));
 	}
 
 	public static int AddMatchSubsystem(IntPtr monitor, string tag)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.AddMatchSubsystem(monitor, tag) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.AddMatchSubsystem(monitor, tag) : ((loaderKind == LoaderKind.One) ? Libudev1Native.AddMatchSubsystem(monitor, tag) : (-1)));
 	}
 
 	public static int EnumerateAddMatchParent(IntPtr enumerate, IntPtr parent)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchParent(enumerate, parent) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateAddMatchParent(enumerate, parent) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateAddMatchParent(enumerate, parent) : (-1)));
 	}
 
 	public static int GetDevnum(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnum(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnum(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnum(monitor) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevnum(monitor) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevnum(monitor) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevnum(monitor) : (-1)));
 	}
 
 	public static int EnumerateAddMatchSysname(IntPtr enumerate, string sysname)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateAddMatchSysname(enumerate, sysname) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateAddMatchSysname(enumerate, sysname) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateAddMatchSysname(enumerate, sysname) : (-1)));
 	}
 
 	public static int SetSysattr(IntPtr monitor, string gTag)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SetSysattr(monitor, gTag) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.SetSysattr(monitor, gTag) : ((loaderKind == LoaderKind.One) ? Libudev1Native.SetSysattr(monitor, gTag) : (-1)));
 	}
 
 	public static int EnumerateScanDevices(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateScanDevices(enumerate) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateScanDevices(enumerate) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateScanDevices(enumerate) : (-1)));
 	}
 
 	public static int GetTimeout(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetTimeout(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetTimeout(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetTimeout(device) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetTimeout(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetTimeout(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetTimeout(device) : (-1)));
 	}
 
 	public static IntPtr EnumerateGetListEntry(IntPtr enumerate)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.One) ? TertiaryNative.EnumerateGetListEntry(enumerate) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.EnumerateGetListEntry(enumerate) : ((loaderKind == LoaderKind.One) ? Libudev1Native.EnumerateGetListEntry(enumerate) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetListEntryName(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetListEntryName(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetListEntryName(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetListEntryName(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetListEntryName(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetListEntryName(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetListEntryName(device) : new IntPtr(0)));
 	}
 
 	public static void DeviceUnref(IntPtr device)
@@ -241,57 +241,57 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.DeviceUnref(device);
+			LibudevNative.DeviceUnref(device);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.DeviceUnref(device);
+			Libudev0Native.DeviceUnref(device);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.DeviceUnref(device);
+			Libudev1Native.DeviceUnref(device);
 			break;
 		}
 	}
 
 	public static IntPtr GetDeviceList(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceList(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceList(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceList(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDeviceList(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDeviceList(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDeviceList(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr DeviceNewFromSyspath(IntPtr udev, string syspath)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.One) ? TertiaryNative.DeviceNewFromSyspath(udev, syspath) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.DeviceNewFromSyspath(udev, syspath) : ((loaderKind == LoaderKind.One) ? Libudev1Native.DeviceNewFromSyspath(udev, syspath) : new IntPtr(0)));
 	}
 
 	public static IntPtr WatchDevice(IntPtr list_entry, char delim, IntPtr copy)
 	{
 		if (loaderKind == LoaderKind.Default)
 		{
-			return PrimaryNative.WatchDevice(list_entry, delim, copy);
+			return LibudevNative.WatchDevice(list_entry, delim, copy);
 		}
 		if (loaderKind == LoaderKind.Zero)
 		{
-			return SecondaryNative.WatchDevice(list_entry, delim, copy);
+			return Libudev0Native.WatchDevice(list_entry, delim, copy);
 		}
 		if (loaderKind == LoaderKind.One)
 		{
-			return TertiaryNative.WatchDevice(list_entry, delim, copy);
+			return Libudev1Native.WatchDevice(list_entry, delim, copy);
 		}
 		return new IntPtr(0);
 	}
 
 	public static IntPtr OpenDeviceByName(IntPtr udev, string systemPath, string subsystem)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.OpenDeviceByName(udev, systemPath, subsystem) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.OpenDeviceByName(udev, systemPath, subsystem) : ((loaderKind == LoaderKind.One) ? TertiaryNative.OpenDeviceByName(udev, systemPath, subsystem) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.OpenDeviceByName(udev, systemPath, subsystem) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.OpenDeviceByName(udev, systemPath, subsystem) : ((loaderKind == LoaderKind.One) ? Libudev1Native.OpenDeviceByName(udev, systemPath, subsystem) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetParentDevice(IntPtr devices)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParentDevice(devices) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParentDevice(devices) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParentDevice(devices) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetParentDevice(devices) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetParentDevice(devices) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetParentDevice(devices) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetParent(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetParent(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetParent(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetParent(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetParent(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetParent(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetParent(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr FindAncestor(IntPtr device, string subsystem, string devtype)
@@ -349,127 +349,127 @@ internal static class LibudevLoader
 
 	public static NativeStringReader GetDriverEntry(IntPtr dev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDriverEntry(dev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDriverEntry(dev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDriverEntry(dev) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDriverEntry(dev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDriverEntry(dev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDriverEntry(dev) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSubsystem(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSubsystem(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSubsystem(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSubsystem(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSubsystem(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSubsystem(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSubsystem(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetDevtype(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevtype(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevtype(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevtype(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevtype(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevtype(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevtype(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSyspath(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSyspath(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSyspath(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSyspath(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSyspath(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSyspath(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSyspath(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSysname(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysname(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysname(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysname(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSysname(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSysname(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSysname(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSysnum(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysnum(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysnum(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysnum(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSysnum(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSysnum(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSysnum(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetDevnode(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevnode(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevnode(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevnode(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevnode(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevnode(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevnode(device) : default(NativeStringReader)));
 	}
 
 	public static int GetIsInitialized(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetIsInitialized(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetIsInitialized(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetIsInitialized(device) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetIsInitialized(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetIsInitialized(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetIsInitialized(device) : (-1)));
 	}
 
 	public static IntPtr GetDevlinksListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevlinksListEntry(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevlinksListEntry(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevlinksListEntry(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetPropertiesListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetPropertiesListEntry(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetPropertiesListEntry(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetPropertiesListEntry(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetTagsListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetTagsListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetTagsListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetTagsListEntry(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetTagsListEntry(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetTagsListEntry(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetTagsListEntry(device) : new IntPtr(0)));
 	}
 
 	public static NativeStringReader GetPropertyValue(IntPtr device, string key)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetPropertyValue(device, key) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetPropertyValue(device, key) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetPropertyValue(device, key) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetAccessEntry(IntPtr devices)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetAccessEntry(devices) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetAccessEntry(devices) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetAccessEntry(devices) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetAccessEntry(devices) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetAccessEntry(devices) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetAccessEntry(devices) : default(NativeStringReader)));
 	}
 
 	public static IntPtr GetDeviceHandle(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDeviceHandle(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDeviceHandle(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDeviceHandle(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDeviceHandle(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDeviceHandle(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDeviceHandle(device) : new IntPtr(0)));
 	}
 
 	public static NativeStringReader GetAction(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetAction(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetAction(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetAction(device) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetAction(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetAction(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetAction(device) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader GetSysattrValue(IntPtr device, string sysattr)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysattrValue(device, sysattr) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSysattrValue(device, sysattr) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSysattrValue(device, sysattr) : default(NativeStringReader)));
 	}
 
 	public static IntPtr GetSysattrListEntry(IntPtr device)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSysattrListEntry(device) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSysattrListEntry(device) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSysattrListEntry(device) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetNextEntry(IntPtr dev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetNextEntry(dev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetNextEntry(dev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetNextEntry(dev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetNextEntry(dev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetNextEntry(dev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetNextEntry(dev) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetOwner(IntPtr q)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetOwner(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetOwner(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetOwner(q) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetOwner(q) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetOwner(q) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetOwner(q) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetInitFlag(IntPtr entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetInitFlag(entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetInitFlag(entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetInitFlag(entry) : new IntPtr(-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetInitFlag(entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetInitFlag(entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetInitFlag(entry) : new IntPtr(-1)));
 	}
 
 	public static IntPtr ListEntryGetNext(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetNext(list_entry) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ListEntryGetNext(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ListEntryGetNext(list_entry) : new IntPtr(0)));
 	}
 
 	public static IntPtr OpenByName(IntPtr q, string r)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.OpenByName(q, r) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.OpenByName(q, r) : ((loaderKind == LoaderKind.One) ? TertiaryNative.OpenByName(q, r) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.OpenByName(q, r) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.OpenByName(q, r) : ((loaderKind == LoaderKind.One) ? Libudev1Native.OpenByName(q, r) : new IntPtr(0)));
 	}
 
 	public static NativeStringReader ListEntryGetName(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetName(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ListEntryGetName(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ListEntryGetName(list_entry) : default(NativeStringReader)));
 	}
 
 	public static NativeStringReader ListEntryGetValue(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ListEntryGetValue(list_entry) : default(NativeStringReader)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ListEntryGetValue(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ListEntryGetValue(list_entry) : default(NativeStringReader)));
 	}
 
 	public static IntPtr GetSeatHandle(IntPtr h)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSeatHandle(h) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSeatHandle(h) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSeatHandle(h) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSeatHandle(h) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSeatHandle(h) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSeatHandle(h) : new IntPtr(0)));
 	}
 
 	public static void MonitorUnref(IntPtr monitor)
@@ -477,75 +477,75 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.MonitorUnref(monitor);
+			LibudevNative.MonitorUnref(monitor);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.MonitorUnref(monitor);
+			Libudev0Native.MonitorUnref(monitor);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.MonitorUnref(monitor);
+			Libudev1Native.MonitorUnref(monitor);
 			break;
 		}
 	}
 
 	public static IntPtr GetDevicePointer(IntPtr h)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevicePointer(h) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevicePointer(h) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevicePointer(h) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevicePointer(h) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevicePointer(h) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevicePointer(h) : new IntPtr(0)));
 	}
 
 	public static IntPtr MonitorNewFromNetlink(IntPtr udev, string name)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorNewFromNetlink(udev, name) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorNewFromNetlink(udev, name) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorNewFromNetlink(udev, name) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetChildDevice(IntPtr hwdb, string modalias)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetChildDevice(hwdb, modalias) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetChildDevice(hwdb, modalias) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetChildDevice(hwdb, modalias) : new IntPtr(0)));
 	}
 
 	public static int MonitorEnableReceiving(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorEnableReceiving(monitor) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorEnableReceiving(monitor) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorEnableReceiving(monitor) : (-1)));
 	}
 
 	public static int SetMonitorIndex(IntPtr iter, int q)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SetMonitorIndex(iter, q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.SetMonitorIndex(iter, q) : ((loaderKind == LoaderKind.One) ? Libudev1Native.SetMonitorIndex(iter, q) : (-1)));
 	}
 
 	public static int MonitorGetFd(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorGetFd(monitor) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorGetFd(monitor) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorGetFd(monitor) : (-1)));
 	}
 
 	public static IntPtr MonitorReceiveDevice(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorReceiveDevice(monitor) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorReceiveDevice(monitor) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorReceiveDevice(monitor) : new IntPtr(0)));
 	}
 
 	public static int MonitorFilterAddMatchSubsystemDevtype(IntPtr monitor, string subsystem, string devtype)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorFilterAddMatchSubsystemDevtype(monitor, subsystem, devtype) : (-1)));
 	}
 
 	public static int RemoveMatch(IntPtr q, string tag)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.One) ? TertiaryNative.RemoveMatch(q, tag) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.RemoveMatch(q, tag) : ((loaderKind == LoaderKind.One) ? Libudev1Native.RemoveMatch(q, tag) : (-1)));
 	}
 
 	public static int MonitorFilterUpdate(IntPtr monitor)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.One) ? TertiaryNative.MonitorFilterUpdate(monitor) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.MonitorFilterUpdate(monitor) : ((loaderKind == LoaderKind.One) ? Libudev1Native.MonitorFilterUpdate(monitor) : (-1)));
 	}
 
 	public static int GetHasParent(IntPtr q)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetHasParent(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetHasParent(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetHasParent(q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetHasParent(q) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetHasParent(q) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetHasParent(q) : (-1)));
 	}
 
 	public static IntPtr GetDevlinks(IntPtr q)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevlinks(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevlinks(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevlinks(q) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevlinks(q) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevlinks(q) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevlinks(q) : new IntPtr(0)));
 	}
 
 	public static void ClearDevlinks(IntPtr enumerate)
@@ -553,65 +553,65 @@ internal static class LibudevLoader
 		switch (loaderKind)
 		{
 		case LoaderKind.Default:
-			PrimaryNative.ClearDevlinks(enumerate);
+			LibudevNative.ClearDevlinks(enumerate);
 			break;
 		case LoaderKind.Zero:
-			SecondaryNative.ClearDevlinks(enumerate);
+			Libudev0Native.ClearDevlinks(enumerate);
 			break;
 		case LoaderKind.One:
-			TertiaryNative.ClearDevlinks(enumerate);
+			Libudev1Native.ClearDevlinks(enumerate);
 			break;
 		}
 	}
 
 	public static IntPtr GetMonitorHandle(IntPtr entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetMonitorHandle(entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetMonitorHandle(entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetMonitorHandle(entry) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetMonitorHandle(entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetMonitorHandle(entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetMonitorHandle(entry) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetTagHandle(IntPtr list_entry)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetTagHandle(list_entry) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetTagHandle(list_entry) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetTagHandle(list_entry) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetTagHandle(list_entry) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetTagHandle(list_entry) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetTagHandle(list_entry) : new IntPtr(0)));
 	}
 
 	public static int GetSeqnum(IntPtr q)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetSeqnum(q) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetSeqnum(q) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetSeqnum(q) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetSeqnum(q) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetSeqnum(q) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetSeqnum(q) : (-1)));
 	}
 
 	public static int GetDevtypeFlag(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetDevtypeFlag(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetDevtypeFlag(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetDevtypeFlag(udev) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetDevtypeFlag(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetDevtypeFlag(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetDevtypeFlag(udev) : (-1)));
 	}
 
 	public static int ReceiveDevice(IntPtr ctx, IntPtr spec)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ReceiveDevice(ctx, spec) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ReceiveDevice(ctx, spec) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ReceiveDevice(ctx, spec) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ReceiveDevice(ctx, spec) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ReceiveDevice(ctx, spec) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ReceiveDevice(ctx, spec) : (-1)));
 	}
 
 	public static int SelectDevice(IntPtr ctx, IntPtr spec, IntPtr addr)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.SelectDevice(ctx, spec, addr) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.SelectDevice(ctx, spec, addr) : ((loaderKind == LoaderKind.One) ? TertiaryNative.SelectDevice(ctx, spec, addr) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.SelectDevice(ctx, spec, addr) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.SelectDevice(ctx, spec, addr) : ((loaderKind == LoaderKind.One) ? Libudev1Native.SelectDevice(ctx, spec, addr) : (-1)));
 	}
 
 	public static IntPtr GetWatchHandle(IntPtr udev)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetWatchHandle(udev) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetWatchHandle(udev) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetWatchHandle(udev) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetWatchHandle(udev) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetWatchHandle(udev) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetWatchHandle(udev) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetFdHandle(IntPtr ctx)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetFdHandle(ctx) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetFdHandle(ctx) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetFdHandle(ctx) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetFdHandle(ctx) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetFdHandle(ctx) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetFdHandle(ctx) : new IntPtr(0)));
 	}
 
 	public static IntPtr GetUserData(IntPtr mon)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.GetUserData(mon) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.GetUserData(mon) : ((loaderKind == LoaderKind.One) ? TertiaryNative.GetUserData(mon) : new IntPtr(0)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.GetUserData(mon) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.GetUserData(mon) : ((loaderKind == LoaderKind.One) ? Libudev1Native.GetUserData(mon) : new IntPtr(0)));
 	}
 
 	public static int ConnectDevice(string runtimePath, IntPtr ctx, IntPtr error)
 	{
-		return (loaderKind == LoaderKind.Default) ? PrimaryNative.ConnectDevice(runtimePath, ctx, error) : ((loaderKind == LoaderKind.Zero) ? SecondaryNative.ConnectDevice(runtimePath, ctx, error) : ((loaderKind == LoaderKind.One) ? TertiaryNative.ConnectDevice(runtimePath, ctx, error) : (-1)));
+		return (loaderKind == LoaderKind.Default) ? LibudevNative.ConnectDevice(runtimePath, ctx, error) : ((loaderKind == LoaderKind.Zero) ? Libudev0Native.ConnectDevice(runtimePath, ctx, error) : ((loaderKind == LoaderKind.One) ? Libudev1Native.ConnectDevice(runtimePath, ctx, error) : (-1)));
 	}
 
 	private enum LoaderKind

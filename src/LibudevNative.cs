@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
 
-// Bindings of libudev.so.1, one of the three libraries LibudevLoader tries.
-internal static class TertiaryNative
+// Bindings of libudev (unversioned name), one of the three libraries LibudevLoader tries.
+internal static class LibudevNative
 {
-	private const string LibraryName = "libudev.so.1";
+	private const string LibraryName = "libudev";
 
 	[DllImport(LibraryName, EntryPoint = "udev_ref")]
 	public static extern IntPtr ResolveHandle(IntPtr udev);

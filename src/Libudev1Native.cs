@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
 
-// Bindings of libudev (unversioned name), one of the three libraries LibudevLoader tries.
-internal static class PrimaryNative
+// Bindings of libudev.so.1, one of the three libraries LibudevLoader tries.
+internal static class Libudev1Native
 {
-	private const string LibraryName = "libudev";
+	private const string LibraryName = "libudev.so.1";
 
 	[DllImport(LibraryName, EntryPoint = "udev_ref")]
 	public static extern IntPtr ResolveHandle(IntPtr udev);
