@@ -54,18 +54,18 @@ internal static class LibcInterop {
 	public const int SEEK_CUR = 1;
 	public const int SEEK_END = 2;
 
-	public const int FileAccessFlagFour = 4;
-	public const int FileAccessFlagEight = 8;
+	public const int F_EXLCK = 4;
+	public const int F_SHLCK = 8;
 
-	public const int FileModeOne = 1;
-	public const int FileModeTwo = 2;
-	public const int FileModeFour = 4;
-	public const int FileModeEight = 8;
-	public const int FileModeThirtyTwo = 32;
-	public const int FileModeSixtyFour = 64;
-	public const int FileModeOneTwentyEight = 128;
-	public const int FileModeOneNinetyTwo = 192;
-	public const int FileModeOneThousandTwentyFour = 1024;
+	public const int LOCK_SH = 1;
+	public const int LOCK_EX = 2;
+	public const int LOCK_NB = 4;
+	public const int LOCK_UN = 8;
+	public const int LOCK_MAND = 32;
+	public const int LOCK_READ = 64;
+	public const int LOCK_WRITE = 128;
+	public const int LOCK_RW = 192;
+	public const int F_LINUX_SPECIFIC_BASE = 1024;
 
 	[DllImport(LibcName, SetLastError = true)]
 	public static extern int open([MarshalAs(UnmanagedType.LPStr)] string path, int oflag);
