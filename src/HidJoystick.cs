@@ -360,7 +360,7 @@ internal sealed partial class HidJoystick : ControllerBase {
                 }
                 for(int code = 0; code <= LastAbsoluteAxisCode; code++) {
                     if(code == 16) {
-                        code = 23; // skip the hat buttons, they are handled below
+                        code = 23; // skip the hat axes, they are handled below
                     } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _reportReader)) {
                         axes.Add(HidAxisElement.FromAbsInfo(code, AbsInfoReader.GetPointer(_reportReader)));
                     }
