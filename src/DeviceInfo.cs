@@ -79,7 +79,7 @@ internal class DeviceInfo
         if (this.Connection.HasValue != other.Connection.HasValue) {
             return false;
         }
-        if (this.Connection.HasValue && !string.Equals(this.Connection.Value.SystemPath, other.Connection.Value.SystemPath)) {
+        if (this.Connection.HasValue && !string.Equals(this.Connection.Value.DevNode, other.Connection.Value.DevNode)) {
             return false;
         }
         return true;

@@ -130,7 +130,7 @@ internal abstract class DeviceSourceBase : IDeviceSource, IDisposable
         if (other == null) {
             return false;
         }
-        if (((this.hidDriver != null) && other.Connection.HasValue) && (this.deviceInfo.Connection.HasValue && string.Equals(other.Connection.Value.SystemPath, this.deviceInfo.Connection.Value.SystemPath))) {
+        if (((this.hidDriver != null) && other.Connection.HasValue) && (this.deviceInfo.Connection.HasValue && string.Equals(other.Connection.Value.DevNode, this.deviceInfo.Connection.Value.DevNode))) {
             return true;
         }
         return this.deviceInfo.IsEquivalentTo(other);
@@ -144,9 +144,9 @@ internal abstract class DeviceSourceBase : IDeviceSource, IDisposable
             StringBuilder suffix;
             HidrawDeviceInfo connection = this.deviceInfo.Connection.Value;
             suffix = new StringBuilder();
-            suffix.Append("_").Append(connection.SystemPath);
-            if (!string.IsNullOrEmpty(connection.SystemName)) {
-                suffix.Append("_").Append(connection.SystemName);
+            suffix.Append("_").Append(connection.DevNode);
+            if (!string.IsNullOrEmpty(connection.SysPath)) {
+                suffix.Append("_").Append(connection.SysPath);
             }
             if (!string.IsNullOrEmpty(connection.ProductName)) {
                 suffix.Append("_").Append(connection.ProductName);
@@ -155,7 +155,7 @@ internal abstract class DeviceSourceBase : IDeviceSource, IDisposable
             fallback.Append(suffix.ToString());
             identity.Append(suffix.ToString());
 
-            identity.Append("_").Append(connection.Index);
+            identity.Append("_").Append(connection.InterfaceNumber);
         } else {
             identity.Append("_").Append(this.deviceInfo.DevNode);
             if (!string.IsNullOrEmpty(this.deviceInfo.SysPath)) {

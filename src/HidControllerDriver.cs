@@ -27,7 +27,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
         this.deviceStreamInfo = deviceStreamInfo;
         asyncWriteThread = new HidOutputSender(WriteSync);
         asyncReadThread = new InputReportReader(
-            deviceStreamInfo.SystemPath,
+            deviceStreamInfo.DevNode,
             (int)deviceStreamInfo.InputReportLength,
             deviceStreamInfo.SerialNumber,
             pollRate
@@ -115,7 +115,7 @@ internal sealed class RawHidDevice : HIDDeviceDriver.IHIDDevice, IDisposable {
 
     public bool OpenDevice(DeviceFile.AccessMode accessMode) {
         if (hidraw.IsOpen) Close();
-        bool result = hidraw.Open(deviceStreamInfo.SystemPath, accessMode, DeviceFile.BlockingMode.NonBlockingRequired);
+        bool result = hidraw.Open(deviceStreamInfo.DevNode, accessMode, DeviceFile.BlockingMode.NonBlockingRequired);
         if (result && !asyncReadThread.Start()) {
             hidraw.Close();
             return false;

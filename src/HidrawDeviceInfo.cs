@@ -2,8 +2,8 @@ using System;
 
 internal struct HidrawDeviceInfo
 {
-    public string SystemPath;
-    public string SystemName;
+    public string DevNode;
+    public string SysPath;
 
     /// <summary>
     /// Vendor ID of the device
@@ -25,7 +25,7 @@ internal struct HidrawDeviceInfo
 
     public bool IsBluetooth;
 
-    public int Index;
+    public int InterfaceNumber;
 
     public uint InputReportLength;
     public uint OutputReportLength;

@@ -83,7 +83,7 @@ internal class JoystickDeviceMonitor : IDisposable {
         return result;
     }
 
-    public List<IGamepadSource> GetCustomJoysticks() {
+    public List<IGamepadSource> GetGamepadSources() {
         var result = new List<IGamepadSource>();
         lock (joysticks) {
             for (int i = 0; i < joysticks.Count; i++) {
@@ -209,7 +209,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                                 throw new Exception();
                             }
 
-                            info.Connection = new HidrawDeviceInfo {SystemPath = hidEntry.Device.Path, SystemName = hidEntry.DevicePath, VendorId = hidEntry.Device.VendorId, ProductId = hidEntry.Device.ProductId, ProductName = hidEntry.Device.ProductName, Version = hidEntry.Device.Version, Manufacturer = hidEntry.Device.Manufacturer, SerialNumber = hidEntry.Device.SerialNumber, UsagePage = hidEntry.Device.UsagePage, Usage = hidEntry.Device.Usage, Index = hidEntry.Device.InterfaceNumber, IsBluetooth = hidEntry.Device.Bus == HidApiNative.HidBusType.HID_API_BUS_BLUETOOTH, InputReportLength = parsed.InputReportLength, OutputReportLength = parsed.OutputReportLength, FeatureReportLength = parsed.FeatureReportLength};
+                            info.Connection = new HidrawDeviceInfo {DevNode = hidEntry.Device.Path, SysPath = hidEntry.SysPath, VendorId = hidEntry.Device.VendorId, ProductId = hidEntry.Device.ProductId, ProductName = hidEntry.Device.ProductName, Version = hidEntry.Device.Version, Manufacturer = hidEntry.Device.Manufacturer, SerialNumber = hidEntry.Device.SerialNumber, UsagePage = hidEntry.Device.UsagePage, Usage = hidEntry.Device.Usage, InterfaceNumber = hidEntry.Device.InterfaceNumber, IsBluetooth = hidEntry.Device.Bus == HidApiNative.HidBusType.HID_API_BUS_BLUETOOTH, InputReportLength = parsed.InputReportLength, OutputReportLength = parsed.OutputReportLength, FeatureReportLength = parsed.FeatureReportLength};
                         } catch {
                             // ignored
                         } finally {
@@ -277,7 +277,7 @@ internal class JoystickDeviceMonitor : IDisposable {
 
                     hidInfo = HidApiNative.GetDeviceInfo(hidDevice);
                     if (hidInfo != null) {
-                        results.Add(new HidDeviceEntry {Device = hidInfo, DevicePath = path});
+                        results.Add(new HidDeviceEntry {Device = hidInfo, SysPath = path});
                     }
                 }
 
@@ -299,7 +299,7 @@ internal class JoystickDeviceMonitor : IDisposable {
                 if (FindExisting(updated, info) != null) continue;
                 DeviceSourceBase existing = FindExisting(joysticks, info);
                 if (existing != null) {
-                    updated.Add((IDeviceSource) existing);
+                    updated.Add(existing);
                 } else {
                     var created = CreateJoystick(info);
                     if (created != null) updated.Add(created);
@@ -483,6 +483,6 @@ internal class JoystickDeviceMonitor : IDisposable {
 
     private class HidDeviceEntry {
         public HidApiNative.HidDeviceInfo Device;
-        public string DevicePath;
+        public string SysPath;
     }
 }

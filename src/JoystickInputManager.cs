@@ -412,7 +412,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				set { _inputManagerId = value; }
 			}
 			public string name {
-				get { return RawName != "Unknown Controller" ? RawName : ProductName; }
+				get { return ControllerName != "Unknown Controller" ? ControllerName : ProductName; }
 			}
 			public long? systemId {
 				get { return _inputManagerId < 0 ? (long?)null : _inputManagerId; }
@@ -433,7 +433,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 			}
 
 			public Guid ControllerTypeGuid;
-			public string RawName;
+			public string ControllerName;
 			public IGamepadSource SourceJoystick;
 			public InputDeviceType DeviceKind;
 			public string InstanceName;
@@ -477,7 +477,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				ButtonCount = HardwareButtonCount + HardwareHatCount * 8;
 				LoadHardwareMap();
 				ControllerTypeGuid = _hardwareMap.hardwareMapIdentifier.guid;
-				RawName = _hardwareMap.controllerName;
+				ControllerName = _hardwareMap.controllerName;
 				_isUnknownController = ControllerTypeGuid == Guid.Empty;
 				_axisValues = new float[AxisCount];
 				_buttonValues = new bool[ButtonCount];
@@ -824,7 +824,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				} else if (element.sourceType == 1) {
 					int axisIndex = element.sourceAxis;
 					if (axisIndex < 0 || axisIndex >= HardwareAxisCount || axisIndex >= 56) return 0;
-					return GetRawAxisValue(axisIndex);
+					return GetSourceAxisValue(axisIndex);
 				} else if (element.sourceType == 2) {
 					int hatIndex = axis.sourceHat;
 					if (hatIndex < 0 || hatIndex >= HardwareHatCount || hatIndex >= 4) return 0;
@@ -856,7 +856,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				return 0.0f;
 			}
 
-			private float GetRawAxisValue(int index) {
+			private float GetSourceAxisValue(int index) {
 				return SourceJoystick.GetAxisState(index);
 			}
 
@@ -869,7 +869,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 				} else if (element.sourceType == 1) {
 					int axisIndex = element.sourceAxis;
 					if (axisIndex < 0 || axisIndex >= HardwareAxisCount || axisIndex >= 56) return false;
-					float value = GetRawAxisValue(axisIndex);
+					float value = GetSourceAxisValue(axisIndex);
 					if (MathTools.Abs(value) <= element.axisDeadZone) return false;
 					if (((HardwareJoystickMap.Platform_Custom.Button)button).sourceAxisPole == Pole.Positive) {
 						if (value < 0.0f) return false;

@@ -22,7 +22,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
     {
         try
         {
-            // Create driver
+            // Create the device monitor
             _deviceMonitor = new JoystickDeviceMonitor(configVars, useEnhancedDeviceSupport);
         }
         catch(System.Exception)
@@ -33,7 +33,7 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
         
         // Initialize Joysticks
         _deviceMonitor.DevicesChanged += HandleDeviceChangedEvent;
-        UpdateJoysticksArray();
+        UpdateJoysticksList();
     }
     
 #region Events
@@ -129,14 +129,14 @@ internal class JoystickInputSource : Rewired.Interfaces.IInputSource, System.IDi
     
 #region Private Methods
     
-    private void UpdateJoysticksArray()
+    private void UpdateJoysticksList()
     {
-        _joysticks = _deviceMonitor.GetCustomJoysticks();
+        _joysticks = _deviceMonitor.GetGamepadSources();
     }
 
     private void HandleDeviceChangedEvent()
     {
-        UpdateJoysticksArray();
+        UpdateJoysticksList();
         if(_deviceChangedEvent != null) _deviceChangedEvent();
     }
     

@@ -31,7 +31,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
    /// back.
    /// </summary>
    private int deviceIndex = 0;
-   private JoystickInputSource rawInput;
+   private JoystickInputSource inputSource;
    private IGamepadSource currentDevice;
    /// <summary>
    /// Compared with its value from the previous frame, so a different device at the same index
@@ -67,8 +67,8 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
          return;
       }
       // The cast gives null when the primary input source is not a JoystickInputSource.
-      rawInput = ReInput.primaryInputManager.inputSource as JoystickInputSource;
-      if(rawInput == null) {
+      inputSource = ReInput.primaryInputManager.inputSource as JoystickInputSource;
+      if(inputSource == null) {
          Logger.LogError("Unable to initialize Raw Input! You must add a Rewired Input Manager to the scene and set the input mode to Raw Input.");
          return;
       }
@@ -82,7 +82,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
    public void Update() {
       if(!started) return;
 
-      rawInput.Update();
+      inputSource.Update();
 
       s = "Linux Joystick Element Identifier\n\n";
       // Shown at once because Update returns early when no devices are listed, and this header is
@@ -104,7 +104,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
          updateDeviceList = false;
       }
 
-      rawInput.UpdateDevices(ReInput.currentUpdateLoop);
+      inputSource.UpdateDevices(ReInput.currentUpdateLoop);
 
       int joystickCount = devices != null ? devices.Count : 0;
       if(joystickCount == 0) return;
@@ -161,27 +161,23 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
 
       // Display axes
       for(int i = 0; i < currentDevice.AxisCount; i++) {
-         string val = currentDevice.GetAxisState(i).ToString() + " (" + currentDevice.GetAxisRawValue(i).ToString() + ")";
-         string name = "Axis " + i;
-         Print(name, val);
+         Print("Axis " + i, currentDevice.GetAxisState(i).ToString() + " (" + currentDevice.GetAxisRawValue(i).ToString() + ")");
       }
 
       // Display hats
       for(int i = 0; i < currentDevice.HatCount; i++) {
-         int val = currentDevice.GetHatValue(i);
-         string name = "Hat " + i;
-         Print(name, val);
+         Print("Hat " + i, currentDevice.GetHatValue(i));
       }
 
       // display buttons
-      string set = "";
+      string pressedButtons = "";
       // Builds a comma-separated list of pressed indices, such as "0, 3".
       for(int i = 0; i < currentDevice.ButtonCount; i++) {
          if(!currentDevice.IsButtonDown(i)) continue;
-         if(set != "") set += ", ";
-         set += i;
+         if(pressedButtons != "") pressedButtons += ", ";
+         pressedButtons += i;
       }
-      Print("Buttons ", set);
+      Print("Buttons ", pressedButtons);
       text.text = s;
    }
 
@@ -195,7 +191,7 @@ internal sealed class LinuxJoystickIdentifier : IElementIdentifierTool {
    #endregion
 
    private void UpdateDeviceList() {
-      this.devices = rawInput.GetJoysticks<IGamepadSource>();
+      this.devices = inputSource.GetJoysticks<IGamepadSource>();
    }
 
    private void OnSystemDeviceConnected() {
