@@ -28,7 +28,7 @@ internal class AxisValueCollector : AxisCollectorBase
         {
             return 0;
         }
-        return (int)(axes[index]).RawValue;
+        return (int)axes[index].RawValue;
     }
     public override void Seal()
     {
@@ -46,6 +46,6 @@ internal class AxisValueCollector : AxisCollectorBase
         {
             return 0f;
         }
-        return MathTools.Clamp((float)MathTools.Abs(value) / 65535f * (float)MathTools.Sign(value), -1f, 1f);
+        return MathTools.Clamp(MathTools.Abs(value) / 65535f * MathTools.Sign(value), -1f, 1f);
     }
 }

@@ -312,7 +312,6 @@ internal class ByteStreamQueue : IDisposable
         if (readCount != m.Length)
         {
             Logger.LogError("Failure reading data from buffer!", true);
-            readCount = 0;
             metadata = null;
             return -1;
         }

@@ -95,9 +95,9 @@ internal class CalibratedHidAxis : HidAxisBase
             this.Center = 0;
             this.ScaledMin = 0;
         }
-        this.RefreshValue();
+        this.ResetValue();
     }
-    public override void RefreshValue()
+    public override void ResetValue()
     {
         this.RawValue = (uint)this.Center;
     }

@@ -180,7 +180,7 @@ internal class CircularBuffer : IDisposable {
         }
 
         // Update the length
-        _length = (int)Rewired.Utils.MathTools.Clamp((long)_length + (long)amount, 0L, (long)_sizeInBytes);
+        _length = (int)Rewired.Utils.MathTools.Clamp((long)_length + amount, 0L, _sizeInBytes);
     }
 
     private void _IncRead(int amount) {

@@ -111,7 +111,7 @@ internal abstract class DeviceSourceBase : IDeviceSource, IDisposable
         }
     }
 
-    public abstract void SetVibration(int index, float value, bool state);
+    public abstract void SetVibration(int index, float value, bool stopOthers);
     public abstract void StopVibration();
     public void AssignSource(IDeviceSource source)
     {

@@ -43,9 +43,9 @@ internal class HatSwitchAxis : HidAxisBase
         this.LastIndex = -1;
         int span = logicalMax - logicalMin + 1;
         this.stepSize = MathTools.Clamp(span / 8, 1, int.MaxValue);
-        this.RefreshValue();
+        this.ResetValue();
     }
-    public override void RefreshValue()
+    public override void ResetValue()
     {
         this.CurrentRawValue = (uint)this.InitialRawValue;
     }

@@ -5,7 +5,7 @@ internal abstract class HidAxisBase
     public readonly int ReportOffset;
     public readonly int BitCount;
     public readonly byte ReportId;
-    public abstract void RefreshValue();
+    public abstract void ResetValue();
     public HidAxisBase(byte reportId, ushort usagePage, ushort usage, int reportOffset, int bitCount)
     {
         this.ReportId = reportId;

@@ -20,16 +20,16 @@ internal class HidAxisElement : InputStateBase {
 	/// This constructor leaves Calibration non-absolute, so Value never takes the calibrated
 	/// branch for elements built here.
 	/// </summary>
-	private HidAxisElement(int elementIdentifierId, HidValueCaps elementSource = null)
-		: base(elementIdentifierId)
+	private HidAxisElement(int code, HidValueCaps elementSource = null)
+		: base(code)
 	{
 		this.Calibration = AxisCalibration.CreateEmpty();
 		this.valueCaps = elementSource;
 		SetState(0, Rewired.ReInput.realTime);
 	}
 
-	private HidAxisElement(int elementIdentifierId, AxisData axisCalibration) 
-		: base(elementIdentifierId)
+	private HidAxisElement(int code, AxisData axisCalibration) 
+		: base(code)
 	{
 		this.Calibration = AxisCalibration.FromRaw(axisCalibration);
 		SetState(axisCalibration.RawValue, Rewired.ReInput.realTime);
@@ -91,20 +91,20 @@ internal class HidAxisElement : InputStateBase {
 
 	#region Static
 
-	public static HidAxisElement FromCode(int elementIdentifierId) {
+	public static HidAxisElement FromCode(int code) {
 		// The cast selects the HidValueCaps constructor, because a bare null would match both
 		// constructors.
-		return new HidAxisElement(elementIdentifierId, (HidValueCaps)null);
+		return new HidAxisElement(code, (HidValueCaps)null);
 	}
 		
-	public static HidAxisElement FromValueCaps(int elementIdentifierId, HidValueCaps elementSource) {
-		return new HidAxisElement(elementIdentifierId, elementSource) {
+	public static HidAxisElement FromValueCaps(int code, HidValueCaps elementSource) {
+		return new HidAxisElement(code, elementSource) {
 			usesConfig = true
 		};
 	}
 		
-	public static HidAxisElement FromAbsInfo(int elementIdentifierId, AxisData axisCalibration) { 
-		return new HidAxisElement(elementIdentifierId, axisCalibration); 
+	public static HidAxisElement FromAbsInfo(int code, AxisData axisCalibration) { 
+		return new HidAxisElement(code, axisCalibration); 
 	}
 	#endregion
 }

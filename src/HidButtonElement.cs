@@ -10,8 +10,8 @@ internal class HidButtonElement : InputStateBase {
 	#endregion
 
 	#region Constructors
-	public HidButtonElement(int elementIdentifierId, int newValue)
-		: base(elementIdentifierId) {
+	public HidButtonElement(int code, int newValue)
+		: base(code) {
 
 		// The set uses the configured update loop and has a single slot, so only index 0 is used.
 		this.buttonLoopSet = new Rewired.ButtonLoopSet(Rewired.ReInput.configVars.updateLoop, 1);

@@ -279,7 +279,7 @@ internal sealed class HidControllerDriver : ControllerBase {
     // Controller Extensions
     ///////////////////////////////////////////////
 
-    public override void SetVibration(int index, float value, bool immediate) {
+    public override void SetVibration(int index, float value, bool stopOthers) {
     }
 
     public void SetVibration(float heavyMotorStrength, float lightMotorStrength) {

@@ -4,7 +4,6 @@
  * stores each value on its axis.
  */
 using System;
-using r = Rewired.Utils.MathTools;
 
 internal class HidHatElement : InputStateBase {
 
@@ -36,7 +35,7 @@ internal class HidHatElement : InputStateBase {
 		str1 = " Value: " + verticalValue + " " + verticalCalibration;
 	}
 
-	public int Direction {
+	public int Angle {
 
 		/// <summary> Get angle: Returns value in 1/100 degrees from 0 to 35999</summary>
 		get {
@@ -54,10 +53,10 @@ internal class HidHatElement : InputStateBase {
 	#endregion
 
 	#region Constructors
-	public HidHatElement(int elementIdentifierId, int elementIdentifierId2, AxisData calibrationX, AxisData calibrationY)
-		: base(elementIdentifierId) {
+	public HidHatElement(int code, int secondCode, AxisData calibrationX, AxisData calibrationY)
+		: base(code) {
 
-		this.SecondCode = elementIdentifierId2;
+		this.SecondCode = secondCode;
 		this.horizontalCalibration = AxisCalibration.FromRaw(calibrationX);
 		this.verticalCalibration = AxisCalibration.FromRaw(calibrationY);
 		double now = Rewired.ReInput.realTime;
@@ -70,7 +69,7 @@ internal class HidHatElement : InputStateBase {
 	#endregion
 
 	#region Public Methods
-	public void SetAxisValue(int newValue, int newAxis, double newValueRealTime) { 
+	public void SetAxisValue(int newValue, int axisIndex, double newValueRealTime) { 
 
 		// Initial calibration period. Some DS4s and possibly other devices will send
 		// (0, 255) on first data packet. Also, there appears to be an issue with some
@@ -87,7 +86,7 @@ internal class HidHatElement : InputStateBase {
 		}
 
 		// Axis 0 is horizontal, and any other axis number writes the vertical value.
-		if(newAxis == 0) { this.currentValue = newValue; }
+		if(axisIndex == 0) { this.currentValue = newValue; }
 		else { this.verticalValue = newValue; }
 		if(!this.wasChanged && newValue != 0) {
 			this.wasChanged = true;

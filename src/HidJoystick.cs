@@ -11,7 +11,7 @@ internal sealed partial class HidJoystick : ControllerBase {
     private System.Collections.Generic.Dictionary<int, HidHatElement> _hatsByCode;
     private bool _hasReceivedInputCached;
     private bool _rumbleDirty;
-    private AbsInfoReader _reportReader;
+    private AbsInfoReader _absInfo;
     private MirroredBuffer _keyStateBuffer;
     private HidNativeInterop.HidReportItem[] _reportItems;
     private int _reportItemsSize;
@@ -98,7 +98,7 @@ internal sealed partial class HidJoystick : ControllerBase {
                 }
             }
 
-            _reportReader = new AbsInfoReader();
+            _absInfo = new AbsInfoReader();
             _keyStateBuffer = new MirroredBuffer(768);
             _reportItems = new HidNativeInterop.HidReportItem[MaxReportItems];
             _reportItemsSize = _reportItems.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(HidNativeInterop.HidReportItem));
@@ -171,7 +171,7 @@ internal sealed partial class HidJoystick : ControllerBase {
         }
 
         // Scale 0 - 1 to 0 - 65535 and clamp
-        ushort magnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(value) * 65535.0f);
+        ushort magnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(value) * ushort.MaxValue);
         switch(index) {
             case 0: _rumbleState.StrongMagnitude = magnitude; break; // low freq motor
             case 1: _rumbleState.WeakMagnitude = magnitude; break; // high freq motor
@@ -182,8 +182,8 @@ internal sealed partial class HidJoystick : ControllerBase {
     
     public void SetVibration(float weakMotor, float strongMotor) {
         if(!SupportsVibration) return;
-        _rumbleState.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotor) * 65535.0f);
-        _rumbleState.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotor) * 65535.0f);
+        _rumbleState.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotor) * ushort.MaxValue);
+        _rumbleState.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotor) * ushort.MaxValue);
         _rumbleDirty = true;
     }
     
@@ -196,19 +196,19 @@ internal sealed partial class HidJoystick : ControllerBase {
     private void ApplyRumble() {
         if(!_deviceFile.CanWrite) return; // can't write to device
         UploadEffect(_rumbleState);
-        WriteRumbleReport(_rumbleState);
+        PlayEffect(_rumbleState);
     }
 
-    private void UploadEffect(ForceFeedbackEffect report) {
-        if(report == null) return;
-        _deviceFile.IoctlBuffer(HidNativeInterop.GetUploadEffectRequest(), (nint)report);
+    private void UploadEffect(ForceFeedbackEffect effect) {
+        if(effect == null) return;
+        _deviceFile.IoctlBuffer(HidNativeInterop.GetUploadEffectRequest(), (nint)effect);
     }
 
-    private void WriteRumbleReport(ForceFeedbackEffect report) {
+    private void PlayEffect(ForceFeedbackEffect effect) {
         // Build the report
         int offset = InputEventLayout.EventLayout.TypeOffset; // start at the event type
         _outputBuffer.WriteUInt16(21, offset); offset += 2; // event type (force feedback)
-        _outputBuffer.WriteUInt16((ushort)report.EffectId, offset); offset += 2; // effect id
+        _outputBuffer.WriteUInt16((ushort)effect.EffectId, offset); offset += 2; // effect id
         _outputBuffer.WriteInt32(1, offset); // times to repeat
 
         // Send the report
@@ -223,7 +223,7 @@ internal sealed partial class HidJoystick : ControllerBase {
         // Get FF features
         int blockCount = 1 + 50 / NativeBitSet.PointerSize;
         int size = blockCount * NativeBitSet.PointerSize;
-        MirroredBuffer buffer = new MirroredBuffer(blockCount * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4)); // allocate pointer size for each block
+        MirroredBuffer buffer = new MirroredBuffer(size); // allocate pointer size for each block
         if(_deviceFile.IoctlBuffer(HidNativeInterop.GetBitsRequest(21, size), buffer.Pointer) < 0) return false; // io error
 
         // Supported effects
@@ -303,7 +303,7 @@ internal sealed partial class HidJoystick : ControllerBase {
 
     public override int GetHatValue(int index) {
         if(index < 0 || index >= _hatCount) return -1;
-        return _hats[index].Direction;
+        return _hats[index].Angle;
     }
 
     public override bool SupportsVibration {
@@ -361,8 +361,8 @@ internal sealed partial class HidJoystick : ControllerBase {
                 for(int code = 0; code <= LastAbsoluteAxisCode; code++) {
                     if(code == 16) {
                         code = 23; // skip the hat axes, they are handled below
-                    } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _reportReader)) {
-                        axes.Add(HidAxisElement.FromAbsInfo(code, AbsInfoReader.GetPointer(_reportReader)));
+                    } else if(NativeBitSet.IsBitSet(code, absBits) && ReadAbsInfo(code, _absInfo)) {
+                        axes.Add(HidAxisElement.FromAbsInfo(code, AbsInfoReader.GetPointer(_absInfo)));
                     }
                 }
                 for(int code = 0; code <= 15; code++) {
@@ -372,10 +372,10 @@ internal sealed partial class HidJoystick : ControllerBase {
                 }
                 for(int code = 16; code <= 23; code += 2) {
                     if(NativeBitSet.IsBitSet(code, absBits) || NativeBitSet.IsBitSet(code + 1, absBits)) {
-                        if(ReadAbsInfo(code, _reportReader)) {
-                            AxisData firstInfo = new AxisData(AbsInfoReader.GetPointer(_reportReader));
-                            if(ReadAbsInfo(code + 1, _reportReader)) {
-                                hats.Add(new HidHatElement(code, code + 1, firstInfo, AbsInfoReader.GetPointer(_reportReader)));
+                        if(ReadAbsInfo(code, _absInfo)) {
+                            AxisData firstInfo = new AxisData(AbsInfoReader.GetPointer(_absInfo));
+                            if(ReadAbsInfo(code + 1, _absInfo)) {
+                                hats.Add(new HidHatElement(code, code + 1, firstInfo, AbsInfoReader.GetPointer(_absInfo)));
                             }
                         }
                     }
@@ -408,19 +408,19 @@ internal sealed partial class HidJoystick : ControllerBase {
         double time = Rewired.ReInput.realTime;
         for(int i = 0; i < _axisCount; i++) {
             if(_axes[i].Calibration.IsAbsolute) {
-                if(ReadAbsInfo(_axes[i].Code, _reportReader)) {
-                    _reportReader.Refresh();
-                    _axes[i].SetState(_reportReader.Value, time);
+                if(ReadAbsInfo(_axes[i].Code, _absInfo)) {
+                    _absInfo.Refresh();
+                    _axes[i].SetState(_absInfo.Value, time);
                 }
             }
         }
         for(int i = 0; i < _hatCount; i++) {
-            if(ReadAbsInfo(_hats[i].Code, _reportReader)) {
-                _reportReader.Refresh();
-                _hats[i].SetAxisValue(_reportReader.Value, 0, time);
+            if(ReadAbsInfo(_hats[i].Code, _absInfo)) {
+                _absInfo.Refresh();
+                _hats[i].SetAxisValue(_absInfo.Value, 0, time);
             }
-            if(ReadAbsInfo(_hats[i].SecondCode, _reportReader)) {
-                _hats[i].SetAxisValue(_reportReader.Value, 1, time);
+            if(ReadAbsInfo(_hats[i].SecondCode, _absInfo)) {
+                _hats[i].SetAxisValue(_absInfo.Value, 1, time);
             }
         }
         ReadKeyStates(_keyStateBuffer);
@@ -484,10 +484,10 @@ internal sealed partial class HidJoystick : ControllerBase {
 
     private HidAxisElement CreateRelativeAxisElement(int code) {
         if(SpaceMouseDevices.IsSupported((ushort)VendorId, (ushort)ProductId, null) && code >= 0 && code <= 15) {
-            float scale = SpaceMouseDevices.GetTimeout((ushort)VendorId, (ushort)ProductId, null);
-            int min, max, flat;
-            SpaceMouseDevices.TryGetAxisRanges((ushort)VendorId, (ushort)ProductId, out min, out max, out flat);
-            return HidAxisElement.FromValueCaps(code, new HidValueCaps(min, max, flat, scale));
+            float timeout = SpaceMouseDevices.GetTimeout((ushort)VendorId, (ushort)ProductId, null);
+            int min, max, zero;
+            SpaceMouseDevices.TryGetAxisRanges((ushort)VendorId, (ushort)ProductId, out min, out max, out zero);
+            return HidAxisElement.FromValueCaps(code, new HidValueCaps(min, max, zero, timeout));
         }
         return HidAxisElement.FromCode(code);
     }

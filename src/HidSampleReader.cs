@@ -5,7 +5,7 @@ internal class HidSampleReader : HidSensorBase {
 
     public readonly float[] OutputValues;
 
-    public readonly int SampleCount;
+    public readonly int ValueCount;
 
     readonly byte[] rawBytes;
 
@@ -32,7 +32,7 @@ internal class HidSampleReader : HidSensorBase {
     }
 
     public HidSampleReader(Rewired.Config.UpdateLoopSetting updateLoopSetting, byte id, HidInputElement.HIDInfo info, int valueCount, int historySize, Action<byte[], float[]> converter, Func<float> timestampProvider) : base(new LoopSyncController(updateLoopSetting, valueCount, historySize), id, info) {
-        SampleCount = valueCount;
+        ValueCount = valueCount;
         this.converter = converter;
         this.timestampProvider = timestampProvider;
 
@@ -74,7 +74,7 @@ internal class HidSampleReader : HidSensorBase {
         int j;
 
         for(j = 0;
-        (j < SampleCount);
+        (j < ValueCount);
         j++) {
             OutputValues[j] = workValues[j];
         }
@@ -89,14 +89,14 @@ internal class HidSampleReader : HidSensorBase {
         int i;
 
         for(i = 0;
-        (i != SampleCount);
+        (i != ValueCount);
         i++) {
             workValues[i] = values[i];
         }
         (syncController as LoopSyncController).Push(workValues, timestamp);
 
         for(i = 0;
-        (i < SampleCount);
+        (i < ValueCount);
         i++) {
             OutputValues[i] = workValues[i];
         }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Input state fixed to Id 0 that carries only the shared value and change flag.
+/// Input state fixed to code 0 that carries only the shared value and change flag.
 /// </summary>
 internal class HidTouchpadState : InputStateBase {
 

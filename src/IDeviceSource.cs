@@ -18,6 +18,6 @@ internal interface IDeviceSource : System.IDisposable
 	void ReleaseDevice();
 	bool IsDeviceActive();
 	bool IsSameDevice(DeviceInfo info);
-	void SetVibration(int motorIndex, float value, bool force);
+	void SetVibration(int motorIndex, float value, bool stopOthers);
 	void StopVibration();
 }

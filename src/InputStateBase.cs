@@ -9,8 +9,8 @@ internal abstract class InputStateBase {
 	#endregion
 
 	#region Constructors
-	public InputStateBase(int elementIdentifierId) {
-		this.Code = elementIdentifierId;
+	public InputStateBase(int code) {
+		this.Code = code;
 	}
 	#endregion
 

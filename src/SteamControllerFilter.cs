@@ -91,7 +91,7 @@ internal static class SteamControllerFilter
 
     internal static void Initialize()
     {
-        bool b = IsSteamAvailable;
+        _ = IsSteamAvailable;
     }
 
     internal static void LoadEnvironmentVariables()
